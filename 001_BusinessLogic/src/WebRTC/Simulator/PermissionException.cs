@@ -1,0 +1,12 @@
+namespace BusinessLogic.WebRTC.Simulator
+{
+    /// <summary>
+    /// Exception with no message or data of its own.
+    /// </summary>
+    public class PermissionException : Exception
+    {
+        public PermissionException()
+        {
+        }
+    }
+}

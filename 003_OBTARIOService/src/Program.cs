@@ -1,0 +1,26 @@
+using OBTARIOService;
+
+internal class Program
+{
+    static void Main(string[] args)
+    {
+        // The service name set here has to match the name the service is installed under for the
+        // service control manager to start it.
+        IHost host = Host.CreateDefaultBuilder(args)
+            .UseWindowsService(options =>
+            {
+                options.ServiceName = "WellaNoTeamAnywhereSvc";
+            })
+            .ConfigureServices(services =>
+            {
+                // Register the background service
+                services.AddHostedService<Worker>();
+                
+                // Register the custom Windows service lifetime
+                services.AddSingleton<IHostLifetime, CustomWindowsServiceLifetime>();
+            })
+            .Build();
+
+        host.Run();
+    }
+}

@@ -1,0 +1,24 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+using BusinessLogic.Common;
+using BusinessLogic.Task;
+using TALRORO.DataAccess;
+using TALRORO.DataAccess.Models;
+using TALRORO.DataAccess.ViewModels;
+using PlatformAbstraction.Email;
+
+namespace SharedUI
+{
+    public partial class ContactGroupControl : UserControl
+    {
+        public ContactGroupControl()
+        {
+            // Loads the paired markup: the share prompt, the email text box and the Select
+            // Contacts button.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace SharedUI.MainUI;
+
+public class Win32Hooks
+{
+}

@@ -1,0 +1,18 @@
+using Metis.Domain.Common.Extensions;
+using Metis.WebUI.Shared.Common;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+
+namespace SharedUI.Shared.Common.BrowseAttributes
+{
+    public class TimeAttribute : ComponentBase
+    {
+        [Parameter]
+        public AttributeDto Attribute { get; set; }
+
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
+        {
+            builder.AddContent(0, ObjectExtensions.GetValueStringFormatted(Attribute?.Value, "TIME", true, null, null));
+        }
+    }
+}

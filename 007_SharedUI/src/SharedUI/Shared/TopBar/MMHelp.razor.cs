@@ -1,0 +1,30 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.Extensions.Localization;
+
+namespace SharedUI.Shared.TopBar
+{
+    /// <summary>
+    /// Static help icon in the top bar. Its accessible name comes from the "Help" resource key.
+    /// </summary>
+    public class MMHelp : ComponentBase
+    {
+        [Inject]
+        private IStringLocalizer<Localization.Resources>? Localizer { get; set; }
+
+        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        {
+            __builder.OpenElement(0, "li");
+            __builder.AddAttribute(1, "class", "nav-item");
+            __builder.OpenElement(2, "a");
+            __builder.AddAttribute(3, "class", "nav-link");
+            // With href "#" and role button, it stays focusable and is announced as a button.
+            __builder.AddAttribute(4, "href", "#");
+            __builder.AddAttribute(5, "role", "button");
+            __builder.AddAttribute(6, "aria-label", (string)((IStringLocalizer)Localizer)["Help"]);
+            __builder.AddMarkupContent(7, "<i class=\"fa-solid fa-circle-question fa-xl\"></i>");
+            __builder.CloseElement();
+            __builder.CloseElement();
+        }
+    }
+}
