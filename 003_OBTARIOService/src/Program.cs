@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Hosting.WindowsServices;
 using OBTARIOService;
 
 internal class Program
@@ -16,8 +17,12 @@ internal class Program
                 // Register the background service
                 services.AddHostedService<Worker>();
                 
-                // Register the custom Windows service lifetime
-                services.AddSingleton<IHostLifetime, CustomWindowsServiceLifetime>();
+                // Register the custom Windows service lifetime; elsewhere, as UseWindowsService does,
+                // the host keeps its console lifetime.
+                if (WindowsServiceHelpers.IsWindowsService())
+                {
+                    services.AddSingleton<IHostLifetime, CustomWindowsServiceLifetime>();
+                }
             })
             .Build();
 

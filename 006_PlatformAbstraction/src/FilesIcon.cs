@@ -28,6 +28,12 @@ public abstract class FilesIcon
 
     public abstract IReadOnlyList<string> RestoreAllAccesses();
 
+    /// <summary>Whether the app runs in the App Store sandbox, as XPCBridge tells.</summary>
+    public bool IsAppSandbox()
+    {
+        return XPCBridge.GetInstance().IsAppSandbox();
+    }
+
     /// <summary>
     /// Returns an instance of subclass which has a default constructor.
     /// </summary>

@@ -3,7 +3,6 @@ using BusinessLogic.Interaction.Server;
 using TALRORO.Common.Util;
 using Microsoft.Extensions.Hosting.WindowsServices;
 using Microsoft.Extensions.Options;
-using PlatformAbstraction.Windows;
 using System.ServiceProcess;
 
 namespace OBTARIOService;

@@ -4,7 +4,6 @@ using BusinessLogic.Interaction.Server;
 using TALRORO.Common;
 using TALRORO.Common.Share;
 using TALRORO.Common.Util;
-using PlatformAbstraction.Windows;
 using System.ServiceProcess;
 using System.Threading;
 
@@ -22,7 +21,7 @@ namespace OBTARIOService
 
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
-            string logRootDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\WellaNo\\TALROROTeamAnywhere\\Service\\";
+            string logRootDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "WellaNo", "TALROROTeamAnywhere", "Service");
             // Logging is set up first so the messages below, including the version, are written
             // under the common application data folder.
             LogUtil.SetLogRoot(logRootDir);

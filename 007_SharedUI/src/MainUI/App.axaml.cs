@@ -59,7 +59,7 @@ public partial class App : Application
             LogUtil.LogInfo($"{DateTime.Now} - InitAppRunEnv start");
 
             //4. Init Sys constants
-            WellaNoSystem.Instance.StartApp("", "www.wellano.example", "YOUR_APP_ID", "10", true, true);
+            WellaNoSystem.Instance.StartApp("", TALRORO.DriveMapping.Code.Config.StartHost, "YOUR_APP_ID", "10", TALRORO.DriveMapping.Code.Config.IsHttps, true);
             WellaNoSystem.Instance.SrcID = TALRORO.DriveMapping.Code.Config.Version;
             APIConfigBase.UserAgent = "WellaNo Cloud Drive" + APIConfigBase.UserAgentVersion;
         }

@@ -4,7 +4,6 @@ using TALRORO.APILibrary.API;
 using TALRORO.Common.Share;
 using TALRORO.Common.Util;
 using TALRORO.WindowsPhoneDataEntities.MOD;
-using SharedUI.Charm.Message;
 using SharedUI.Resource;
 using System;
 using System.Threading;
@@ -13,11 +12,8 @@ using System.Runtime.InteropServices;
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 using Avalonia.Markup.Xaml;
-using TALROROAvaUIPlugin.Extensions;
 using Avalonia.Media;
 using System.Runtime.InteropServices.ComTypes;
-using TALRORO.APILibrary.Common.Extensions;
-using CoreUI;
 using ReactiveUI;
 
 namespace SharedUI

@@ -4,7 +4,6 @@ using Avalonia.Markup.Xaml;
 using TALRORO.Common.Util;
 using System;
 using SharedUI.Resource;
-using BusinessLogic.GeneralUserControl.MainUI;
 using TALRORO.APILibrary;
 
 using System.Threading;
@@ -13,7 +12,7 @@ using System.Runtime.InteropServices;
 using Avalonia.Media.Imaging;
 using TALRORO.Common.Share;
 using TALRORO.WindowsPhoneDataEntities.MOD;
-using static BusinessLogic.GeneralUserControl.MainUI.GeneralUserControl;
+using static SharedUI.GeneralUserControl;
 
 
 

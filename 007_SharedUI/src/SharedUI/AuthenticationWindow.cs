@@ -4,7 +4,6 @@ using Avalonia.Interactivity;
 using BusinessLogic;
 using OBTARIO.SharedUI.MainUI;
 using SharedUI.MainUI;
-using SharedUI.Popup;
 using SharedUI.ViewModels;
 
 namespace SharedUI

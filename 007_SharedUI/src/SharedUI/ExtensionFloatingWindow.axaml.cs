@@ -8,7 +8,6 @@ using Avalonia.Input;
 using Avalonia.Styling;
 using Avalonia.Media;
 using SharedUI.ExtensionWindow;
-using BusinessLogic.Models;
 using SharedUI.ViewModels;
 using Avalonia.Platform;
 namespace SharedUI;

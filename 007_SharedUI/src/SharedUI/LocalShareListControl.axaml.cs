@@ -9,7 +9,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using System;
 using BusinessLogic.WebRTC.VideoSources;
-using PlatformAbstraction.Common;
 using Avalonia.Media;
 using Avalonia.Markup.Xaml;
 using SharedUI.ExtensionWindow;

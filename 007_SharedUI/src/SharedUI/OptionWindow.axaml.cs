@@ -5,19 +5,16 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using System;
 using SharedUI.Resource;
-using OBTARIO.SharedUI.Classes;
 using OBTARIO.SharedUI.MainUI;
 using BusinessLogic;
 using Avalonia.Threading;
 using TALRORO.Common;
 using TALRORO.Common.Share;
 using PlatformAbstraction;
-using BusinessLogic.Models;
 using System.Runtime.InteropServices;
 using BusinessLogic.Utils;
 using TALRORO.APILibrary;
 using TALRORO.Common.Util;
-using BusinessLogic.Enums;
 
 namespace SharedUI
 {
@@ -531,6 +528,12 @@ namespace SharedUI
                 this._mainWindow = mainWindow;
                 mainWindow.MainWindowActivatedEvent += OnWindowActivated;
             }
+        }
+
+        /// <summary>Keeps this window above the main window when that one is activated.</summary>
+        private void OnWindowActivated(object? sender, EventArgs e)
+        {
+            Activate();
         }
 
         public void Unregist()

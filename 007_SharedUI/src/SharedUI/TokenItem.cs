@@ -1,5 +1,3 @@
-using TALRORO.DataAccess.Models;
-using BusinessLogic.Common;
 
 namespace SharedUI
 {

@@ -5,12 +5,7 @@ using System.Runtime.InteropServices;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using TALRORO.APILibrary.API.Activities;
-using TALRORO.APILibrary.Common;
-using TALRORO.APILibrary.Model;
 using TALRORO.Common.Share;
-using TALRORO.Common.Utils;
-using TALRORO.Common.Enumerations;
 using Newtonsoft.Json;
 using PlatformAbstraction;
 using ReactiveUI;
@@ -35,7 +30,7 @@ namespace SharedUI
             // Loaded can fire again when the control is re-attached, so the lists are cleared
             // first to avoid duplicate entries.
             cbMicList.Items.Clear();
-            microphones = windowManager.GetMicrophoneNames();
+            microphones = new ObservableCollection<string>(windowManager.GetMicrophoneNames());
             foreach (var microphone in microphones)
             {
                 cbMicList.Items.Add(microphone);
@@ -50,7 +45,7 @@ namespace SharedUI
                 cbMicList.SelectedIndex = microphones.Count > 0 ? 0 : -1;
 
             cbSpeakerList.Items.Clear();
-            speakers = windowManager.GetSpeakerNames();
+            speakers = new ObservableCollection<string>(windowManager.GetSpeakerNames());
             foreach (var speaker in speakers)
             {
                 cbSpeakerList.Items.Add(speaker);

@@ -9,6 +9,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using TaskStatus = BusinessLogic.WebRTC.Transfer.data.TaskStatus;
 
 namespace BusinessLogic.WebRTC.Transfer
 {

@@ -1,5 +1,5 @@
 using TALRORO.Common.Util;
-using PlatformAbstraction.AppWindowManager;
+using static PlatformAbstraction.AppWindowManager;
 using System;
 using static BusinessLogic.Utils.AppWindowInstance;
 

@@ -9,7 +9,6 @@ using BusinessLogic.WebRTC.VideoSources;
 using SharedUI.Model;
 using EVROVIAWndInfo = BusinessLogic.WebRTC.VideoSources.EVROVIAWndInfo;
 using ReactiveUI;
-using SharedUI.Extensions;
 using SharedUI.Resource;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;

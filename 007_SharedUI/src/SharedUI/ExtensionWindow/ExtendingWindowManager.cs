@@ -5,18 +5,14 @@ using System.Linq;
 using Avalonia.Controls;
 using SharedUI.Controls;
 using TALRORO.Common.Util;
-using TALRORO.APILibrary.Models;
 using Avalonia;
 using Avalonia.Media;
 using TALRORO.APILibrary;
 using Avalonia.Threading;
-using SharedUI.Language;
 using Avalonia.Animation;
-using static TALRORO.Common.PlatformPInvoke;
 using SharedUI.ViewModels;
 using TALRORO.Common;
 using Avalonia.Metadata;
-using TALRORO.APILibrary.API.Hotkey;
 
 namespace SharedUI.ExtensionWindow
 {

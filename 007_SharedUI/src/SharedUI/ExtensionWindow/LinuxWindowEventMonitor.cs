@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Platform;
-using MAttachEx.Algorithm;
 using PlatformAbstraction.EventArgu;
 
 namespace SharedUI.ExtensionWindow

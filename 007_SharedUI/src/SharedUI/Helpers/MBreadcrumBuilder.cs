@@ -266,11 +266,11 @@ public class MBreadcrumBuilder
     }
 
     /// <summary>
-    /// Requires _breadcrum to be non-null. After InvalidBreadcrumb, a later Reset in the same pass
-    /// would throw.
+    /// Starts a new trail, also after an earlier pattern of the same pass has dropped it.
     /// </summary>
     public Task Reset()
     {
+        _breadcrum ??= new MBreadcrumb(_navigationManager);
         _breadcrum.ListBreadcrumb = null;
         _breadcrum.AddInitial("Home", "/");
         return Task.CompletedTask;

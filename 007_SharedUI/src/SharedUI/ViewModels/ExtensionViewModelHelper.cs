@@ -1,5 +1,5 @@
 using ReactiveUI;
-using static SharedUI.ExtensionFloatingWindow.ExtensionFloatingWindow;
+using static SharedUI.ExtensionFloatingWindow;
 
 namespace SharedUI.ViewModels
 {

@@ -6,14 +6,12 @@ using System.Threading.Tasks;
 using TALRORO.Common.Share;
 using TALRORO.Common.Util;
 using TALRORO.Common;
-using TALRORO.Common.Util.Login;
 using SharedUI.Resource;
 using System.Text.RegularExpressions;
 using Avalonia.Input;
 using TALRORO.WindowsPhoneDataEntities.MOD;
 using System.Threading;
 using Avalonia.Threading;
-using TALRORO.Common.Controls;
 
 namespace SharedUI.ViewModels;
 

@@ -297,7 +297,7 @@ public class SourceViewShareHelper : ReactiveObject
     {
         try
         {
-            var appWindow = AppWindowManager.GetInstance().GetAppWindows(ProcessID); 
+            var appWindow = AppWindowManager.GetInstance().GetAppWindows((int)ProcessID); 
             
             var windowData = new AppWindowData();
             var newAppWndList = new ObservableCollection<RemoteItem>();
@@ -402,7 +402,7 @@ public class SourceViewShareHelper : ReactiveObject
         }
     }
 
-    private void ClearRemoteDesktopItemList(ObservableCollection<AppWindow> list)
+    private void ClearRemoteDesktopItemList(IList<PlatformAbstraction.AppWindow> list)
     {
         try
         {

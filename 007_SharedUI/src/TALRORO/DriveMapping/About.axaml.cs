@@ -14,10 +14,11 @@ using TALRORO.Common.Share;
 using System.IO;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
 
 namespace TALRORO.DriveMapping
 {
-    public class About : WindowBase
+    public partial class About : WindowBase
     {
         private static string _version="";
         private static string _build = "";

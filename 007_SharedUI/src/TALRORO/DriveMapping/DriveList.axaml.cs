@@ -12,12 +12,12 @@ using TALRORO.DriveMapping.Code.WebDAV;
 using TALRORO.DriveMapping.Control;
 using TALRORO.DriveMapping.ViewModel;
 using TALRORO.WindowsPhoneDataEntities.MOD;
-using DriveProxyCore.Models;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using DirInfo = TALRORO.DriveMapping.Code.WebDAV.DirInfo;
 
 namespace TALRORO.DriveMapping
 {
@@ -897,7 +897,7 @@ namespace TALRORO.DriveMapping
 
         private void dtgDriveList_DoubleTapped(object sender, TappedEventArgs e)
         {
-            var source = e.Source as Control;
+            var source = e.Source as Avalonia.Controls.Control;
             // Double taps inside the name editor are left to the TextBox, so they select text
             // instead of opening the drive.
             if (source != null && source.FindAncestorOfType<TextBox>() != null)
@@ -905,7 +905,7 @@ namespace TALRORO.DriveMapping
                 return;
             }
 
-            var row = (source as Control)?.FindAncestorOfType<DataGridRow>();
+            var row = (source as Avalonia.Controls.Control)?.FindAncestorOfType<DataGridRow>();
             var drive = row?.DataContext as DirInfo;
             if (drive == null)
             {
@@ -914,6 +914,35 @@ namespace TALRORO.DriveMapping
 
             OpenSelectedDrive(drive);
             e.Handled = true;
+        }
+
+        private void dtgDriveList_CellPointerPressed(object sender, DataGridCellPointerPressedEventArgs e)
+        {
+            // A left click on a row (not on its check box or name editor) checks that drive alone.
+            var source = e.PointerPressedEventArgs.Source as Avalonia.Controls.Control;
+            if (source?.FindAncestorOfType<CheckBox>() != null || source?.FindAncestorOfType<TextBox>() != null
+                || !e.PointerPressedEventArgs.GetCurrentPoint(DriveGrid).Properties.IsLeftButtonPressed
+                || !(e.Row?.DataContext is DirInfo drive))
+            {
+                return;
+            }
+
+            CheckOnly(drive);
+            SyncGridSelectionFromCheckedState(drive);
+            UpdateContextMenuState();
+        }
+
+        private void dtgDriveList_PointerPressed(object sender, PointerPressedEventArgs e)
+        {
+            // A click on the grid outside any row unchecks every drive.
+            if ((e.Source as Avalonia.Controls.Control)?.FindAncestorOfType<DataGridRow>() != null)
+            {
+                return;
+            }
+
+            CheckOnly(null);
+            SyncGridSelectionFromCheckedState();
+            UpdateContextMenuState();
         }
 
         private void DriveCheckBox_IsCheckedChanged(object sender, RoutedEventArgs e)
@@ -1191,7 +1220,7 @@ namespace TALRORO.DriveMapping
 
         private void dtgDriveList_RightTapped(object sender, TappedEventArgs e)
         {
-            var source = e.Source as Control;
+            var source = e.Source as Avalonia.Controls.Control;
             if (source == null)
             {
                 return;

@@ -11,7 +11,7 @@ using Avalonia.Platform;
 
 namespace TALRORO.DriveMapping
 {
-    public class InitializeUI : Window
+    public partial class InitializeUI : Window
     {
         #region Control
         private Image _image1;
@@ -47,7 +47,7 @@ namespace TALRORO.DriveMapping
           // below any string.
           if (string.Compare(host, "www.default-site.example", true) != 0)
           {
-              string strLogoImageURL = Code.Singleton<Code.APIUtil>.Instance.GetResellerInfo(Code.Singleton<Code.WebDAVSystem>.Instance.SessionID);
+              string strLogoImageURL = TALRORO.Common.Util.Singleton<Code.APIUtil>.Instance.GetResellerInfo(TALRORO.Common.Util.Singleton<Code.WebDAVSystem>.Instance.SessionID);
               // A null or empty logo URL is taken to mean reseller resources still have to be
               // downloaded.
               if (String.IsNullOrEmpty(strLogoImageURL))

@@ -24,10 +24,11 @@ using TALRORO.WindowsPhoneDataEntities.MOD;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using WebDAV.SQLiteClient;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
 
 namespace TALRORO.DriveMapping;
 
-public class Logon : WindowBase
+public partial class Logon : WindowBase
 {
     private bool _isFirstLoad;
     private bool _isAutoRun;
@@ -150,7 +151,7 @@ public class Logon : WindowBase
 
         if (!string.IsNullOrWhiteSpace(username)) _txtUsername.Text = username;
         if (autoLogon && !string.IsNullOrWhiteSpace(password)) _txtPassword.Text = password;
-        else if (!autoLogon) Code.Singleton<WebDAVSystem>.Instance.SessionID = string.Empty;
+        else if (!autoLogon) TALRORO.Common.Util.Singleton<WebDAVSystem>.Instance.SessionID = string.Empty;
 
         if (isAnotherLogin) _txtPassword.Text = string.Empty;
 
@@ -391,7 +392,7 @@ public class Logon : WindowBase
         ShowLoading(GetResString("LogonLogging"), true, cts);
         AsyncUI.AsyncRun(() =>
         {
-            var logonResult = Code.Singleton<APIUtil>.Instance.Logon(username, password);
+            var logonResult = TALRORO.Common.Util.Singleton<APIUtil>.Instance.Logon(username, password);
             if (logonResult.Result) return logonResult;
             var currentTime = 0;
             var number = 3;
@@ -414,7 +415,7 @@ public class Logon : WindowBase
 
                 if (cts.IsCancellationRequested) break;
                 currentTime++;
-                logonResult = Code.Singleton<APIUtil>.Instance.Logon(username, password);
+                logonResult = TALRORO.Common.Util.Singleton<APIUtil>.Instance.Logon(username, password);
             }
 
             return logonResult;
@@ -487,7 +488,7 @@ public class Logon : WindowBase
         AsyncUI.AsyncRun(() =>
         {
             DBShareFileWriterHelper.InstanceShareFileWriter
-                .RefreshShareList(Code.Singleton<WebDAVSystem>.Instance.CurrentCustomer.CustomerID);
+                .RefreshShareList(TALRORO.Common.Util.Singleton<WebDAVSystem>.Instance.CurrentCustomer.CustomerID);
             return true;
         }, res =>
         {
@@ -501,13 +502,13 @@ public class Logon : WindowBase
         WellaNoSystem.Instance.IsShuttingDown = false;
         WebDAVConfigHelper.Singleleton.SetValue("Username", username);
         WebDAVConfigHelper.Singleleton.SetValue("Password", password);
-        WebDAVConfigHelper.Singleleton.SetValue("SessionID", Code.Singleton<WebDAVSystem>.Instance.SessionID);
+        WebDAVConfigHelper.Singleleton.SetValue("SessionID", TALRORO.Common.Util.Singleton<WebDAVSystem>.Instance.SessionID);
 
-        if (Code.Singleton<WebDAVSystem>.Instance.CurrentCustomer != null)
+        if (TALRORO.Common.Util.Singleton<WebDAVSystem>.Instance.CurrentCustomer != null)
         {
             WebDAVConfigHelper.Singleleton.SetValue("LoginUserName",
-                Code.Singleton<WebDAVSystem>.Instance.CurrentCustomer.Username);
-            WebDAVConfigHelper.Singleleton.SetValue("CustomerID", Code.Singleton<WebDAVSystem>.Instance.CurrentCustomer.CustomerID.ToString());
+                TALRORO.Common.Util.Singleton<WebDAVSystem>.Instance.CurrentCustomer.Username);
+            WebDAVConfigHelper.Singleleton.SetValue("CustomerID", TALRORO.Common.Util.Singleton<WebDAVSystem>.Instance.CurrentCustomer.CustomerID.ToString());
         }
         else
         {
@@ -757,7 +758,7 @@ public class Logon : WindowBase
 
     private void UpdateStoreBanner()
     {
-        if (!Code.Singleton<WebDAVSystem>.Instance.IsStoreApp)
+        if (!TALRORO.Common.Util.Singleton<WebDAVSystem>.Instance.IsStoreApp)
             return;
 
         var candidates = new[]

@@ -1255,11 +1255,11 @@ public partial class MainWindow : TALRORO.DriveMapping.Code.WindowBase
             WebDAVConfigHelper.Singleleton.SetValue("IsHideBalloon", "false");
         }
 
-        StaticView.vmSettings.IsAutoRun = TALRORO.DriveMapping.Code.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsAutoRun"));
-        StaticView.vmSettings.IsEnableEventLog = TALRORO.DriveMapping.Code.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsEnableEventLog"));
-        StaticView.vmSettings.IsSynchronize = TALRORO.DriveMapping.Code.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsEnableSynchronize"));
-        StaticView.vmSettings.SynchronizeTime = TALRORO.DriveMapping.Code.StringUtil.StrToLong(WebDAVConfigHelper.Singleleton.GetValue("SynchronizeTime"));
-        StaticView.vmSettings.IsHideBalloon = TALRORO.DriveMapping.Code.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsHideBalloon"));
+        StaticView.vmSettings.IsAutoRun = TALRORO.Common.Util.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsAutoRun"));
+        StaticView.vmSettings.IsEnableEventLog = TALRORO.Common.Util.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsEnableEventLog"));
+        StaticView.vmSettings.IsSynchronize = TALRORO.Common.Util.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsEnableSynchronize"));
+        StaticView.vmSettings.SynchronizeTime = TALRORO.Common.Util.StringUtil.StrToLong(WebDAVConfigHelper.Singleleton.GetValue("SynchronizeTime"));
+        StaticView.vmSettings.IsHideBalloon = TALRORO.Common.Util.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsHideBalloon"));
 
         // The Run value is written on every settings load while auto-run is on. The path is quoted
         // so a space in it does not split the command. The "autorun" argument is matched in
@@ -1585,14 +1585,14 @@ public partial class MainWindow : TALRORO.DriveMapping.Code.WindowBase
         _logOffInProgress = true;
 
         bool isLogoff = true;
-        bool isRemeberUserInfo = TALRORO.DriveMapping.Code.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsRememberLogonInfo"));
+        bool isRemeberUserInfo = TALRORO.Common.Util.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsRememberLogonInfo"));
         bool isDeleteUserInfo = true;
 
         // IsDeleteUserInfo defaults to true when it is unset. The value also becomes the
         // checkbox's initial state in the dialog.
         if (!string.IsNullOrEmpty(WebDAVConfigHelper.Singleleton.GetValue("IsDeleteUserInfo")))
         {
-            isDeleteUserInfo = TALRORO.DriveMapping.Code.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsDeleteUserInfo"));
+            isDeleteUserInfo = TALRORO.Common.Util.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsDeleteUserInfo"));
         }
 
         EnsureMainWindowVisibleForModalOwner("LogOff-before-MsgAreSureLogOff");

@@ -6,13 +6,8 @@ using Avalonia.LogicalTree;
 using Avalonia.Markup.Xaml;
 using Avalonia.VisualTree;
 using TALRORO.DriveMapping.Code;
-using TALRORO.DriveMapping.Code.CommonApi.Parameter;
-using TALRORO.DriveMapping.Code.CommonApi;
 using TALRORO.DriveMapping.Code.Drive;
-using TALRORO.DriveMapping.Code.DriveMap;
-using TALRORO.DriveMapping.Code.RemoteAgent;
 using TALRORO.DriveMapping.Code.WebDAV;
-using TALRORO.DriveMapping.Control.MapHistroty;
 using TALRORO.DriveMapping.Control.MapDrive;
 using TALRORO.DriveMapping.MainUI;
 using System;
@@ -23,9 +18,7 @@ using System.Security.Cryptography;
 using TALRORO.DriveMapping.Control;
 using TALRORO.DriveMapping.Resources;
 using Avalonia.Controls.Primitives;
-using Drive.Client;
 using static TALRORO.DriveMapping.Code.ConfigSettings;
-using DriveProxy.Client;
 
 namespace TALRORO.DriveMapping
 {

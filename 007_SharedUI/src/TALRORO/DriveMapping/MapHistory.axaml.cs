@@ -8,12 +8,10 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 
 using TALRORO.Common;
-using TALRORO.Common.HostMessageTransferHelper;
 
 using TALRORO.DriveMapping.Code;
 using TALRORO.DriveMapping.Code.WebDAV;
 using TALRORO.DriveMapping.Control;
-using TALRORO.DriveMapping.Control.Helper;
 
 namespace TALRORO.DriveMapping
 {

@@ -15,6 +15,7 @@ using TALRORO.DriveMapping.Control.MapDrive;
 using TALRORO.Common.WebDAV;
 using TALRORO.DriveMapping.MainUI;
 using TALRORO.WindowsPhoneDataEntities.MOD;
+using DirInfo = TALRORO.DriveMapping.Code.WebDAV.DirInfo;
 
 namespace TALRORO.DriveMapping;
 

@@ -8,6 +8,8 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using WebDAVProxyCore.Util;
+using TALRORO.WindowsPhoneDataEntities.MOD;
+using TALRORO.Common.Util;
 
 namespace TALRORO.DriveMapping {
     public partial class TeamDrives : Control.MapDrive.MapUserControlBase {

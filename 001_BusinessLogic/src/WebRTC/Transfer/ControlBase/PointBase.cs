@@ -31,7 +31,7 @@ namespace BusinessLogic.WebRTC.Transfer.ControlBase
         /// figures.
         /// </summary>
         public void SendUpdateCMDJsonAs(string updateStr, string stepStr, int errorCode, double progress,
-                string speedStr, string leftTime, double totalSpeed, string base64TargetPath, string transAction)
+                string speedStr, string leftTime, double totalSpeed, string base64TargetPath = "", string transAction = "")
         {
 
             var msgDic = new Dictionary<string, object>()
@@ -94,7 +94,7 @@ namespace BusinessLogic.WebRTC.Transfer.ControlBase
 
         }
 
-        public async Task SendGETCMDAsync(string cmdStr, string action, long pos,int index,string _targetDir)
+        public async Task SendGETCMDAsync(string cmdStr, string action, long pos,int index,string targetP)
         {
             if (cmdStr == "GET")
             {
@@ -112,7 +112,7 @@ namespace BusinessLogic.WebRTC.Transfer.ControlBase
                         transAction = data.TransAction.Upload;
                     }
                     SendUpdateCMDJsonAs(data.TaskUpdateType.Finish.ToString(), TransCMD.Step.REQUEST.ToString(),
-                        -1, 0.0, "", "", -1, TransUtils.GetBase64String(_targetDir),transAction.ToString());
+                        -1, 0.0, "", "", -1, TransUtils.GetBase64String(targetP),transAction.ToString());
                 }
 
                 var getMsg = new
@@ -137,7 +137,7 @@ namespace BusinessLogic.WebRTC.Transfer.ControlBase
             }
         }
 
-        public void SendMsgBack(string Content, string cmd, byte[] bytes)
+        public void SendMsgBack(string Content, string cmd, byte[]? bytes = null)
         {
             this._sendMsgCallBack?.Invoke(Content, cmd, bytes, this._pointType, this._pointBelongType);
         }

@@ -1,4 +1,3 @@
-using BusinessLogic.WebRTC.Tools;
 using BusinessLogic.WebRTC.Transfer.data;
 using TALRORO.Common.Util;
 using System;

@@ -9,37 +9,9 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Markup.Xaml;
 using Avalonia.Styling;
-using BusinessLogic.UDF;
-using Common;
-using Common.Input;
-using TALRORO.APILibrary.APIs.Client;
-using TALRORO.APILibrary.APIs.Device;
-using Domain;
-using OBTARIO.SharedUI.CommonLib;
-using OBTARIO.SharedUI.DialogUI;
-using OBTARIO.SharedUI.QuickSupportUI;
-using OBTARIO.SharedUI.ResxLib;
-using OBTARIO.SharedUI.Utils;
-using OBTARIO.SharedUI.WindowLib;
-using Common.Api;
-using OBTARIO.SharedUI.ChatUI;
-using OBTARIO.SharedUI.ScreenCapture;
-using OBTARIO.SharedUI.TaskbarNotifier;
-using PlatformAbstraction.CommonBase.Settings;
-using TALRORO.APILibrary.APIs.Session;
-using static TALRORO.APILibrary.APIs.Device.NotificationAPI;
-using OBTARIO.SharedUI.ControllerUtils.Notification;
-using OBTARIO.SharedUI.PathUtils;
-using OBTARIO.SharedUI.SurveyUI;
 using Avalonia.Threading;
-using BusinessLogic.ChatRoomServices;
-using TALRORO.APILibrary.APIs.Account.CommonAccount;
 using Newtonsoft.Json;
-using TALRORO.APILibrary.APIs.NotificationService;
-using TALRORO.APILibrary.DeviceRemoteActions;
-using Common.Console;
 using System.Drawing;
-using Domain.ChatRoom;
 
 namespace OBTARIO.SharedUI.MainUI
 {
@@ -83,7 +55,7 @@ namespace OBTARIO.SharedUI.MainUI
                 return control;
             }
 
-            Run BoundRun(IBinding binding)
+            Run BoundRun(BindingBase binding)
             {
                 var run = new Run();
                 run.Bind(Run.TextProperty, binding);

@@ -1,4 +1,4 @@
-using Brabenia.WebUI.Shared.ExploreDatabase;
+using Metis.WebUI.Shared.ExploreDatabase;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

@@ -1,4 +1,4 @@
-using Brabenia.WebUI.Shared.Nodes;
+using Metis.WebUI.Shared.Nodes;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

@@ -1,6 +1,6 @@
-using Brabenia.WebUI.Shared.Common.Enumerations;
-using Brabenia.WebUI.Shared.Common.Models;
-using Brabenia.WebUI.Shared.Nodes;
+using Metis.WebUI.Shared.Common.Enumerations;
+using Metis.WebUI.Shared.Common.Models;
+using Metis.WebUI.Shared.Nodes;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

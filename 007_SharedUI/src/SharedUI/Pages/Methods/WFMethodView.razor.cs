@@ -23,7 +23,7 @@ namespace SharedUI.Pages.Methods
         [Parameter] public string? ViewKey { get; set; }
         [Inject] MMAppState State { get; set; }
         [Inject] NavigationManager NavigationManager { get; set; }
-        private Brabenia.WebUI.Shared.Nodes.MNodeDto? _node { get; set; }
+        private Metis.WebUI.Shared.Nodes.MNodeDto? _node { get; set; }
         protected override async Task OnParametersSetAsync()
         {
             await LoadPath();

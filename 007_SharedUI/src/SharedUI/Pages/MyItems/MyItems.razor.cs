@@ -1,9 +1,8 @@
 using AnyClone;
 using Blazored.LocalStorage;
 using Blazored.Toast.Services;
-using Brabenia.WebUI.Shared.Common.Catalog;
-using Brabenia.WebUI.Shared.Common.Models;
-using Brabenia.WebUI.Shared.Methods;
+using Metis.WebUI.Shared.Common.Models;
+using Metis.WebUI.Shared.Methods;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

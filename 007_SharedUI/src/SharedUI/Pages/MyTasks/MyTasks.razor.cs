@@ -1,4 +1,4 @@
-using Brabenia.WebUI.Shared.Common.Models;
+using Metis.WebUI.Shared.Common.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

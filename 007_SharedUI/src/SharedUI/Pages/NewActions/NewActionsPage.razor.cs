@@ -1,6 +1,6 @@
-using Brabenia.WebUI.Shared.Common.Exceptions;
-using Brabenia.WebUI.Shared.Common.Models;
-using Brabenia.WebUI.Shared.Common.Models.Navigation;
+using Metis.WebUI.Shared.Common.Exceptions;
+using Metis.WebUI.Shared.Common.Models;
+using Metis.WebUI.Shared.Common.Models.Navigation;
 using Microsoft.Extensions.Localization;
 using System.Net.Http.Json;
 using System.Web;
@@ -13,7 +13,7 @@ using SharedUI.Helpers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
-using Brabenia.WebUI.Shared.Home;
+using Metis.WebUI.Shared.Home;
 namespace SharedUI.Pages.NewActions
 {
     /// <summary>

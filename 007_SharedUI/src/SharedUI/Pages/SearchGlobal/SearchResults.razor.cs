@@ -1,4 +1,4 @@
-using Brabenia.WebUI.Shared.SearchGlobal;
+using Metis.WebUI.Shared.SearchGlobal;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

@@ -14,7 +14,7 @@ namespace SharedUI.Shared.Authentication
     public class NavBarLogout : ComponentBase
     {
         [Inject]
-        private IStringLocalizer<Localization.Resources> Localizer { get; set; }
+        private IStringLocalizer<SharedUI.Localization.Resources> Localizer { get; set; }
         [Inject]
         private IJSRuntime js { get; set; }
         [Inject]

@@ -15,7 +15,7 @@ namespace SharedUI.Shared.BackToTop
         [Inject]
         private IJSRuntime JsRuntime { get; set; }
         [Inject]
-        private IStringLocalizer<Localization.Resources> Localizer { get; set; }
+        private IStringLocalizer<SharedUI.Localization.Resources> Localizer { get; set; }
 
         protected override void OnAfterRender(bool firstRender)
         {

@@ -1,5 +1,5 @@
 using System.Globalization;
-using Brabenia.WebUI.Shared.Common;
+using Metis.WebUI.Shared.Common;
 using Blazored.Toast.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -1,5 +1,5 @@
-using Brabenia.WebUI.Shared.Categories;
-using Brabenia.WebUI.Shared.Common;
+using Metis.WebUI.Shared.Categories;
+using Metis.WebUI.Shared.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using SharedUI.Helpers;
@@ -9,7 +9,7 @@ using Microsoft.Extensions.Localization;
 using SharedUI.Localization;
 
 
-using Brabenia.WebUI.Shared.Dashboard;
+using Metis.WebUI.Shared.Dashboard;
 
 namespace SharedUI.Shared.Common
 {

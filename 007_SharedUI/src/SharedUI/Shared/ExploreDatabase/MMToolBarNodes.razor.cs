@@ -1,4 +1,4 @@
-using Brabenia.WebUI.Shared.Common;
+using Metis.WebUI.Shared.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -1,5 +1,5 @@
-using Brabenia.WebUI.Shared.Home;
-using Brabenia.WebUI.Shared.Nodes;
+using Metis.WebUI.Shared.Home;
+using Metis.WebUI.Shared.Nodes;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -74,7 +74,7 @@ namespace SharedUI.Shared.MyTasks
 
         [Inject] private IToastService toastService { get; set; } = default!;
 
-        [Inject] private IStringLocalizer<Localization.Resources> Localizer { get; set; } = default!;
+        [Inject] private IStringLocalizer<SharedUI.Localization.Resources> Localizer { get; set; } = default!;
 
         [Inject] private IJSRuntime JS { get; set; } = default!;
 

@@ -45,7 +45,7 @@ namespace SharedUI.Shared.TopBar
         IJSRuntime JSRuntime { get; set; } = null;
 
         [Inject]
-        IStringLocalizer<Localization.Resources>? Localizer { get; set; }
+        IStringLocalizer<SharedUI.Localization.Resources>? Localizer { get; set; }
 
         /// <summary>
         /// Detaches the handler added in OnInitialized so the shared state does not keep

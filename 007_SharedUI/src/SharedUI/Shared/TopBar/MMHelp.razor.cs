@@ -10,7 +10,7 @@ namespace SharedUI.Shared.TopBar
     public class MMHelp : ComponentBase
     {
         [Inject]
-        private IStringLocalizer<Localization.Resources>? Localizer { get; set; }
+        private IStringLocalizer<SharedUI.Localization.Resources>? Localizer { get; set; }
 
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {

@@ -1,5 +1,5 @@
 using Blazored.Toast.Services;
-using Brabenia.WebUI.Shared.Notifications;
+using Metis.WebUI.Shared.Notifications;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -36,7 +36,7 @@ namespace SharedUI.Shared.TopBar
         private IToastService? toastService { get; set; }
 
         [Inject]
-        private IStringLocalizer<Localization.Resources>? Localizer { get; set; }
+        private IStringLocalizer<SharedUI.Localization.Resources>? Localizer { get; set; }
 
         [Inject]
         private IAccessTokenProvider? TokenProvider { get; set; }

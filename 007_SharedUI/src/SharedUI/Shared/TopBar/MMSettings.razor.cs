@@ -11,7 +11,7 @@ namespace SharedUI.Shared.TopBar
     public class MMSettings : ComponentBase
     {
         [Inject]
-        private IStringLocalizer<Localization.Resources>? Localizer { get; set; }
+        private IStringLocalizer<SharedUI.Localization.Resources>? Localizer { get; set; }
 
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {

@@ -1,8 +1,8 @@
-using Brabenia.Domain.Common.Language;
-using Brabenia.WebUI.Shared.Nodes;
-using Brabenia.WebUI.Shared.Views;
+using Metis.Domain.Common.Language;
+using Metis.WebUI.Shared.Nodes;
+using Metis.WebUI.Shared.Views;
 using Blazored.Toast.Services;
-using Brabenia.Domain.Common.Extensions;
+using Metis.Domain.Common.Extensions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;

@@ -1,5 +1,5 @@
-using Brabenia.Domain.Common.Language;
-using Brabenia.WebUI.Shared.Nodes;
+using Metis.Domain.Common.Language;
+using Metis.WebUI.Shared.Nodes;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 

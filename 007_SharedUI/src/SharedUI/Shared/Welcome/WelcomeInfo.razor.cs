@@ -1,6 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
-using Brabenia.WebUI.Shared.Welcome;
+using Metis.WebUI.Shared.Welcome;
 using System.Net.Http.Json;
 
 namespace SharedUI.Shared.Welcome

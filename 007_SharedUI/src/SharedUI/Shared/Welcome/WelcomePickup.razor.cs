@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.Extensions.Localization;
-using Brabenia.WebUI.Shared.Welcome;
+using Metis.WebUI.Shared.Welcome;
 using SharedUI.Localization;
 using SharedUI.Shared.Common;
 using SharedUI.Shared.Common.Utilities;

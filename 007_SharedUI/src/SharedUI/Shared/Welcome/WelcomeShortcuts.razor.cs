@@ -2,7 +2,7 @@ using System.Net.Http.Json;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
-using Brabenia.WebUI.Shared.Welcome;
+using Metis.WebUI.Shared.Welcome;
 using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using SharedUI.Localization;
 using SharedUI.Shared.Common;

@@ -1,5 +1,5 @@
 using Blazored.Toast.Services;
-using Brabenia.Domain.Common.Language;
+using Metis.Domain.Common.Language;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using SharedUI.Helpers;
@@ -19,7 +19,7 @@ namespace SharedUI.Shared.Wizard
 
         [Parameter] public string? NodeType { get; set; }
 
-        [Parameter] public Brabenia.Domain.Common.Language.Wizard Wizard { get; set; }
+        [Parameter] public Metis.Domain.Common.Language.Wizard Wizard { get; set; }
 
         private string? WizardVersion { get; set; }
 

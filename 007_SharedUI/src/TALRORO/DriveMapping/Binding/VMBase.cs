@@ -6,7 +6,6 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using TALRORO.DriveMapping.Code;
-using TALRORO.DriveMapping.Code.GenericControls;
 
 namespace TALRORO.DriveMapping.Binding
 {

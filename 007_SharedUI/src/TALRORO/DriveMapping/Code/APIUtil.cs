@@ -819,5 +819,83 @@ namespace TALRORO.DriveMapping.Code
             return result;
         }
         #endregion
+
+        #region share / drop box / contacts api
+        /// <summary>
+        /// Runs the API call that makeApi builds and waits for its result; on status 1 (session
+        /// expired) it logs on again and repeats, up to maxAccessCount times. No answer in time gives
+        /// a failed result.
+        /// </summary>
+        private FuncResult<T> RunAPISync<T>(Func<APIBase<T>> makeApi, int times = 0)
+        {
+            FuncResult<T> result = null;
+            ManualResetEvent mre = new ManualResetEvent(false);
+            APIBase<T> api = makeApi();
+            api.ActionCallback += (exeResult) =>
+            {
+                result = exeResult;
+                mre.Set();
+            };
+            api.SendRequestToServer();
+            mre.WaitOne(15000);
+            if (result != null && result.status == 1 && times < maxAccessCount)
+            {
+                string username = Singleton<WebDAVSystem>.Instance.CurrentCustomer.Username;
+                string pwd = Singleton<WebDAVSystem>.Instance.CurrentCustomer.Password;
+                Logon(username, pwd, true);
+                return RunAPISync(makeApi, times + 1);
+            }
+            return result ?? new FuncResult<T> { Result = false, Description = DictUtil.GetResource("API.Network.Error") };
+        }
+
+        /// <summary>A quick link to path (URL-encoded); ObjValue.ShareURL is the link.</summary>
+        public FuncResult<ShareListDetail> CreateALink(string path)
+        {
+            return RunAPISync(() => new APICreateALink(path));
+        }
+
+        /// <summary>Makes the folder path a file drop box; ObjValue is its link.</summary>
+        public FuncResult<string> CreateFileDropBox(string path)
+        {
+            return RunAPISync(() => new APICreateFileDropBox(path));
+        }
+
+        /// <summary>Saves a share (ShareID 0: a new one); ObjValue is the share's ID.</summary>
+        public FuncResult<int> EditShare(ShareListDetail shareListDetail)
+        {
+            return RunAPISync(() => new APIEditShare(shareListDetail));
+        }
+
+        public FuncResult<List<DropBoxPathInfo>> GetDropBoxPathList(string parentPath, long customerID)
+        {
+            return RunAPISync(() => new APIGetDropBoxPathList(parentPath, customerID));
+        }
+
+        public FuncResult<ObjItemBase> GetFileDetail(string path)
+        {
+            return RunAPISync(() => new APIGetFileDetail(path));
+        }
+
+        public FuncResult<ObjItemBase> GetFolderDetail(string path)
+        {
+            return RunAPISync(() => new APIGetFolderDetail(path));
+        }
+
+        /// <summary>The members of the group account of the session sessionID.</summary>
+        public FuncResult<List<GroupMemberInfo>> APIGetGroupMemberList(string sessionID)
+        {
+            return RunAPISync(() => new APIGetGroupMembers(sessionID));
+        }
+
+        public FuncResult<List<ContactGroupInfo>> APIGetContactsGroupNames()
+        {
+            return RunAPISync(() => new APIGetContactsGroup());
+        }
+
+        public FuncResult<List<ContactInfo>> GetContactsByGroup(long groupID)
+        {
+            return RunAPISync(() => new APIGetContactsByGroup(groupID));
+        }
+        #endregion
     }
 }

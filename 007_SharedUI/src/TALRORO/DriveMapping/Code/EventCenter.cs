@@ -18,7 +18,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Threading;
-using TALRORO.DriveMapping.Code.FileProxys;
 using System.Runtime.InteropServices;
 using Avalonia.Platform;
 using TALRORO.DriveMapping.MainUI.Search;

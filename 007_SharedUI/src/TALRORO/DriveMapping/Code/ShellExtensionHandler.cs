@@ -6,7 +6,6 @@ using TALRORO.Common.Util.LongFile;
 using TALRORO.DriveMapping.Code.WebDAV;
 using TALRORO.DriveMapping.Code.WebDAV.Windows;
 using TALRORO.DriveMapping.Control;
-using TALRORO.DriveMapping.MainUI.Preview;
 using TALRORO.DriveMapping.MainUI.Search;
 using TALRORO.DriveMapping.MainUI.ShellMenu;
 using TALRORO.WindowsPhoneDataEntities.MOD;
@@ -709,7 +708,7 @@ namespace TALRORO.DriveMapping.Code
                         }
                         else if (lockAction.Equals("unlock", StringComparison.OrdinalIgnoreCase))
                         {
-                            WebDAVProxyCore.Util.LogUtil.LogInfo("Manually unlock " + cloudFilePath);
+                            LogUtil.LogInfo("Manually unlock " + cloudFilePath);
                             LockCloudFileDBHelper.Instance.DeletePath(cloudFilePath, Singleton<WebDAVSystem>.Instance.CurrentCustomer.CustomerID);
                         }
 

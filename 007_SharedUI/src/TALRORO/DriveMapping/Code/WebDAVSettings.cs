@@ -4,16 +4,13 @@ using System.Linq;
 using System.IO;
 using Newtonsoft.Json;
 using TALRORO.Common;
-using TALRORO.Common.SSO;
-using TALRORO.Common.Log;
 using TALRORO.Common.Util;
 using TALRORO.Common.WebDAV;
 using System.Web;
 using TALRORO.DriveMapping.Code.WebDAV;
 using Microsoft.Win32.SafeHandles;
-using TALRORO.Common.Security;
-using TALRORO.Common.Log.Listener;
 using System.Net.Http;
+using DirInfo = TALRORO.DriveMapping.Code.WebDAV.DirInfo;
 
 namespace TALRORO.DriveMapping.Code {
     /// <summary>

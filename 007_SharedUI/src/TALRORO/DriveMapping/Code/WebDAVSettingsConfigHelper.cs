@@ -1,6 +1,4 @@
 using TALRORO.APILibrary;
-using TALRORO.APILibrary.Util;
-using TALRORO.APILibrary.ViewModel;
 using TALRORO.Common.Util;
 using TALRORO.Common.WebDAV;
 using TALRORO.DriveMapping.Code.WebDAV;
@@ -14,10 +12,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using WellaNo.WebDAV.Com;
-using GarteRex.WebDAV.Firewall;
-using WellaNoClient.WebDAVClient;
-using DriveUtils;
+using DirInfo = TALRORO.DriveMapping.Code.WebDAV.DirInfo;
 
 namespace TALRORO.DriveMapping.Code
 {

@@ -1,13 +1,9 @@
 using System;
 using TALRORO.Common;
-using TALRORO.Common.Log;
 using TALRORO.Common.WebDAV;
 using TALRORO.DriveMapping.Code.WebDAV;
 using TALRORO.Common.Util;
-using TALRORO.DriveMapping.Code.WebDAV.WindowsCredentialManager;
-using TALRORO.Common.Service;
 using System.Drawing.Imaging;
-using TALRORO.DriveMapping.Code.Util;
 using System.Security.Cryptography;
 
 namespace TALRORO.DriveMapping.Code {

@@ -2,9 +2,9 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using DataContract.Command;
 using TALRORO.DriveMapping.Code;
-using TALRORO.DriveMapping.Resource.String;
 using System;
 using System.Linq;
+using TALRORO.Common.Util;
 
 namespace TALRORO.DriveMapping.Control;
 

@@ -7,12 +7,9 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Platform;
 using Avalonia.Styling;
-using TALRORO.Common.Controls;
 using TALRORO.Common.Util;
 using TALRORO.DriveMapping.Code;
 using DataContract.Command;
-using DataContract.Syn;
-using Edge.Adapter;
 
 namespace TALRORO.DriveMapping.Control
 {

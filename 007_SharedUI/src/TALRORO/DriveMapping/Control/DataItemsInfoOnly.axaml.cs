@@ -8,7 +8,6 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.VisualTree;
 using TALRORO.DriveMapping.Code;
-using DriveInterface;
 using DataContract.Command;
 
 namespace TALRORO.DriveMapping.Control

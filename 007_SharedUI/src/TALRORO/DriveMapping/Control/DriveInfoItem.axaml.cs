@@ -6,6 +6,7 @@ using TALRORO.DriveMapping.Code.Delegate;
 using TALRORO.DriveMapping.Code.WebDAV;
 using System.Collections.Generic;
 using System.Diagnostics;
+using TALRORO.Common.Util;
 
 namespace TALRORO.DriveMapping.Control
 {

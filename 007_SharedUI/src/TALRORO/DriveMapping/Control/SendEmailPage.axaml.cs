@@ -263,7 +263,7 @@ namespace TALRORO.DriveMapping.Control
 
             String cacheRoot = WebDAVConfigHelper.Singleleton.GetValue("CachePathRoot");
             if (String.IsNullOrEmpty(cacheRoot))
-                cacheRoot = WebDAVCacheDir.GetCacheRootPath();
+                cacheRoot = TALRORO.Common.WebDAV.WebDAVCacheDir.GetCacheRootPath();
             
             string logFilesPath = Path.Combine(cacheRoot, "Log");
             
@@ -304,7 +304,7 @@ namespace TALRORO.DriveMapping.Control
         private void CopyLogFilesToUploadFolder()
         {
 
-            string cacheRoot = WebDAVCacheDir.GetCacheRootPath();
+            string cacheRoot = TALRORO.Common.WebDAV.WebDAVCacheDir.GetCacheRootPath();
             if (!Directory.Exists(cacheRoot))
             {
                 LogUtil.LogError("SendEmailPage, Cache folder is empty");
@@ -557,7 +557,7 @@ namespace TALRORO.DriveMapping.Control
         , string cloudParentPath, long offset, bool bFileContentCompressed, bool isOverwrite)
         {
             string sApi = APILibrary.API.APIURLsPool.API_Uploadtodropbox
-                + "?sesID=" + DriveMapping.Code.Singleton<DriveMapping.Code.WebDAVSystem>.Instance.SessionID
+                + "?sesID=" + TALRORO.Common.Util.Singleton<DriveMapping.Code.WebDAVSystem>.Instance.SessionID
                 + "&dropboxID=" + dropboxID + "&Name=" + productName + "&Subfolder=" + cloudParentPath + "&uniqueID=" + uniqueID
                 + "&t=" + DateTime.Now.Ticks.ToString() + "&AutoCreateParentFolder=true"
                 ;

@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using TALRORO.DriveMapping.Code;
-using TALRORO.DriveMapping.Code.APIs._0_Account;
 using TALRORO.DriveMapping.Code.Delegate;
 using System;
 

@@ -10,6 +10,7 @@ using TALRORO.DriveMapping.Control;
 using TALRORO.DriveMapping.Resources;
 using TALRORO.DriveMapping.ViewModel;
 using System;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
 
 namespace TALRORO.DriveMapping.Monitor
 {

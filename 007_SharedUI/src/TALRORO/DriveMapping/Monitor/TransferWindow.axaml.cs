@@ -5,9 +5,7 @@ using DataContract;
 using DataContract.Command;
 using TALRORO.DriveMapping.Code;
 using TALRORO.DriveMapping.Control;
-using TALRORO.DriveMapping.Interface;
 using TALRORO.DriveMapping.Monitor;
-using TALRORO.DriveMapping.View;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -16,6 +14,8 @@ using Avalonia.Threading;
 using TextCopy;
 using DataContract.ClientProxy;
 using Avalonia.Controls.Primitives;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
+using TALRORO.Common.Util;
 
 namespace TALRORO.DriveMapping.Monitor
 {

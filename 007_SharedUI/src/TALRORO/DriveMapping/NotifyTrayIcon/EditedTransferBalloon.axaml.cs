@@ -7,8 +7,6 @@ using Avalonia.Layout;
 using System.Collections.Generic;
 using TALRORO.DriveMapping.Control;
 using DataContract.Command;
-using TALRORO.DriveMapping.Model;
-using TALRORO.DriveMapping.ViewModel.Commands;
 using TALRORO.DriveMapping.ViewModel;
 using TALRORO.DriveMapping.Code;
 using Avalonia.Input;

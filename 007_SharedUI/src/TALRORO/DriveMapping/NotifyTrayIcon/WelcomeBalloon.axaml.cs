@@ -4,7 +4,6 @@ using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using TALRORO.Common.Util;
 using TALRORO.DriveMapping.Code;
-using TALRORO.DriveMapping.UI;
 using System;
 
 namespace TALRORO.DriveMapping.NotifyTrayIcon

@@ -8,6 +8,7 @@ using TALRORO.DriveMapping.Code.Options;
 using TALRORO.DriveMapping.Control;
 using TALRORO.DriveMapping.ViewModel;
 using System.Diagnostics;
+using TALRORO.Common.Util;
 
 
 namespace TALRORO.DriveMapping.Options

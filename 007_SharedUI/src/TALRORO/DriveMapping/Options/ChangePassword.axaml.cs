@@ -1,13 +1,11 @@
 using TALRORO.APILibrary.API;
 using TALRORO.Common;
-using TALRORO.Common.TALROROServiceReference;
 using TALRORO.Common.Enums;
 using TALRORO.Common.Util;
 using TALRORO.DriveMapping.Code;
 using TALRORO.DriveMapping.Code.Options;
 using TALRORO.DriveMapping.Control;
 using TALRORO.DriveMapping.Resources;
-using TALRORO.DriveMapping.UI;
 using TALRORO.WindowsPhoneDataEntities.MOD;
 using System;
 using System.Threading;

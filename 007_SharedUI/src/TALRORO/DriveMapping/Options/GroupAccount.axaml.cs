@@ -5,6 +5,7 @@ using TALRORO.DriveMapping.Code.Options;
 using System.Diagnostics;
 using TALRORO.DriveMapping.Control;
 using TALRORO.DriveMapping.Code;
+using TALRORO.Common.Util;
 
 namespace TALRORO.DriveMapping.Options;
 

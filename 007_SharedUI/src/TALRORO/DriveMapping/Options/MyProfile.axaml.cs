@@ -5,6 +5,7 @@ using TALRORO.DriveMapping.Code;
 using TALRORO.DriveMapping.Code.Options;
 using TALRORO.DriveMapping.Resources;
 using System;
+using TALRORO.Common.Util;
 
 namespace TALRORO.DriveMapping.Options
 {

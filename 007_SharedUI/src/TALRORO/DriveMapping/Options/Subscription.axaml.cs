@@ -59,7 +59,7 @@ namespace TALRORO.DriveMapping.Options
             CustomMsgBox.Show(OptionControlBase.GetResString("msgWinsettingstr"), _windowBase!, "");
             // The current session ID goes to the autologon page, which then forwards to the
             // subscribe page, so the browser opens already signed in.
-            Uri uri = new Uri(string.Format(APIUtil.api_host + "/secure/autologon.aspx?sesID={0}&gotoURL=/Secure/Subscribe.aspx?srcID=394500&refID=46162", TALRORO.DriveMapping.Code.Singleton<TALRORO.DriveMapping.Code.WebDAVSystem>.Instance.SessionID));
+            Uri uri = new Uri(string.Format(APIUtil.api_host + "/secure/autologon.aspx?sesID={0}&gotoURL=/Secure/Subscribe.aspx?srcID=394500&refID=46162", TALRORO.Common.Util.Singleton<TALRORO.DriveMapping.Code.WebDAVSystem>.Instance.SessionID));
             // If the browser cannot be started, the error is ignored and the click does nothing.
             try
             {

@@ -26,72 +26,9 @@ using WebDAVProxyCore.Util;
 
 namespace TALRORO.DriveMapping.Options;
 
-public class SystemOptions : OptionControlBase
+public partial class SystemOptions : OptionControlBase
 {
     private Uri? hlCacheDirNavigateUri;
-
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.Grid gridSystemOptions;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.CheckBox cbxEnableAutoRun;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.CheckBox cbxAllowOfflineMode;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBox txtSynchronizeTime;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBlock txtSynchronizeUnit;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBlock tbCacheFolderLabel;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBlock tbCacheDir;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.Button btnChangeCacheDir;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBlock tbCacheSizeLabel;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBlock tbCacheSize;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBlock tbMaxCacheSizeLabel;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBox tbMaxCacheSize;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBlock tbMaxCacheSizeUnit;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBox tbCacheExpiredDays;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBlock tbDaysLabel;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBox tbCacheExpiredHours;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBlock tbHoursLabel;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.CheckBox cbxAutoLockFileType;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBox lockFileTypeTextBox;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBlock lockFileTypeExampleTextBlock;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBlock autoLockFileTypeTipTextBlock;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.TextBlock lockFileTypeExampleTextBlock1;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.Button tbLockList;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.Button tbSoftwareManual;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::TALRORO.DriveMapping.Control.ToggleSwitchButton tsbEnableAutoLock;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.CheckBox cbxNonServiceMode;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.CheckBox cbxEnableShellExtension;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.StackPanel bottomBtns;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.Button btnSave;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.Button btnClearCache;
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.0.0")]
-    internal global::Avalonia.Controls.Button btnCancel;
 
     public SystemOptions()
     {
@@ -121,7 +58,7 @@ public class SystemOptions : OptionControlBase
         }
         UpdateLockFileTypeTextBoxState(cbxAutoLockFileType?.IsChecked == true);
         InitCacheInfo();
-        bool offline = TALRORO.DriveMapping.Code.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("AllowOfflineMode"));
+        bool offline = TALRORO.Common.Util.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("AllowOfflineMode"));
         if (cbxAllowOfflineMode != null)
             cbxAllowOfflineMode.IsChecked = offline;
     }
@@ -440,7 +377,7 @@ public class SystemOptions : OptionControlBase
             }
             try
             {
-                long maximum = TALRORO.DriveMapping.Code.StringUtil.StrToLong(tbMaxCacheSize?.Text);
+                long maximum = TALRORO.Common.Util.StringUtil.StrToLong(tbMaxCacheSize?.Text);
                 if (maximum < 0)
                     maximum = 1024 * 1024 * 1024 * 5L;
                 else
@@ -459,8 +396,8 @@ public class SystemOptions : OptionControlBase
         }
         finally
         {
-            bool oldSubst = TALRORO.DriveMapping.Code.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsSubst"));
-            bool oldNonSvc = TALRORO.DriveMapping.Code.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("ProxyRunningNonSvcModel"));
+            bool oldSubst = TALRORO.Common.Util.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsSubst"));
+            bool oldNonSvc = TALRORO.Common.Util.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("ProxyRunningNonSvcModel"));
             StaticView.vmSettings.SaveData(cbxEnableAutoRun?.IsChecked ?? false,
                 oldSubst,
                 tsbEnableAutoLock?.IsTurnOn ?? false,
@@ -493,7 +430,7 @@ public class SystemOptions : OptionControlBase
 
     private void FinishSaving()
     {
-        if (TALRORO.DriveMapping.Code.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsInstallShellExtensionSuccess")) is true)
+        if (TALRORO.Common.Util.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsInstallShellExtensionSuccess")) is true)
             CustomMsgBox.Show(OptionControlBase.GetResString("SaveSettingsSuccess"), _windowBase, "");
         else
             CustomMsgBox.Show(OptionControlBase.GetResString("SaveSettingsNeedPermission"), _windowBase, "");
@@ -543,7 +480,7 @@ public class SystemOptions : OptionControlBase
         string cacheDir = "";
         cacheDir = WebDAVConfigHelper.Singleleton.GetValue("CachePathRoot");
         if (string.IsNullOrEmpty(cacheDir))
-            cacheDir = WebDAVCacheDir.GetCacheRootPath();
+            cacheDir = TALRORO.Common.WebDAV.WebDAVCacheDir.GetCacheRootPath();
         if (!cacheDir.Contains(customerId.ToString()))
             cacheDir = Path.Combine(cacheDir, customerId.ToString() ?? "");
         if (StaticView.vmSettings.EnableSyncCacheEngine)

@@ -1,12 +1,9 @@
-using TALRORO.DriveMapping.Ctrl;
 using System;
 using System.Net.NetworkInformation;
-using TALRORO.DriveMapping.DataContract;
-using TALRORO.DriveMapping.DataModel;
 using TALRORO.Common;
 using TALRORO.DriveMapping.Code;
-using TALRORO.WindowsPhoneDataEntities.ENU;
 using TALRORO.WindowsPhoneDataEntities.MOD;
+using TALRORO.Common.Util;
 
 namespace TALRORO.DriveMapping.ViewModel
 {

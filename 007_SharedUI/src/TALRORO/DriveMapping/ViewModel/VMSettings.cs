@@ -40,7 +40,7 @@ public class VMSettings : VMBase
     protected override void DoLoadData()
     {
         LogUtil.LogInfo("VMSettings do load data");
-        isAutoRun = TALRORO.DriveMapping.Code.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsAutoRun"));
+        isAutoRun = TALRORO.Common.Util.StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsAutoRun"));
         isEnableSubst = StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsSubst"));
         isAutoLockFile = StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsAutoLockFile"));
         isInstallShellExtension = StringUtil.StrToBool(WebDAVConfigHelper.Singleleton.GetValue("IsInstallShellExtension"));

@@ -1,5 +1,5 @@
 using BlazorMonaco.Editor;
-using Brabenia.WebUI.Shared.Common;
+using Metis.WebUI.Shared.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
-using Brabenia.Domain.Common.Controls;
-using Brabenia.Domain.Common.Methods;
+using Metis.Domain.Common.Controls;
+using Metis.Domain.Common.Methods;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;

@@ -1,9 +1,9 @@
-using Brabenia.Domain.Common.Controls;
+using Metis.Domain.Common.Controls;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
-using Brabenia.WebUI.Shared;
+using Metis.WebUI.Shared;
 using SharedUI.Helpers;
 
 namespace SharedUI.Shared.Methods.Controls
@@ -12,7 +12,7 @@ namespace SharedUI.Shared.Methods.Controls
     {
         public DotNetObjectReference<MMHiddenControl> RefControl;
         #region Inject
-        [Inject] IStringLocalizer<Localization.Resources> Localizer { get; set; }
+        [Inject] IStringLocalizer<SharedUI.Localization.Resources> Localizer { get; set; }
         private HiddenControl Control { get; set; }
         #endregion
 

@@ -24,7 +24,7 @@ namespace SharedUI.Shared.Methods.Controls
         public  string HintId { get; set; }
 
         public bool IsExpanded { get; set; }
-        [Inject] IStringLocalizer<Localization.Resources> Localizer { get; set; } = null;
+        [Inject] IStringLocalizer<SharedUI.Localization.Resources> Localizer { get; set; } = null;
 
         private ElementReference ContentExpandedContainer;
         public string _contentExpanded { get; set; }

@@ -1,12 +1,12 @@
-using Brabenia.Domain.Common.Controls;
-using Brabenia.Domain.Common.Extensions;
+using Metis.Domain.Common.Controls;
+using Metis.Domain.Common.Extensions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using Syncfusion.Blazor.RichTextEditor;
 using System.Text.RegularExpressions;
-using Brabenia.Domain.Common;
-using Brabenia.WebUI.Shared;
+using Metis.Domain.Common;
+using Metis.WebUI.Shared;
 using Microsoft.Extensions.Localization;
 using SharedUI.Helpers;
 
@@ -25,7 +25,7 @@ namespace SharedUI.Shared.Methods.Controls
         private string rtevalue = "";
         private string lastRteValue = "";
         #region Inject
-        [Inject] IStringLocalizer<Localization.Resources>? Localizer { get; set; } 
+        [Inject] IStringLocalizer<SharedUI.Localization.Resources>? Localizer { get; set; } 
         private HtmlControl Control { get; set; }
 
         #endregion

@@ -2,11 +2,11 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using Brabenia.Domain.Common.Controls;
+using Metis.Domain.Common.Controls;
 using SharedUI.Helpers;
 using System.Globalization;
-using Brabenia.Domain.Common.Extensions;
-using Brabenia.WebUI.Shared.DataModel.Control.View;
+using Metis.Domain.Common.Extensions;
+using Metis.WebUI.Shared.DataModel.Control.View;
 
 namespace SharedUI.Shared.Methods.Controls
 {

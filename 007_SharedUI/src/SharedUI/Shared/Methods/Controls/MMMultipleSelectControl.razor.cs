@@ -27,7 +27,7 @@ namespace SharedUI.Shared.Methods.Controls
         public DotNetObjectReference<MMMultipleSelectControl> RefControl;
 
         [Inject]
-        IStringLocalizer<Localization.Resources> Localizer { get; set; }
+        IStringLocalizer<SharedUI.Localization.Resources> Localizer { get; set; }
 
         public MultipleSelectControl Control { get; set; }
 

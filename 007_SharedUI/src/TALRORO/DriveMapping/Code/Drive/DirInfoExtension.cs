@@ -2,21 +2,17 @@ using System.Windows;
 using TALRORO.DriveMapping.Code.Drive.Map;
 using TALRORO.DriveMapping.Code.WebDAV;
 using TALRORO.DriveMapping.Code.WebDAV.Windows;
-using TALRORO.DriveMapping.Debug;
 using TALRORO.WindowsPhoneDataEntities.MOD;
-using TALRORO.DriveMapping.Code.WebDAV.Windows.DokanNetMethod;
 using TALRORO.DriveMapping.Resources;
 using TALRORO.Common.Util;
 using TALRORO.APILibrary;
 using TALRORO.DriveMapping.Code;
 using Newtonsoft.Json;
-using WellaNo.DriveMapping.Respentations;
 using TALRORO.Common.WebDAV;
 using TALRORO.DriveMapping.Control;
 using Avalonia.Controls;
 using static TALRORO.DriveMapping.Code.WebDAV.Windows.FileExplorerMgr;
 using Avalonia.Threading;
-using DriveMapping;
 using DirInfo = TALRORO.DriveMapping.Code.WebDAV.DirInfo;
 
 namespace TALRORO.DriveMapping.Code.Drive

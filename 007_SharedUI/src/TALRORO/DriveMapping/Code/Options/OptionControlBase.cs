@@ -12,7 +12,6 @@ using Avalonia;
 using Avalonia.Controls.Documents;
 using Avalonia.Media;
 using TALRORO.Common.WebDAV;
-using TALRORO.DriveMapping.DriveNetwork;
 using System.Net.Http;
 using TALRORO.DriveMapping.Options;
 using System.Security;
@@ -68,7 +67,7 @@ namespace TALRORO.DriveMapping.Code.Options
             // it would break the loop.
             List<Button> buttons = new List<Button>();
 
-            foreach (Control button in bottomBtns.Children)
+            foreach (Avalonia.Controls.Control button in bottomBtns.Children)
             {
                 Button btn = button as Button;
                 if (btn != null)

@@ -15,13 +15,14 @@ using DataContract.Command;
 using System.Collections.Generic;
 using Avalonia.Data;
 using System.Collections.ObjectModel;
-using DriveSqliteClient.SQLiteClient;
 using Avalonia.Threading;
 using System.Threading;
 using System.IO;
 using System.Linq;
 using WebDAV.SQLiteClient;
 using WebDAV;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
+using DirInfo = TALRORO.DriveMapping.Code.WebDAV.DirInfo;
 
 namespace TALRORO.DriveMapping.MainUI.PathLengthExceedsLimit
 {

@@ -259,13 +259,13 @@ namespace TALRORO.DriveMapping.MainUI.Search
         /// This walks the logical Parent chain and returns null once the root is passed without a
         /// match.
         /// </summary>
-        private static T? FindAncestor<T>(Control? current) where T : Control
+        private static T? FindAncestor<T>(Avalonia.Controls.Control? current) where T : Avalonia.Controls.Control
         {
             while (current != null)
             {
                 if (current is T result)
                     return result;
-                current = (Control?)current.Parent;
+                current = (Avalonia.Controls.Control?)current.Parent;
             }
             return null;
         }

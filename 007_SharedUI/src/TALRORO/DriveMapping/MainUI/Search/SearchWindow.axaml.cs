@@ -13,7 +13,7 @@ using TALRORO.APILibrary.MOD;
 using TALRORO.Common.Util;
 using TALRORO.APILibrary.API;
 using TALRORO.DriveMapping.Code;
-using static WebDAVProxyCore.Util.StringUtil;
+using static TALRORO.Common.Util.StringUtil;
 using WebDAVProxyCore.Util;
 using WebDAVProxyCore.Command.ClientCommandHelper;
 using WebDAVProxyCore.Command;
@@ -22,9 +22,9 @@ using TALRORO.DriveMapping.Code.WebDAV;
 using System.Threading;
 using System.Text;
 using TALRORO.DriveMapping.Resources;
-using TALRORO.DriveMapping.Control.TALRORO.DriveMapping.Control;
 using System.Linq;
 using System.CodeDom;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
 
 namespace TALRORO.DriveMapping.MainUI.Search
 {
@@ -143,7 +143,7 @@ namespace TALRORO.DriveMapping.MainUI.Search
 
 			// The content box starts disabled with its placeholder showing, and is enabled only
 			// when full-text search is supported.
-			if (TALRORO.DriveMapping.Code.Singleton<WebDAVSystem>.Instance.IsSupportFullTextSearch == true)
+			if (TALRORO.Common.Util.Singleton<WebDAVSystem>.Instance.IsSupportFullTextSearch == true)
 			{
 				TextBox_searchContent.IsVisible = true;
 				TextBox_searchContent.IsEnabled = true;
@@ -168,7 +168,7 @@ namespace TALRORO.DriveMapping.MainUI.Search
 
 		private void SetSearchDefaultPath()
 		{
-			List<WebDAV.DirInfo>? listDirs = MapPathConversionHelper.GetMappedDrives();
+			List<Code.WebDAV.DirInfo>? listDirs = MapPathConversionHelper.GetMappedDrives();
 			if (listDirs == null)
 			{
 				return;
@@ -206,7 +206,7 @@ namespace TALRORO.DriveMapping.MainUI.Search
 
 		private void CreateSubscriptionFullTextHyperlink()
 		{
-			if (TALRORO.DriveMapping.Code.Singleton<WebDAVSystem>.Instance.IsSupportFullTextSearch == true)
+			if (TALRORO.Common.Util.Singleton<WebDAVSystem>.Instance.IsSupportFullTextSearch == true)
 			{
 				subscriptionFullTextLabl.IsVisible = false;
 				return;
@@ -219,7 +219,7 @@ namespace TALRORO.DriveMapping.MainUI.Search
 		private void SubscriptionFullTextHyperlink_RequestNavigate(object sender, PointerPressedEventArgs e)
 		{
 			string relativeUrl = "/features/fulltextsearch.aspx?srcID=394500&refID=46162";
-			string requestUrl = $"{TALRORO.Common.WellaNoSystem.Instance.UrlBase}/secure/autologon.aspx?sesID={TALRORO.DriveMapping.Code.Singleton<WebDAVSystem>.Instance.SessionID}&gotoURL={relativeUrl}";
+			string requestUrl = $"{TALRORO.Common.WellaNoSystem.Instance.UrlBase}/secure/autologon.aspx?sesID={TALRORO.Common.Util.Singleton<WebDAVSystem>.Instance.SessionID}&gotoURL={relativeUrl}";
 			OpenUrl(requestUrl);
 		}
 
@@ -583,9 +583,9 @@ namespace TALRORO.DriveMapping.MainUI.Search
                 html.AppendLine("</body>");
                 html.AppendLine("</HTML>");
 
-				string proxyString = WebDAV.ProxyServer.ConvertExplorerPathToProxyPath(selectPathNode.LocalPath);
-                var mapPathTuple = WebDAV.ProxyServer.GetHostWithLocalPath(selectPathNode.LocalPath);
-                var ret = WebDAV.ProxyServer.TryToSendMsgToProxyClientSearch(proxyString, mapPathTuple.Item1, mapPathTuple.Item2, html.ToString());
+				string proxyString = Code.WebDAV.ProxyServer.ConvertExplorerPathToProxyPath(selectPathNode.LocalPath);
+                var mapPathTuple = Code.WebDAV.ProxyServer.GetHostWithLocalPath(selectPathNode.LocalPath);
+                var ret = Code.WebDAV.ProxyServer.TryToSendMsgToProxyClientSearch(proxyString, mapPathTuple.Item1, mapPathTuple.Item2, html.ToString());
                 if (!string.IsNullOrEmpty(ret))
                 {
                     var parseHtml = new ParseCommandHtmlString("RETURN_");
@@ -834,7 +834,7 @@ namespace TALRORO.DriveMapping.MainUI.Search
 			}
 			SearchConditionInfo conditionInfo = new SearchConditionInfo();
 			conditionInfo.SearchName = TextBox_searchName.Text;
-			if (TALRORO.DriveMapping.Code.Singleton<WebDAVSystem>.Instance.IsSupportFullTextSearch == false)
+			if (TALRORO.Common.Util.Singleton<WebDAVSystem>.Instance.IsSupportFullTextSearch == false)
 			{
 				// Without full-text support the content box is cleared, so no content text reaches
 				// the condition.

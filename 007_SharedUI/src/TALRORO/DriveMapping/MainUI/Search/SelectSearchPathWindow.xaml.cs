@@ -19,6 +19,7 @@ using TALRORO.DriveMapping.Code;
 using TALRORO.DriveMapping.Code.WebDAV;
 using TALRORO.DriveMapping.Control;
 using TALRORO.WindowsPhoneDataEntities.MOD;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
 
 namespace TALRORO.DriveMapping.MainUI.Search;
 public partial class SelectSearchPathWindow: WindowBase

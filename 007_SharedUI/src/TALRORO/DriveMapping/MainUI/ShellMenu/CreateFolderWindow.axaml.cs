@@ -6,6 +6,7 @@ using TALRORO.DriveMapping.Code;
 using TALRORO.DriveMapping.Control;
 using System;
 using System.IO;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
 
 namespace TALRORO.DriveMapping.MainUI.ShellMenu
 {

@@ -7,6 +7,7 @@ using Avalonia.Threading;
 using TALRORO.Common.Util;
 using TALRORO.DriveMapping.Code;
 using TALRORO.DriveMapping.MainUI.ShellMenu;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
 
 namespace TALRORO.DriveMapping.MainUI.ShellMenu;
 

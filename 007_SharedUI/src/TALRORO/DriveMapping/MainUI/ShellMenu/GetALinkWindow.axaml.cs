@@ -12,6 +12,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using WebDAV.SQLiteClient;
 using WebDAVProxyCore.Data;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
+using APIUtil = TALRORO.DriveMapping.Code.APIUtil;
+using Avalonia.Input.Platform;
 
 namespace TALRORO.DriveMapping.MainUI.ShellMenu
 {

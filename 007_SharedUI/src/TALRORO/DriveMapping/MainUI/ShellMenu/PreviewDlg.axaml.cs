@@ -17,6 +17,8 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using WebDAVProxyCore.Util;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
+using APIUtil = TALRORO.DriveMapping.Code.APIUtil;
 
 namespace TALRORO.DriveMapping.MainUI.ShellMenu;
 
@@ -24,7 +26,7 @@ namespace TALRORO.DriveMapping.MainUI.ShellMenu;
 /// Reusable preview window. Closing only hides it unless CloseAndDispose set _closeWindow first, so
 /// callers reuse one instance through ReloadWebView.
 /// </summary>
-public class PreviewDlg : WindowBase
+public partial class PreviewDlg : WindowBase
 {
     public event PreviewActionCallback? OnPreviewAction;
     public event EventHandler? OnExitRequest;

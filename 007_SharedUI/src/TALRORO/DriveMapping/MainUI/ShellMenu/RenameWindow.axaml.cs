@@ -4,6 +4,7 @@ using Avalonia.Markup.Xaml;
 using TALRORO.DriveMapping.Code;
 using TALRORO.DriveMapping.Control;
 using System;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
 
 namespace TALRORO.DriveMapping.MainUI.ShellMenu
 {

@@ -13,10 +13,13 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
+using APIUtil = TALRORO.DriveMapping.Code.APIUtil;
+using TALRORO.Common.Util;
 
 namespace TALRORO.DriveMapping.MainUI.ShellMenu
 {
-    public  class SelectContactsWindow : WindowBase
+    public partial class SelectContactsWindow : WindowBase
     {
 
 

@@ -7,10 +7,12 @@ using TALRORO.APILibrary.MOD;
 using TALRORO.Common;
 using TALRORO.DriveMapping.Code;
 using TALRORO.DriveMapping.Resources;
-using DriveProxy.WDShareLibrary;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
+using APIUtil = TALRORO.DriveMapping.Code.APIUtil;
+using TALRORO.Common.Util;
 
 namespace TALRORO.DriveMapping.MainUI.ShellMenu
 {

@@ -7,6 +7,8 @@ using System.Collections.Generic;
 using TALRORO.Common.Util;
 using Avalonia.Interactivity;
 using TALRORO.DriveMapping.Control;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
+using Avalonia.Input.Platform;
 
 namespace TALRORO.DriveMapping.MainUI.ShellMenu
 {

@@ -13,16 +13,17 @@ using TALRORO.DriveMapping.Control;
 using TALRORO.DriveMapping.Resources;
 using TALRORO.WindowsPhoneDataEntities.MOD;
 
-using DataTemplate2 = Avalonia.Controls.Templates.DataTemplate;
+using DataTemplate2 = Avalonia.Markup.Xaml.Templates.DataTemplate;
 using Binding = Avalonia.Data.Binding;
 using System.Text.RegularExpressions;
 using TALRORO.Common.Util;
 using WebDAV.SQLiteClient;
 using WebDAVProxyCore.Util;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
 
 namespace TALRORO.DriveMapping.MainUI.ShellMenu;
 
-public class ShareFolderWindow : WindowBase
+public partial class ShareFolderWindow : WindowBase
 {
     public  ShareListDetail  shareListDetail;
     public List<TreeViewContactItem> contactList = new List<TreeViewContactItem>();

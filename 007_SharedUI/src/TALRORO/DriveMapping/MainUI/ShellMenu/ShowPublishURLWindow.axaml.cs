@@ -13,10 +13,11 @@ using WebDAVProxyCore.Data;
 using TALRORO.APILibrary.API;
 using WebDAV.SQLiteClient;
 using TALRORO.WindowsPhoneDataEntities.MOD;
+using WindowBase = TALRORO.DriveMapping.Code.WindowBase;
 
 namespace TALRORO.DriveMapping.MainUI.ShellMenu;
 
-public class ShowPublishURLWindow : WindowBase
+public partial class ShowPublishURLWindow : WindowBase
 {
 	private DataGrid _dataGridPublish;
 	private DataGridTextColumn _dataGridColumnUrl;

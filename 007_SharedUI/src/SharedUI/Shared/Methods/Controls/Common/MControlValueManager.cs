@@ -5,7 +5,7 @@ using System.Linq;
 using SharedUI.Repositories;
 using Newtonsoft.Json;
 using System;
-using Brabenia.Domain.Grid;
+using Metis.Domain.Grid;
 
 namespace SharedUI.Shared.Methods.Controls.Common
 {
@@ -31,14 +31,14 @@ namespace SharedUI.Shared.Methods.Controls.Common
         /// Returns a new empty MControlValue on a null response, an error flag or an exception.
         /// Callers cannot tell a failure from an empty value.
         /// </summary>
-        public async Task<Brabenia.WebUI.Shared.Common.MControlValue> GetControlValue(int methodOid, int controlOid, string filter, string contextXPath, string contextIdentity)
+        public async Task<Metis.WebUI.Shared.Common.MControlValue> GetControlValue(int methodOid, int controlOid, string filter, string contextXPath, string contextIdentity)
         {
-            Brabenia.WebUI.Shared.Common.MControlValue ControlValue = new Brabenia.WebUI.Shared.Common.MControlValue();
+            Metis.WebUI.Shared.Common.MControlValue ControlValue = new Metis.WebUI.Shared.Common.MControlValue();
             
             string query = GetQuery(methodOid, controlOid, filter, contextXPath,contextIdentity);
             try
             {
-                var response = await _repository.Get<Brabenia.WebUI.Shared.Common.MControlValue>($"api/method/controlvalue?{query}");
+                var response = await _repository.Get<Metis.WebUI.Shared.Common.MControlValue>($"api/method/controlvalue?{query}");
                 if (response is not null)
                 {
                     if (!response.Error)

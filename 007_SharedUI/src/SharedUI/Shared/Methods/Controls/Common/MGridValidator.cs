@@ -1,4 +1,4 @@
-using Brabenia.Domain.Grid;
+using Metis.Domain.Grid;
 using Microsoft.AspNetCore.Components;
 
 namespace SharedUI.Shared.Methods.Controls.Common

@@ -1,11 +1,11 @@
-using Brabenia.Domain;
-using Brabenia.Domain.Common;
-using Brabenia.Domain.Common.Controls;
-using Brabenia.Domain.Common.Language;
-using Brabenia.Domain.Methods;
-using Brabenia.Domain.Style;
-using Brabenia.WebUI.Shared.Client.Helpers;
-using Brabenia.WebUI.Shared.Common;
+using Metis.Domain;
+using Metis.Domain.Common;
+using Metis.Domain.Common.Controls;
+using Metis.Domain.Common.Language;
+using Metis.Domain.Methods;
+using Metis.Domain.Style;
+using Metis.WebUI.Shared.Client.Helpers;
+using Metis.WebUI.Shared.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -17,7 +17,7 @@ using SharedUI.Repositories;
 using SharedUI.Shared.Methods.Controls.Common;
 using SharedUI.Shared.Methods.Controls.Grid;
 using System;
-using static Brabenia.Domain.Common.Controls.BaseControl;
+using static Metis.Domain.Common.Controls.BaseControl;
 
 namespace SharedUI.Shared.Methods.Controls.Common
 {
@@ -35,7 +35,7 @@ namespace SharedUI.Shared.Methods.Controls.Common
         public bool AddToBreadCrum { get; set; }
         public string Mode { get; set; }
         public int MyProperty { get; set; }
-        public Brabenia.Domain.Common.Language.Attribute EditableAttribute { get; set; }
+        public Metis.Domain.Common.Language.Attribute EditableAttribute { get; set; }
         public bool ShowMethodName { get; set; }
     }
 }

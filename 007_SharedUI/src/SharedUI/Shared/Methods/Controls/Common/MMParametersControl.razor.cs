@@ -1,6 +1,6 @@
 using Blazored.LocalStorage;
-using Brabenia.Domain;
-using Brabenia.Domain.Common.Controls;
+using Metis.Domain;
+using Metis.Domain.Common.Controls;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
@@ -14,7 +14,7 @@ using SharedUI.Shared.Methods.Controls.Grid;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Json;
-using static Brabenia.Domain.Common.Controls.Control;
+using static Metis.Domain.Common.Controls.Control;
 
 namespace SharedUI.Shared.Methods.Controls.Common
 {

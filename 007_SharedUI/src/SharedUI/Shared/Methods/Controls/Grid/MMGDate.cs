@@ -1,6 +1,6 @@
 using AnyClone;
-using Brabenia.Domain;
-using Brabenia.Domain.Grid;
+using Metis.Domain;
+using Metis.Domain.Grid;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;

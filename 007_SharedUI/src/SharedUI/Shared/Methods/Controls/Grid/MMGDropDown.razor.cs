@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
-using Brabenia.Domain;
-using Brabenia.Domain.Common.Definitions;
-using Brabenia.Domain.Grid;
+using Metis.Domain;
+using Metis.Domain.Common.Definitions;
+using Metis.Domain.Grid;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -1,4 +1,4 @@
-using Brabenia.Domain.Common;
+using Metis.Domain.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -6,7 +6,7 @@ using Microsoft.JSInterop;
 using Newtonsoft.Json;
 using Blazored.LocalStorage;
 
-using Brabenia.Domain.Grid;
+using Metis.Domain.Grid;
 using Microsoft.JSInterop.Infrastructure;
 using SharedUI.Helpers;
 using SharedUI.Shared.Common;
@@ -31,8 +31,8 @@ namespace SharedUI.Shared.Methods.Controls.Grid
         [Inject] private IJSRuntime JS { get; set; }
 
         [Parameter] public BrabeniaGridVm BrabeniaGrid { get; set; }
-        [Parameter] public Brabenia.Domain.Common.Controls.MultipleControl Control { get; set; }
-        [Parameter] public Brabenia.Domain.Grid.ActionButton ExecuteGlobalAction { get; set; }
+        [Parameter] public Metis.Domain.Common.Controls.MultipleControl Control { get; set; }
+        [Parameter] public Metis.Domain.Grid.ActionButton ExecuteGlobalAction { get; set; }
         [Parameter] public EventCallback OnGlobalActionExecuted { get; set; }
         [Parameter] public EventCallback OnRowActionExecuted { get; set; }
         [Parameter] public EventCallback OnActionExecuted { get; set; }
@@ -358,7 +358,7 @@ namespace SharedUI.Shared.Methods.Controls.Grid
         /// Rows are matched by Oid, so a duplicate Oid stays in its current state, and its HTML ids
         /// would collide.
         /// </summary>
-        public Task LoadMethodForRow(Brabenia.Domain.Grid.BrabeniaRowDto row)
+        public Task LoadMethodForRow(BrabeniaRowDto row)
         {
             row.MethodLoaded = row.MethodLoaded ? false : true;
 

@@ -1,9 +1,6 @@
 using TALRORO.DriveMapping.Code.WebDAV;
-using TALRORO.DriveMapping.Debug;
 using Newtonsoft.Json;
 using TALRORO.WindowsPhoneDataEntities.MOD;
-using DriveMapping;
-using TALRORO.DriveMapping.Code.WebDAV.Windows.DokanNetMethod;
 using TALRORO.APILibrary;
 using TALRORO.Common.WebDAV;
 using DirInfo = TALRORO.Common.WebDAV.DirInfo;

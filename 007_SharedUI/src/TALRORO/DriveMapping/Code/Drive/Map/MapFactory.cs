@@ -1,6 +1,4 @@
 using TALRORO.DriveMapping.Code.WebDAV;
-using TALRORO.DriveMapping.Code.WebDAV.Windows.DokanNetMethod;
-using DriveMapping;
 
 namespace TALRORO.DriveMapping.Code.Drive.Map
 {

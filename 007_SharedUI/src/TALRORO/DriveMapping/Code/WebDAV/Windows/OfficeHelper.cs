@@ -1,6 +1,7 @@
 using System.IO;
 using System.Diagnostics;
 using Microsoft.Win32;
+using TALRORO.Common.Util;
 
 namespace TALRORO.DriveMapping.Code.WebDAV.Windows
 {

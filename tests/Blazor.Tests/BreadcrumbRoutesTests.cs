@@ -1,0 +1,84 @@
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using SharedUI.Helpers;
+
+namespace Blazor.Tests
+{
+    /// <summary>
+    /// MBreadcrumBuilder reads the address again to rebuild the trail and the context of a page.
+    /// </summary>
+    public class BreadcrumbRoutesTests : BunitContext
+    {
+        private readonly FakeApi _api = FakeApi.Repository();
+
+        private async Task<MBreadcrumBuilder> BuildAt(string path)
+        {
+            var navigation = Services.GetRequiredService<NavigationManager>();
+            navigation.NavigateTo(path);
+            var builder = new MBreadcrumBuilder(_api.Client(), navigation);
+            builder.SetState(new MMAppState(navigation));
+            await builder.BuildBreadcrum();
+            return builder;
+        }
+
+        private static string[] Urls(MBreadcrumBuilder builder) => builder.Breadcrumb.ListBreadcrumb.Select(i => i.Url).ToArray();
+
+        [Fact]
+        public async Task TaskOfAQueueGivesQueueTaskContextAndWorkflowStep()
+        {
+            var builder = await BuildAt("mytasks/10/101");
+
+            Assert.Equal(new[] { "/", "/mytasks", "/mytasks/10/101" }, Urls(builder));
+            Assert.Equal("MYTASKS", builder.SectionKey);
+            Assert.Equal("10_101", builder.Identity);
+            Assert.Equal("Q_REVIEW/PROJECT", builder.ContextXPath);
+            Assert.Equal("Submissions", builder.ProcessName);
+            Assert.Equal("Review", builder.StepName);
+            Assert.Equal(10, builder.QueueOid);
+            Assert.Equal(101, builder.Breadcrumb.CurrentNode.Oid);
+        }
+
+        [Fact]
+        public async Task ContextIdentityAddsOneItemPerNodeUnderTheQueue()
+        {
+            var builder = await BuildAt("mytasks/10/101_102");
+
+            Assert.Equal(new[] { "/", "/mytasks", "/mytasks/10/101", "/mytasks/10/101_102" }, Urls(builder));
+            Assert.Equal("10_101_102", builder.Identity);
+            Assert.Equal("/Q_REVIEW/PROJECT/DOC", builder.ContextXPath);
+            Assert.Equal(102, builder.Breadcrumb.CurrentNode.Oid);
+        }
+
+        [Fact]
+        public async Task ExplorerNodeGoesThroughItsType()
+        {
+            var builder = await BuildAt("explorer/types/project/101");
+
+            Assert.Equal(new[] { "/", "/explorer/types", "/explorer/types/PROJECT", "/explorer/types/PROJECT/101" }, Urls(builder));
+            Assert.Equal("EXPLORER", builder.SectionKey);
+            Assert.Equal("101", builder.Identity);
+        }
+
+        [Fact]
+        public async Task NewMethodKeepsTheSectionTrailAgainstTheGenericPattern()
+        {
+            var builder = await BuildAt("new/5");
+
+            Assert.True(builder.isCompleteBreadcrumb);
+            Assert.Equal(new[] { "/", "/new" }, Urls(builder));
+            Assert.Equal("NEW", builder.SectionKey);
+            Assert.DoesNotContain("notfound", Services.GetRequiredService<NavigationManager>().Uri);
+        }
+
+        [Fact]
+        public async Task UnknownNodeDropsTheTrailAndGoesToNotFound()
+        {
+            _api.Replies["api/node/999"] = "null";
+            var builder = await BuildAt("myitems/999");
+
+            Assert.Null(builder.Breadcrumb);
+            Assert.EndsWith("/notfound", Services.GetRequiredService<NavigationManager>().Uri);
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.IO;
+using Avalonia;
+using Avalonia.Headless;
+using CloudDrive.Tests;
+
+[assembly: AvaloniaTestApplication(typeof(TestApp))]
+
+namespace CloudDrive.Tests
+{
+    /// <summary>The program's own App on Avalonia's headless platform, with settings in a folder of its own.</summary>
+    public static class TestApp
+    {
+        public static readonly string ConfigHome = Path.Combine(Path.GetTempPath(), "clouddrive-tests-" + Guid.NewGuid().ToString("N"));
+
+        public static AppBuilder BuildAvaloniaApp()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
+            return AppBuilder.Configure<MainUI.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        }
+    }
+}
