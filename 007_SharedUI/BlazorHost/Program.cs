@@ -31,6 +31,7 @@ builder.Services.AddBlazoredLocalStorage();
 builder.Services.AddScoped<ILayoutManager, LayoutManager>();
 builder.Services.AddScoped<NavBarLeftInjectableMenu>();
 builder.Services.AddScoped<MMAppState>();
+builder.Services.AddScoped<SharedUI.Shared.MLocalStorage>();
 builder.Services.AddScoped<CultureService>();
 builder.Services.AddScoped<HtmlSanitizerService>();
 var session = builder.Configuration.GetSection("Session");

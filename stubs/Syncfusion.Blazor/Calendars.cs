@@ -57,7 +57,17 @@ namespace Syncfusion.Blazor.Calendars
 
         protected override Task OnBlurEvent() => Events?.Blur.InvokeAsync(new BlurEventArgs()) ?? Task.CompletedTask;
 
-        /// <summary>Opens the calendar: the input takes the focus and the events child hears OnOpen.</summary>
+        /// <summary>The input has no calendar views: it always shows the month.</summary>
+        public string CurrentView() => "Month";
+
+        /// <summary>Closes the calendar: the events child hears OnClose.</summary>
+        public async Task HidePopupAsync(object args = null)
+        {
+            if (Events != null)
+                await Events.OnClose.InvokeAsync(new PopupObjectArgs());
+        }
+
+        /// <summary>Opens the calendar: the events child hears OnOpen.</summary>
         public async Task ShowPopupAsync(object args = null)
         {
             if (Events != null)

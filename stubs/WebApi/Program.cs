@@ -81,6 +81,8 @@ app.MapPost("/standin/notify", async (Store store, IHubContext<NotificationsHub>
     return Results.Ok(notification);
 });
 
+app.MapTasksApi();
+app.MapMethodsApi();
 app.MapFallbackToFile("index.html");
 app.Run();
 

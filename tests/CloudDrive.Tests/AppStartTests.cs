@@ -1,4 +1,3 @@
-using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using TALRORO.DriveMapping;
@@ -11,16 +10,13 @@ namespace CloudDrive.Tests
         [AvaloniaFact]
         public void FirstStartShowsTheIntroductionAndLaterStartsTheLogOnWindow()
         {
-            var app = (MainUI.App)Application.Current;
-
+            // Two starts of the program's App on the same settings folder, each with its own lifetime.
             var first = new ClassicDesktopStyleApplicationLifetime();
-            app.ApplicationLifetime = first;
-            app.OnFrameworkInitializationCompleted();
+            new MainUI.App { ApplicationLifetime = first }.OnFrameworkInitializationCompleted();
             Assert.IsType<Introduction>(first.MainWindow);
 
             var next = new ClassicDesktopStyleApplicationLifetime();
-            app.ApplicationLifetime = next;
-            app.OnFrameworkInitializationCompleted();
+            new MainUI.App { ApplicationLifetime = next }.OnFrameworkInitializationCompleted();
             Assert.IsType<Logon>(next.MainWindow);
         }
     }

@@ -51,8 +51,8 @@ public class LinuxAppWindowManager : AppWindowManager
     public override bool HasScreenRecordingPermission() => true;
     public override void OpenScreenRecording() { }
     public override void OpenSystemScreenRecording() { }
-    /// <summary>1 = granted, as on the other platforms.</summary>
-    public override int HasMicrophonePermission() => 1;
+    /// <summary>3 = authorized, the value the callers take as granted (the macOS numbering).</summary>
+    public override int HasMicrophonePermission() => 3;
     public override void OpenMicrophone() { }
     public override void RequestMicrophonePermission() { }
     public override bool CanAccessPath(string path) => Directory.Exists(path) || File.Exists(path);

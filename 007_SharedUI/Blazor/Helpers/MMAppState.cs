@@ -125,6 +125,57 @@ namespace SharedUI.Helpers
         {
             CurrentNode = node;
         }
+        // The method forms (issue 12).
+        public string AppName => SystemInfo?.Alias;
+        public bool LoadingMethod { get; set; }
+        public int CurrentMethodOid { get; private set; }
+        public bool WizardStepsCollapsed { get; set; }
+        public bool IsSavingGrid { get; set; }
+        public AccordionsState AccordionState { get; } = new AccordionsState();
+
+        public void SetCurrentMethodOid(int oid)
+        {
+            CurrentMethodOid = oid;
+        }
+
+        /// <summary>
+        /// While a grid saves its rows, the forms hide their buttons.
+        /// </summary>
+        public void SetSavingGrid(bool isSaving)
+        {
+            IsSavingGrid = isSaving;
+            StateChanged();
+        }
+
+        /// <summary>
+        /// A method form of a page is the container; the forms under its grid's rows (GridMethodEditor)
+        /// are its accordions, validated and saved with it.
+        /// </summary>
+        public void AddAccordionState(SharedUI.Shared.Methods.Controls.MMMethodControlsManager manager, string startKind)
+        {
+            if (string.Equals(startKind, "GridMethodEditor", StringComparison.OrdinalIgnoreCase))
+            {
+                if (!AccordionState.Accordions.Contains(manager))
+                    AccordionState.Accordions.Add(manager);
+            }
+            else if (string.IsNullOrEmpty(startKind) || startKind == "method")
+            {
+                AccordionState.Contaier = manager;
+            }
+        }
+
+        public void RessetAccordionsState(string startKind, string key)
+        {
+            if (string.Equals(startKind, "GridMethodEditor", StringComparison.OrdinalIgnoreCase))
+            {
+                AccordionState.Accordions.RemoveAll(a => a.Key == key);
+            }
+            else if (string.IsNullOrEmpty(startKind) || startKind == "method")
+            {
+                AccordionState.Contaier = null;
+                AccordionState.Accordions.Clear();
+            }
+        }
     }
 
     /// <summary>
@@ -133,5 +184,14 @@ namespace SharedUI.Helpers
     public class MercurySectionState
     {
         public bool KanbanHasElements { get; set; }
+    }
+
+    /// <summary>
+    /// The method form that saves a page (Contaier) and the forms saved with it (Accordions).
+    /// </summary>
+    public class AccordionsState
+    {
+        public SharedUI.Shared.Methods.Controls.MMMethodControlsManager Contaier { get; set; }
+        public List<SharedUI.Shared.Methods.Controls.MMMethodControlsManager> Accordions { get; } = new List<SharedUI.Shared.Methods.Controls.MMMethodControlsManager>();
     }
 }

@@ -45,7 +45,8 @@
             const button = byId(id);
             if (button) button.innerText = button.innerText === showText ? hideText : showText;
         },
-        CerrarModal: (id) => byId(id)?.click(),
+        // Closes the Bootstrap dialog of that id (the workflow bar's, once a route is saved).
+        CerrarModal: (id) => { const el = byId(id); if (el && window.bootstrap) bootstrap.Modal.getOrCreateInstance(el).hide(); },
         focusCloseButtonModal: (id) => byId(id)?.focus(),
         onSortCircle: function (id, color, rel, label) {
             document.querySelectorAll('[rel="' + rel + '"]').forEach(function (el) {
@@ -88,4 +89,76 @@
         set: (name) => localStorage.setItem(cultureKey, name)
     };
     window.cultura = { set: window.mmCulture.set };
+})();
+
+// Saves a stream from .NET (DotNetStreamReference) as a file the browser downloads.
+window.downloadFileFromStream = async function (fileName, streamRef) {
+    const url = URL.createObjectURL(new Blob([await streamRef.arrayBuffer()]));
+    const anchor = document.createElement('a');
+    anchor.href = url;
+    anchor.download = fileName ?? '';
+    anchor.click();
+    URL.revokeObjectURL(url);
+};
+
+// The method form (issue 12): the registry of its control components by method prefix, its own
+// scripts, and the helpers its components call.
+(function () {
+    const $ = (selector) => selector ? document.querySelector(selector) : null;
+    const controls = {};   // prefix -> { clientId: DotNetObjectReference }
+    const keys = {};       // "methodOid_key" -> DotNetObjectReference
+    const scripts = {};    // prefix -> the method's script
+
+    window.mmJs = window.mmJs || {};
+    mmJs.dotNetHelper = {
+        addControl: function (reference, clientId, prefix) {
+            (controls[prefix] = controls[prefix] || {})[clientId] = reference;
+        },
+        addControlKey: function (prefix, clientId, key) {
+            const reference = controls[prefix] && controls[prefix][clientId];
+            if (reference) keys[key] = reference;
+        },
+        count: (prefix) => Object.keys(controls[prefix] || {}).length,
+        clear: function (prefix) {
+            if (prefix === 'ControlsManager') Object.keys(controls).forEach(p => delete controls[p]);
+            else delete controls[prefix];
+        },
+        // The component of a control, by its page id or its "methodOid_key".
+        get: (id) => keys[id] || Object.values(controls).map(c => c[id]).find(r => r),
+        // Raises a DOM event on the element, so scripts listening for it see values set from .NET.
+        trigger: function (selector, eventName) {
+            const element = $(selector);
+            if (element) element.dispatchEvent(new Event(eventName, { bubbles: true }));
+        },
+        // Removes a file marked to be deleted from a file control.
+        fileChangeRemove: function (clientId, prefix, file) {
+            const reference = controls[prefix] && controls[prefix][clientId];
+            return reference ? reference.invokeMethodAsync('FileRemove', file) : null;
+        }
+    };
+
+    // Runs a method's script: its lines refer to the controls' elements, whose components answer
+    // through mmJs.dotNetHelper.get(id).invokeMethodAsync('GetVal' | 'SetVal' | ...).
+    mmJs.loadMethodJs = function (prefix, code) {
+        scripts[prefix] = code;
+        try { new Function(code)(); } catch (e) { console.error('Method script ' + prefix + ': ' + e.message); }
+    };
+    mmJs.copyMethodJs = (prefix) => navigator.clipboard.writeText(scripts[prefix] || '');
+    mmJs.setAttribute = function (selector, name, value) { const el = $(selector); if (el) el.setAttribute(name, value); };
+    mmJs.getAttribute = (selector, name) => $(selector)?.getAttribute(name) ?? '';
+    mmJs.focusElement = (selector) => $(selector)?.focus();
+    mmJs.describeInput = function (selector, labelId) {
+        const el = $(selector);
+        if (el && labelId && document.getElementById(labelId)) el.setAttribute('aria-labelledby', labelId);
+    };
+
+    // Shows or hides the saving modal of a method form (Bootstrap markup, no Bootstrap script).
+    window.OpenSavingModal = function (open) {
+        const modal = document.getElementById('mm-method-saving-modal');
+        if (!modal) return;
+        modal.style.display = open ? 'block' : 'none';
+        modal.classList.toggle('show', !!open);
+        document.body.classList.toggle('modal-open', !!open);
+    };
+    window.focusSummaryErrorElement = (id) => document.getElementById(id)?.focus();
 })();

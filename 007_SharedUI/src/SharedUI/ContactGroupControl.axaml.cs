@@ -3,12 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using BusinessLogic.Common;
-using BusinessLogic.Task;
-using TALRORO.DataAccess;
-using TALRORO.DataAccess.Models;
-using TALRORO.DataAccess.ViewModels;
-using PlatformAbstraction.Email;
 
 namespace SharedUI
 {

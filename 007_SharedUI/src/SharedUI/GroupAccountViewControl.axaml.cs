@@ -4,10 +4,8 @@ using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
-using TALRORO.Common.Common;
 using PlatformAbstraction;
 using System.Net.NetworkInformation;
-using static SharedUI.GroupAccountViewControl;
 
 namespace SharedUI
 {

@@ -9,5 +9,6 @@ namespace SharedUI.Shared.Notifications
         public string Title { get; set; }
         public string Path { get; set; }
         public bool IsRead { get; set; }
+        public string Metadata { get; set; }
     }
 }

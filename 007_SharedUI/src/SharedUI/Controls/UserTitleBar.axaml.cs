@@ -83,7 +83,7 @@ public partial class UserTitleBar : UserControl
     {
         if (e.GetCurrentPoint(this).Properties.IsLeftButtonPressed)
         {
-            var window = this.GetVisualRoot() as Window;
+            var window = TopLevel.GetTopLevel(this) as Window;
             var now = DateTime.Now;
             // A left press within 300 ms of the previous one is reported as a double-click and
             // starts no drag; presses at 0 ms and 250 ms give one move drag, then DoubleClick.

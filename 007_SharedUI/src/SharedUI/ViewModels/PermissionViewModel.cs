@@ -1,6 +1,5 @@
 using ReactiveUI;
 using Avalonia.Media.Imaging;
-using TALRORO.Common.Controls.ScreenSharing;
 using TALRORO.WindowsPhoneDataEntities.MOD;
 using Avalonia.Media;
 using TALRORO.Common.Util;

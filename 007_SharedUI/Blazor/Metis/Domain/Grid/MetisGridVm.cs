@@ -60,6 +60,12 @@ namespace Metis.Domain.Grid
         public string Key { get; set; }
         public string Name { get; set; }
         public string UniqueKey { get; set; } = Guid.NewGuid().ToString();
+
+        /// <summary>
+        /// The row's identity on the page while it is shown (rows keep it when moved).
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public Guid Uid { get; } = Guid.NewGuid();
         public List<CeldValue> Attributes { get; set; } = new List<CeldValue>();
         public List<ActionButton> EditGridActions { get; set; } = new List<ActionButton>();
         public List<MColum> Columns { get; set; } = new List<MColum>();
@@ -119,8 +125,8 @@ namespace Metis.Domain.Grid
     public class CeldValue
     {
         public string Key { get; set; }
-        public string Value { get; set; }
-        public string EditedValue { get; set; }
+        public object Value { get; set; }
+        public object EditedValue { get; set; }
         public bool Dirty { get; set; }
         public bool Valid { get; set; } = true;
         public string ValidationMessage { get; set; }
@@ -138,8 +144,9 @@ namespace Metis.Domain.Grid
             return !Equals(Read<T>(EditedValue), Read<T>(Value));
         }
 
-        private static object Read<T>(string text)
+        private static object Read<T>(object value)
         {
+            var text = value?.ToString();
             if (string.IsNullOrEmpty(text))
                 return null;
             try
@@ -154,7 +161,7 @@ namespace Metis.Domain.Grid
 
         internal void Validate(MetisColumn column)
         {
-            var value = Dirty ? EditedValue : Value;
+            var value = (Dirty ? EditedValue : Value)?.ToString();
             Valid = true;
             ValidationMessage = null;
             if (column.Required && string.IsNullOrWhiteSpace(value))
@@ -219,6 +226,7 @@ namespace Metis.Domain.Grid
     /// </summary>
     public class CatItem
     {
+        public string Key { get; set; }
         public string Value { get; set; }
         public string Text { get; set; }
     }

@@ -128,7 +128,7 @@ namespace SharedUI.Pages.Views
                 {
                     // Help items use their own component, and the ProcessName check is skipped for
                     // them.
-                    if (_node.TypeKey.Equals("HELP"))
+                    if (_node.TypeKey.StartsWith("HELP"))
                     {
                         __builder2.OpenComponent<SharedUI.Shared.Help.HelpInfo>(3);
                         __builder2.AddAttribute(4, "Node", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MNodeDto>(_node));

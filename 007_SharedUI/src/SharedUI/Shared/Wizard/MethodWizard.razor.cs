@@ -1,4 +1,5 @@
 using Blazored.Toast.Services;
+using Metis.Domain.Common.Extensions;
 using Metis.Domain.Common.Language;
 using Metis.WebUI.Shared.Common.Models;
 using Microsoft.AspNetCore.Components;

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.Documents;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Threading;
@@ -31,28 +30,24 @@ namespace TALRORO.DriveMapping.Control
             CanResize = false;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
-            var text = new SelectableTextBlock { TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 0, 0, 16) };
+            Avalonia.Controls.Control text = new SelectableTextBlock { Text = msg, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 0, 0, 16) };
             if (withLinks)
             {
                 // Each http(s) word of the message becomes a link that opens in the browser.
+                var words = new WrapPanel { Margin = new Thickness(0, 0, 0, 16) };
                 foreach (string word in (msg ?? "").Split(' '))
                 {
+                    var part = new TextBlock { Text = word + " " };
                     if (word.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || word.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
                     {
-                        var link = new TextBlock { Text = word, Foreground = Brushes.Blue, TextDecorations = TextDecorations.Underline, Cursor = new Avalonia.Input.Cursor(Avalonia.Input.StandardCursorType.Hand) };
-                        link.PointerPressed += (s, e) => OpenUrl(word);
-                        text.Inlines.Add(new InlineUIContainer(link));
-                        text.Inlines.Add(new Run(" "));
+                        part.Foreground = Brushes.Blue;
+                        part.TextDecorations = TextDecorations.Underline;
+                        part.Cursor = new Avalonia.Input.Cursor(Avalonia.Input.StandardCursorType.Hand);
+                        part.PointerPressed += (s, e) => OpenUrl(word);
                     }
-                    else
-                    {
-                        text.Inlines.Add(new Run(word + " "));
-                    }
+                    words.Children.Add(part);
                 }
-            }
-            else
-            {
-                text.Text = msg;
+                text = words;
             }
 
             var panel = new StackPanel { Margin = new Thickness(20) };

@@ -12,7 +12,8 @@ namespace Metis.Domain.Common.Controls
     public enum MethodViewMode
     {
         Editable,
-        ReadOnly
+        ReadOnly,
+        Input
     }
 
     /// <summary>
@@ -75,6 +76,8 @@ namespace Metis.Domain.Common.Controls
         public string XmlConfig { get; set; }
         public string XmlActionInfo { get; set; }
         public string CustomJSCode { get; set; }
+        public string ListKind { get; set; } = "";
+        [JsonIgnore] public string ReadOnlyValue { get; set; }
         public List<CascadeEvent> Triggers { get; set; } = new List<CascadeEvent>();
         public List<CascadeEvent> Listeners { get; set; } = new List<CascadeEvent>();
 
@@ -252,6 +255,8 @@ namespace Metis.Domain.Common.Controls
         public int MaxLength { get; set; }
         public int MinLength { get; set; }
         public bool Encrypted { get; set; }
+        public string MinValue { get; set; }
+        public string MaxValue { get; set; }
 
         public override bool IsValid()
         {
@@ -267,13 +272,9 @@ namespace Metis.Domain.Common.Controls
     public class TextAreaControl : InputControlBase { }
     public class UrlControl : InputControlBase { }
     public class EmailControl : InputControlBase { }
-    public class XmlControl : BaseControl
+    public class XmlControl : InputControlBase { }
+    public class HtmlControl : InputControlBase
     {
-        public int MaxLength { get; set; }
-    }
-    public class HtmlControl : BaseControl
-    {
-        public int MaxLength { get; set; }
         public string Height { get; set; }
     }
     public class TextOnlyControl : BaseControl { }
@@ -285,7 +286,7 @@ namespace Metis.Domain.Common.Controls
     }
     public class NoInteractiveControl : BaseControl { }
     public class ReadOnlyControl : BaseControl { }
-    public class ReportControl : BaseControl
+    public class ReportControl : NoInteractiveControl
     {
         public string ReportDisplayKey { get; set; }
         public string INodeId { get; set; }
@@ -301,17 +302,17 @@ namespace Metis.Domain.Common.Controls
     {
         protected override string FormatPattern => "C" + DecimalDigits;
     }
-    public class DatePickerControl : BaseControl { }
-    public class DateTimeControl : BaseControl { }
-    public class DateRangeControl : BaseControl { }
+    public class DatePickerControl : InputControlBase { }
+    public class DateTimeControl : InputControlBase { }
+    public class DateRangeControl : InputControlBase { }
     public class TimePickerControl : BaseControl { }
     public class TreeControl : BaseControl { }
     public class FileControl : BaseControl
     {
         public long MaxLengthFile { get; set; }
-        public string AllowedExtensions { get; set; }
+        public List<string> AllowedExtensions { get; set; } = new List<string>();
     }
-    public class MethodControl : BaseControl { }
+    public class MethodControl : NoInteractiveControl { }
 
     /// <summary>
     /// A grid of rows (its value is the grid's JSON); the grid editor sets its validity from its rows.
@@ -319,6 +320,8 @@ namespace Metis.Domain.Common.Controls
     public class MultipleControl : BaseControl
     {
         public string GridKind { get; set; } = "Grid";
+        public string MethodKey { get; set; }
+        public bool SilentReload { get; set; }
 
         public override bool IsValid()
         {
@@ -331,17 +334,15 @@ namespace Metis.Domain.Common.Controls
         }
     }
 
-    public class CheckboxControl : BaseControl { }
-    public class SwitchControl : BaseControl { }
+    public class CheckboxControl : InputControlBase { }
+    public class SwitchControl : InputControlBase { }
     public class RadioControl : BaseControl { }
     public class SelectControl : BaseControl
     {
-        public string ListKind { get; set; } = "";
         public bool IsFindList => ListKind?.Equals("find", StringComparison.OrdinalIgnoreCase) == true;
         public string SearchToken { get; set; }
         public int MinChar { get; set; }
         public bool SilentReload { get; set; }
-        [JsonIgnore] public string ReadOnlyValue { get; set; }
     }
     public class MultipleSelectControl : BaseControl
     {

@@ -47,5 +47,21 @@ namespace Metis.Domain.Common.Extensions
                     return text;
             }
         }
+
+        /// <summary>
+        /// The value as text, or the default when it is null.
+        /// </summary>
+        public static string OrEmpty(this object value, string defaultValue = "")
+        {
+            return value?.ToString() ?? defaultValue;
+        }
+
+        /// <summary>
+        /// True when the list exists and holds at least one item.
+        /// </summary>
+        public static bool HasElements<T>(this IEnumerable<T> items)
+        {
+            return items != null && items.Any();
+        }
     }
 }

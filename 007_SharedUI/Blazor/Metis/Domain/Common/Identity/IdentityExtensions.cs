@@ -13,5 +13,13 @@ namespace Metis.Domain.Common.Identity
             var claim = (identity as ClaimsIdentity)?.FindFirst(claimType);
             return claim == null ? defaultValue : (T)Convert.ChangeType(claim.Value, typeof(T));
         }
+
+        /// <summary>
+        /// True for a member of the administrators group (role claim GROUP_ADMINISTRATORS).
+        /// </summary>
+        public static bool IsAdministratorUser(this ClaimsPrincipal user)
+        {
+            return user?.IsInRole("GROUP_ADMINISTRATORS") == true;
+        }
     }
 }

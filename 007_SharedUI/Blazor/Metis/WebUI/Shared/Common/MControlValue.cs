@@ -15,7 +15,7 @@ namespace Metis.WebUI.Shared.Common
     public class Item
     {
         public string value { get; set; }
-        public int? sourceNodeOid { get; set; }
+        public int sourceNodeOid { get; set; }
     }
 
     public class Catalog

@@ -14,6 +14,7 @@ namespace SharedUI.Shared.Methods.Controls.Common
             public string Key { get; set; }
             public int MethodOid { get; set; }
             public string ContextXPath { get; set; }
+            public int NodeOid { get; set; }
         }
     }
 }

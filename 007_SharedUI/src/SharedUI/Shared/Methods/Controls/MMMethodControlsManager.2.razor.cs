@@ -128,7 +128,7 @@ namespace SharedUI.Shared.Methods.Controls
         public bool IsWizard { get; set; } = false;
 
         [Parameter]
-        public Wizard WizardState { get; set; }
+        public Metis.Domain.Common.Language.Wizard WizardState { get; set; }
 
         [Parameter]
         public int CurrentIndexWizard { get; set; } = 0;
@@ -1642,7 +1642,7 @@ namespace SharedUI.Shared.Methods.Controls
         /// listed step is marked unsaved, with a warning if it was saved, so finishing requires it
         /// again. Keys are matched as they are, without trimming.
         /// </summary>
-        private void FindMandatorySteps(Wizard wizard, int currentIndex)
+        private void FindMandatorySteps(Metis.Domain.Common.Language.Wizard wizard, int currentIndex)
         {
             var mandatoryAfterSave = wizard?.Steps[currentIndex]?.GetAttributeValue("MandatoryAfterSave", null);
 

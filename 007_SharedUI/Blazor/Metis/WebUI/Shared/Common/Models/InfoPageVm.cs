@@ -13,5 +13,7 @@ namespace Metis.WebUI.Shared.Common.Models
         public string Identity { get; set; }
         public string Url { get; set; }
         public bool IsSection { get; set; }
+        public string RegionKey { get; set; }
+        public bool ReplaceBreadcrum { get; set; }
     }
 }
