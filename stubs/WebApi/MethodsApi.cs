@@ -180,6 +180,8 @@ namespace WebApi.StandIn
             {
                 var grid = Control(methodOid, controlOid)?["grid"]?.DeepClone().AsObject() ?? new JsonObject();
                 grid["Rows"] ??= new JsonArray();
+                foreach (var row in grid["Rows"]!.AsArray())
+                    row!["EditGridActions"] ??= grid["RowActions"]?.DeepClone();
                 return grid;
             });
         }
@@ -202,12 +204,13 @@ namespace WebApi.StandIn
                 var rows = grid["Rows"]!.AsArray();
                 var oid = (int?)row["Oid"] ?? 0;
                 if (oid <= 0)
-                    oid = row["Oid"] = Interlocked.Increment(ref _nextOid);
+                    oid = Interlocked.Increment(ref _nextOid);
                 var stored = new JsonObject
                 {
                     ["Oid"] = oid,
                     ["Key"] = (string)row["Key"],
-                    ["Attributes"] = new JsonArray(cells.Select(c => (JsonNode)new JsonObject { ["Key"] = (string)c["Key"], ["Value"] = c["Value"]?.DeepClone() }).ToArray())
+                    ["Attributes"] = new JsonArray(cells.Select(c => (JsonNode)new JsonObject { ["Key"] = (string)c["Key"], ["Value"] = c["Value"]?.DeepClone() }).ToArray()),
+                    ["EditGridActions"] = grid["RowActions"]?.DeepClone()
                 };
                 var index = rows.Select(r => (int?)r!["Oid"]).ToList().IndexOf(oid);
                 if (index >= 0)
@@ -248,8 +251,10 @@ namespace WebApi.StandIn
             if (missing.Count > 0)
                 return Result("Validation", $"Required: {string.Join(", ", missing)}", null);
 
+            // File, XML and HTML values come URL-encoded once more by the form.
+            var encoded = new[] { "File", "Xml", "Html" };
             var values = controls.Where(c => form.ContainsKey((string)c["key"]))
-                .ToDictionary(c => (string)c["key"], c => Uri.UnescapeDataString(form[(string)c["key"]]));
+                .ToDictionary(c => (string)c["key"], c => encoded.Contains((string)c["type"]) ? System.Net.WebUtility.UrlDecode(form[(string)c["key"]]) : form[(string)c["key"]]);
             Values[Key(methodOid, context ?? "")] = values;
             if (form.TryGetValue("wizardDisplayKey", out var wizardKey) && form.TryGetValue("wizardState", out var state))
                 WizardStates[wizardKey] = Uri.UnescapeDataString(state);

@@ -427,8 +427,8 @@ namespace TALRORO.DriveMapping.Code
                                 // text.
                                 NeedReopenFileNotificationHelper.reopenNotification.Remove(item.ObjPath);
                                 // One pending dialog at a time: the flag is cleared before the
-                                // dialog is scheduled, so further notices only rewrite texts and
-                                // reach the event list until the flag is set true again.
+                                // dialog is scheduled and set again once it is closed, so notices
+                                // meanwhile only rewrite texts and reach the event list.
                                 if (NeedReopenFileNotificationHelper.reopenNotification.IsShowMessage)
                                 {
                                     LogUtil.LogInfo("IsShowMessage false");
@@ -442,6 +442,7 @@ namespace TALRORO.DriveMapping.Code
                                         (res) =>
                                         {
                                             CustomMsgBox.ShowNeedReopen(item.ObjName, _winOwner, ResManager.GetResString("NeedToReopenFileTitle"));
+                                            NeedReopenFileNotificationHelper.reopenNotification.IsShowMessage = true;
                                         }
                                         );
                                 }
@@ -511,6 +512,7 @@ namespace TALRORO.DriveMapping.Code
                                             UnlockFileNotifyHelper.unlockFileNotifySetting.Remove(item.ObjPath);
                                             CustomMsgBox.ShowLockUnlockByOtherWithCheckBox(item.ObjName, item.Speed, _winOwner, item.ObjPath, item.TransferTime, ResManager.GetResString("UnlocFileCheck"), false, false);
                                         }
+                                        UnlockFileNotifyHelper.unlockFileNotifySetting.IsShowUnlockMessage = true;
                                     }
                                     );
                             }

@@ -80,7 +80,7 @@ namespace TALRORO.DriveMapping.Code.WebDAV
         /// <summary>
         /// In non-service mode, reading this can generate a port and write ServiceProxyPort to
         /// config. Otherwise it returns defaultPort. GetService picks the process or the Windows
-        /// service by comparing this value with defaultPort.
+        /// service by comparing this value with defaultPort; off Windows it is always the process.
         /// </summary>
         public static int port
         {
@@ -245,7 +245,7 @@ namespace TALRORO.DriveMapping.Code.WebDAV
             LogUtil.LogInfo($"GetService(), port={port}, defaultPort={defaultPort}");
 
             TALRORO.DriveMapping.Code.WebDAV.Service.IServiceInterface instance;
-            if (port != defaultPort)
+            if (port != defaultPort || !OperatingSystem.IsWindows())
             {
                 instance = WebDAV.Service.NonServiceProcess.GetInstance(port);
             }
@@ -297,7 +297,7 @@ namespace TALRORO.DriveMapping.Code.WebDAV
         /// On Windows major version 6 or higher, this runs CloudDrive.exe elevated through the
         /// "runas" verb and waits for it. A declined elevation prompt throws and returns false. A
         /// nonzero exit code only fails when the process is already elevated; otherwise true is
-        /// still returned.
+        /// still returned. Elsewhere CheckService starts the proxy.
         /// </summary>
         static bool StartProxyService(bool delayStart = false)
         {
@@ -306,7 +306,7 @@ namespace TALRORO.DriveMapping.Code.WebDAV
                 var callStack = LogUtil.GetCallStack();
                 LogUtil.LogInfo(callStack);
 
-                if (Environment.OSVersion.Version.Major >= 6)
+                if (OperatingSystem.IsWindows() && Environment.OSVersion.Version.Major >= 6)
                 {
                     Process myProcess = new Process();
                     myProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
