@@ -73,7 +73,8 @@ namespace CloudApi
             Page(app, "/api/secure/updatesecuritypassword.aspx", ctx => WithSession(ctx, UpdateSecurityPassword));
             Page(app, "/api/secure/sendemail.aspx", ctx => WithSession(ctx, SendEmail));
             Page(app, "/api/checkversion.aspx", ctx => Release(ctx.Request.Query["product"]));
-            Page(app, "/api/mapdrive/update.aspx", ctx => WithSession(ctx, (c, a) => Release("CloudDrive-" + c.Request.Query["version"])));
+            // The drive client also checks for updates from its log-on window, before it has a session.
+            Page(app, "/api/mapdrive/update.aspx", ctx => Release("CloudDrive-" + ctx.Request.Query["version"]));
             Page(app, "/api/file/getfilefolderlist.aspx", ctx => WithSession(ctx, FileFolderList));
             Page(app, "/api/file/getfolderdetail.aspx", ctx => WithSession(ctx, FolderDetail));
             Page(app, "/api/file/getfiledetail.aspx", ctx => WithSession(ctx, FileDetail));
@@ -306,33 +307,31 @@ namespace CloudApi
             return new Reply(0);
         }
 
-        /// <summary>passwordType 1 is the single sign-on password (status 3 while none is set), 0 the log-on password.</summary>
+        /// <summary>
+        /// Both password types (0 log-on, 1 the one set for an account made through single sign-on) are
+        /// the account's own password here; status 3 while the account has none set.
+        /// </summary>
         private Reply ComparePassword(HttpContext ctx, Account account)
         {
-            string current = Param(ctx, "passwordType") == "1" ? account.SsoPassword : account.Password;
-            if (current == null)
+            if (string.IsNullOrEmpty(account.Password))
             {
                 return new Reply(3, "No password is set.");
             }
-            return current == Param(ctx, "password") ? new Reply(0) : new Reply(2, "The password is not correct.");
+            return account.Password == Param(ctx, "password") ? new Reply(0) : new Reply(2, "The password is not correct.");
         }
 
+        /// <summary>Sets the account's password; the old one must match unless none is set yet.</summary>
         private Reply UpdateSecurityPassword(HttpContext ctx, Account account)
         {
-            bool sso = Param(ctx, "passwordType") == "1";
-            string current = sso ? account.SsoPassword : account.Password;
-            if (current != null && current != Param(ctx, "oldPassword") && !(sso && Param(ctx, "oldPassword").Length == 0))
+            if (!string.IsNullOrEmpty(account.Password) && account.Password != Param(ctx, "oldPassword"))
             {
                 return new Reply(2, "The current password is not correct.");
             }
-            if (sso)
+            if (Param(ctx, "newPassword").Length == 0)
             {
-                account.SsoPassword = Param(ctx, "newPassword");
+                return new Reply(3, "The new password is empty.");
             }
-            else
-            {
-                account.Password = Param(ctx, "newPassword");
-            }
+            account.Password = Param(ctx, "newPassword");
             _store.Save();
             return new Reply(0);
         }

@@ -22,8 +22,6 @@ namespace CloudApi
         /// <summary>A log-on from a device not yet verified needs the device check (status 69).</summary>
         public bool TwoFactor { get; set; }
         public List<string> VerifiedDevices { get; set; } = new List<string>();
-        /// <summary>The password set for single sign-on; null while none is set.</summary>
-        public string SsoPassword { get; set; }
         public double Cash { get; set; }
         public long MaxSpace { get; set; } = 10L * 1024 * 1024 * 1024;
         public long MaxDownloadBytes { get; set; } = 50L * 1024 * 1024 * 1024;

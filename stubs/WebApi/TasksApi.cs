@@ -106,7 +106,9 @@ namespace WebApi.StandIn
             {
                 var found = store.Data.Nodes.Where(n => n.ClassKey == "NODE" && (category == "ALL" || n.TypeKey == category)
                     && ((n.Name ?? "").Contains(phrase, StringComparison.OrdinalIgnoreCase) || (n.Key ?? "").Contains(phrase, StringComparison.OrdinalIgnoreCase)));
-                var page = tasks.Page(found.Select(n => tasks.NodeDto(n.Oid)), Criteria(criteria));
+                var asked = Criteria(criteria);
+                asked.FilterBy = null;
+                var page = tasks.Page(found.Select(n => tasks.NodeDto(n.Oid)), asked);
                 lock (data.SearchHistory)
                 {
                     data.SearchHistory.RemoveAll(h => h.User == User(user) && h.Title == phrase && h.CategoryKey == category);
@@ -117,11 +119,11 @@ namespace WebApi.StandIn
 
             // Dashboards and reports.
             api.MapGet("/Category", () => new { categories = data.Categories.Select(c => new { key = c, title = c }) });
-            api.MapGet("/TypeReport", () => new { typeReportDtos = new[] { "All", "dashboard", "report" }.Select(t => new { title = t }) });
+            api.MapGet("/TypeReport", () => new { typeReportDtos = new[] { "All Items", "dashboard", "report" }.Select(t => new { title = t }) });
             api.MapGet("/dashboard", (string criteria) =>
             {
                 var asked = Criteria(criteria);
-                var found = data.Dashboards.Where(d => (string.IsNullOrEmpty(asked.FilterBy) || asked.FilterBy == "All" || d.Type == asked.FilterBy)
+                var found = data.Dashboards.Where(d => (string.IsNullOrEmpty(asked.FilterBy) || asked.FilterBy == "All Items" || d.Type == asked.FilterBy)
                     && (d.Name ?? "").Contains(asked.SearchToken ?? "", StringComparison.OrdinalIgnoreCase)).ToList();
                 return new { dashboards = found, totalItems = found.Count };
             });

@@ -329,8 +329,14 @@ namespace TALRORO.DriveMapping
         {
             try
             {
-                // A drive counts as connected when its root directory exists. Any exception counts
-                // as disconnected.
+                // A drive counts as connected when its root directory exists (off Windows, where
+                // no letter is mounted: when the proxy serves its URL). Any exception counts as
+                // disconnected.
+                if (!OperatingSystem.IsWindows())
+                {
+                    Uri url = new Uri(drive.driveURL);
+                    return Code.WebDAV.ProxyServer.TryToSendMsgToProxyProfind(url.AbsolutePath, url.Host, url.Port);
+                }
                 return Directory.Exists($"{drive.driveLetter}:\\");
             }
             catch

@@ -28,7 +28,7 @@ namespace TALRORO.DriveMapping
     /// </summary>
     public DataGrid DriveGridHistory { get; private set; }
 
-    public MapHistory()
+    public MapHistory() : base(false)
     {
         InitializeComponent();
 

@@ -20,15 +20,21 @@ namespace TALRORO.DriveMapping {
 
         public bool ManageTeamDrives { get; }
 
-        public TeamDrives() {
-            InitializeComponent();
+        public TeamDrives() : this(true) {
+        }
+
+        /// <summary>MapHistory passes false: it loads its own XAML and finds its own grid.</summary>
+        protected TeamDrives(bool loadXaml) {
+            if (loadXaml) {
+                InitializeComponent();
+            }
             // This is true only when a customer is set and its CustomerID equals its GroupID. It
             // is read once here, so later account changes do not update the manage button.
             ManageTeamDrives = Singleton<WebDAVSystem>.Instance.CurrentCustomer != null
                 && Singleton<WebDAVSystem>.Instance.CurrentCustomer.CustomerID == Singleton<WebDAVSystem>.Instance.CurrentCustomer.GroupID;
             // The XAML bindings to lstDrives and ManageTeamDrives resolve against this control.
             DataContext = this;
-            DriveGrid = this.FindControl<DataGrid>("dtgDriveList")
+            DriveGrid = !loadXaml ? null : this.FindControl<DataGrid>("dtgDriveList")
                         ?? throw new System.InvalidOperationException("dtgDriveList not found.");
             if (DriveGrid != null) {
                 DriveGrid.ItemsSource = lstDrives;

@@ -43,6 +43,8 @@ namespace OBTARIO.SharedUI.MainUI
                 _viewModel.Message = msg;
             });
             controlLocalDeviceInfo.GetDeviceAuthCode();
+            // Choosing a device of the history fills the connect box.
+            controlHistoryList.SetRemoteInfo += controlRemoteDeviceConnect.SetRemoteInfo;
 
             // The saved account signs in again at start, retrying every 30 seconds while the server
             // cannot be reached (status -3).

@@ -18,7 +18,6 @@ namespace TALRORO.DriveMapping.Control
 {
     public partial class BalloonDataItemFile : BalloonDataItem
     {
-        private TransferItem? _listItem = null;
         public BalloonDataItemFile(TransferItem listitem)
         {
             _listItem = listitem;

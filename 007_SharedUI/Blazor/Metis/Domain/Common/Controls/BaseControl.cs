@@ -89,7 +89,7 @@ namespace Metis.Domain.Common.Controls
         [JsonIgnore] public string RecoveredData { get; set; }
 
         public int DecimalDigits { get; set; }
-        [JsonIgnore] public string ValueDecimalStr { get; set; }
+        [JsonIgnore] public string ValueDecimalStr { get; set; } = "";
         [JsonIgnore] public decimal? ValueDecimal { get; set; }
 
         protected virtual string FormatPattern => "N" + DecimalDigits;
@@ -141,7 +141,7 @@ namespace Metis.Domain.Common.Controls
         public virtual bool IsValid()
         {
             if (Required && ViewMode == MethodViewMode.Editable && string.IsNullOrWhiteSpace(ValueString))
-                return SetValidateControl(false, $"{DisplayName} is required");
+                return SetValidateControl(false, "This field is required.");
             return SetValidateControl(true, "");
         }
 
@@ -263,7 +263,7 @@ namespace Metis.Domain.Common.Controls
             if (!base.IsValid())
                 return false;
             if (MaxLength > 0 && (ValueString?.Length ?? 0) > MaxLength)
-                return SetValidateControl(false, $"{DisplayName} allows at most {MaxLength} characters");
+                return SetValidateControl(false, $"This field cannot be longer than {MaxLength} characters.");
             return true;
         }
     }

@@ -1,0 +1,646 @@
+// Stand-in for the local drive proxy service of the cloud-drive client (the service that mounts the
+// mapped drives): it listens on 127.<SSID>.254.254:<port> (commands), 127.<SSID>.0.1:<port> (the
+// NOTIFY push channel) and on each mapped drive's host 127.<SSID>.<a>.<b>:<port>, and answers the
+// client's pseudo-HTTP requests: REGISTER/UNREGISTER tokens (CONNECTTEST, DELETESESSIONID, LOGOFF,
+// DELETEREG), EXECUTE of the drive manager's commands (DRIVEMGR_MAPD/UPDA/UMAP/REPAIR..., STOPTRANSFER,
+// CLEARCACHE, CLEARDB, LOCKACTION, ORIGINALNAME), and PROPFIND of a mapped drive, listed from the cloud
+// API stand-in's folder (<data>/files/<customerID>). The drives it was told of are kept in a state file.
+// PUSH (used by the --push option) hands a message to every client on the push channel.
+// Start: dotnet stubs/DriveProxy/bin/Debug/net10.0/DriveProxy.dll <port> [--data <cloud stand-in data dir>] [--ssid 0] [--state <file>]
+//   (the client starts it itself through its ProxyProcessPath setting, passing the port; --data and --ssid
+//   then come from the environment variables DRIVEPROXY_DATA and DRIVEPROXY_SSID)
+// Try the monitor and the key dialogs:
+//   dotnet DriveProxy.dll <port> --push transfer "\folder\file.txt" [percent]
+//   dotnet DriveProxy.dll <port> --push key "\folder\file.txt" [action: 1 asks for a decryption key]
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using TALRORO.Common.Util;
+using TALRORO.WindowsPhoneDataEntities.MOD;
+using DirInfo = TALRORO.Common.WebDAV.DirInfo;
+
+namespace DriveProxy
+{
+    /// <summary>A drive the client mapped: its record, the host it is served on, and whether it is mounted.</summary>
+    public class MappedDrive
+    {
+        public DirInfo Drive { get; set; }
+        public string Host { get; set; }
+        public bool Mounted { get; set; }
+    }
+
+    /// <summary>What the proxy keeps between runs.</summary>
+    public class ProxyState
+    {
+        /// <summary>"customerID|cloud path" → the host its latest REGISTER token named.</summary>
+        public Dictionary<string, string> Registrations { get; set; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public List<MappedDrive> Drives { get; set; } = new List<MappedDrive>();
+    }
+
+    public class DriveProxyServer
+    {
+        private readonly int _port;
+        private readonly string _ssid;
+        private readonly string _dataRoot;
+        private readonly string _stateFile;
+        private readonly object _lock = new object();
+        private readonly Dictionary<string, TcpListener> _listeners = new Dictionary<string, TcpListener>();
+        private readonly List<StreamWriter> _notifyClients = new List<StreamWriter>();
+        /// <summary>Transfers pushed to the clients, by TransferItemID, for STOPTRANSFER.</summary>
+        private readonly Dictionary<string, JObject> _transfers = new Dictionary<string, JObject>();
+        private ProxyState _state = new ProxyState();
+
+        public DriveProxyServer(int port, string ssid, string dataRoot, string stateFile)
+        {
+            _port = port;
+            _ssid = string.IsNullOrEmpty(ssid) ? "0" : ssid;
+            _dataRoot = dataRoot;
+            _stateFile = stateFile;
+        }
+
+        public string CommandHost { get { return "127." + _ssid + ".254.254"; } }
+
+        public static void Main(string[] args)
+        {
+            if (args.Length == 0 || !int.TryParse(args[0], out int port))
+            {
+                Console.Error.WriteLine("usage: DriveProxy <port> [--data <dir>] [--ssid <n>] [--state <file>] | <port> --push transfer|key <path> [value]");
+                Environment.Exit(2);
+                return;
+            }
+            string ssid = Option(args, "--ssid") ?? Environment.GetEnvironmentVariable("DRIVEPROXY_SSID") ?? "0";
+            int push = Array.IndexOf(args, "--push");
+            if (push > 0)
+            {
+                Environment.Exit(Push(port, ssid, args.Skip(push + 1).ToArray()) ? 0 : 1);
+                return;
+            }
+            string data = Option(args, "--data") ?? Environment.GetEnvironmentVariable("DRIVEPROXY_DATA");
+            string state = Option(args, "--state") ?? Path.Combine(Path.GetTempPath(), "DriveProxy-" + ssid + "-" + port + ".json");
+            DriveProxyServer server = new DriveProxyServer(port, ssid, data, state);
+            server.Start();
+            Console.WriteLine($"Drive proxy on {server.CommandHost}:{port}, data={data}, state={state}");
+            Thread.Sleep(Timeout.Infinite);
+        }
+
+        private static string Option(string[] args, string name)
+        {
+            int i = Array.IndexOf(args, name);
+            return i >= 0 && i + 1 < args.Length ? args[i + 1] : null;
+        }
+
+        public void Start()
+        {
+            if (File.Exists(_stateFile))
+            {
+                _state = JsonConvert.DeserializeObject<ProxyState>(File.ReadAllText(_stateFile)) ?? new ProxyState();
+            }
+            Listen(CommandHost);
+            Listen("127." + _ssid + ".0.1");
+            foreach (MappedDrive d in _state.Drives.Where(d => d.Host != null))
+            {
+                Listen(d.Host);
+            }
+        }
+
+        public void Stop()
+        {
+            lock (_lock)
+            {
+                foreach (TcpListener l in _listeners.Values)
+                {
+                    l.Stop();
+                }
+                _listeners.Clear();
+                foreach (StreamWriter w in _notifyClients)
+                {
+                    w.BaseStream.Close();
+                }
+                _notifyClients.Clear();
+            }
+        }
+
+        /// <summary>The drives the proxy keeps, as the client told it of them.</summary>
+        public List<MappedDrive> Drives
+        {
+            get { lock (_lock) { return _state.Drives.ToList(); } }
+        }
+
+        private void Listen(string host)
+        {
+            IPAddress address = IPAddress.Parse(host);
+            if (address.GetAddressBytes()[0] != 127)
+            {
+                throw new ArgumentException("The stand-in listens on 127.x.x.x only: " + host);
+            }
+            TcpListener listener;
+            lock (_lock)
+            {
+                if (_listeners.ContainsKey(host))
+                {
+                    return;
+                }
+                listener = new TcpListener(address, _port);
+                listener.Start();
+                _listeners[host] = listener;
+            }
+            new Thread(() => Accept(listener)) { IsBackground = true, Name = "Accept " + host }.Start();
+        }
+
+        private void Accept(TcpListener listener)
+        {
+            while (true)
+            {
+                TcpClient client;
+                try
+                {
+                    client = listener.AcceptTcpClient();
+                }
+                catch (Exception)
+                {
+                    return; // stopped
+                }
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
+            }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            NetworkStream stream = client.GetStream();
+            bool keepOpen = false;
+            try
+            {
+                string requestLine = ReadLine(stream);
+                if (string.IsNullOrEmpty(requestLine))
+                {
+                    return;
+                }
+                Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                string line;
+                while (!string.IsNullOrEmpty(line = ReadLine(stream)))
+                {
+                    int colon = line.IndexOf(':');
+                    if (colon > 0)
+                    {
+                        headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
+                    }
+                }
+                string body = "";
+                if (headers.TryGetValue("Content-Length", out string length) && int.TryParse(length, out int count) && count > 0)
+                {
+                    byte[] buffer = new byte[count];
+                    int read = 0;
+                    while (read < count)
+                    {
+                        int n = stream.Read(buffer, read, count - read);
+                        if (n <= 0)
+                        {
+                            break;
+                        }
+                        read += n;
+                    }
+                    body = Encoding.UTF8.GetString(buffer, 0, read);
+                }
+
+                // "VERB target HTTP/1.1"; a target (a cloud path in a token) may hold spaces.
+                int space = requestLine.IndexOf(' ');
+                string verb = space < 0 ? requestLine : requestLine.Substring(0, space);
+                string target = space < 0 ? "" : requestLine.Substring(space + 1);
+                if (target.EndsWith(" HTTP/1.1"))
+                {
+                    target = target.Substring(0, target.Length - " HTTP/1.1".Length);
+                }
+                target = target.TrimStart('/');
+                string localHost = ((IPEndPoint)client.Client.LocalEndPoint).Address.ToString();
+                Console.WriteLine($"{localHost} {verb} {target}");
+
+                switch (verb)
+                {
+                    case "REGISTER":
+                        Write(stream, Register(target) ? "100\r\n" : "400\r\n");
+                        break;
+                    case "UNREGISTER":
+                        Write(stream, Unregister(target) ? "100\r\n" : "400\r\n");
+                        break;
+                    case "EXECUTE":
+                        string text = string.IsNullOrEmpty(body) ? "" : StringUtil.DecryptCustomString(body);
+                        Write(stream, JsonConvert.SerializeObject(Execute(target, text)) + "\r\n");
+                        break;
+                    case "PROPFIND":
+                        Write(stream, PropFind(localHost, Uri.UnescapeDataString("/" + target)));
+                        break;
+                    case "NOTIFY":
+                        keepOpen = true;
+                        Notify(stream);
+                        break;
+                    case "PUSH":
+                        Broadcast(body);
+                        Write(stream, "100\r\n");
+                        break;
+                    default:
+                        Write(stream, "HTTP/1.1 400 Bad Request\r\nContent-Length: 0\r\n\r\n");
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("DriveProxy: " + ex.Message);
+            }
+            finally
+            {
+                if (!keepOpen)
+                {
+                    client.Close();
+                }
+            }
+        }
+
+        /// <summary>One line of ASCII header text, read byte by byte so the body stays in the stream.</summary>
+        private static string ReadLine(Stream stream)
+        {
+            List<byte> bytes = new List<byte>();
+            int b;
+            while ((b = stream.ReadByte()) >= 0)
+            {
+                if (b == '\n')
+                {
+                    break;
+                }
+                if (b != '\r')
+                {
+                    bytes.Add((byte)b);
+                }
+            }
+            return b < 0 && bytes.Count == 0 ? null : Encoding.UTF8.GetString(bytes.ToArray());
+        }
+
+        private static void Write(Stream stream, string text)
+        {
+            byte[] data = Encoding.UTF8.GetBytes(text);
+            stream.Write(data, 0, data.Length);
+            stream.Flush();
+        }
+
+        private void Save()
+        {
+            File.WriteAllText(_stateFile, JsonConvert.SerializeObject(_state, Formatting.Indented));
+        }
+
+        private static string Key(string customerID, string cloudPath)
+        {
+            return customerID + "|" + NormalizePath(cloudPath);
+        }
+
+        /// <summary>"\a\b\", "/a/b" and "a/b" all give "/a/b"; the root gives "/".</summary>
+        public static string NormalizePath(string path)
+        {
+            string[] parts = (path ?? "").Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
+            return "/" + string.Join("/", parts);
+        }
+
+        /// <summary>
+        /// PASSTOKEN_&lt;host&gt;_&lt;hash&gt;_&lt;customerID&gt;_&lt;cloud path&gt;: the drive of that path is to be
+        /// served on host; CONNECTTEST and DELETESESSIONID come with the UNREGISTER verb.
+        /// </summary>
+        private bool Register(string token)
+        {
+            string[] parts = token.Split('_', 5);
+            if (parts.Length < 5 || parts[0] != "PASSTOKEN" || !IPAddress.TryParse(parts[1], out _))
+            {
+                return false;
+            }
+            Listen(parts[1]);
+            lock (_lock)
+            {
+                _state.Registrations[Key(parts[3], parts[4])] = parts[1];
+                Save();
+            }
+            return true;
+        }
+
+        private bool Unregister(string token)
+        {
+            if (token == "CONNECTTEST" || token == "DELETESESSIONID")
+            {
+                return true;
+            }
+            // PASSTOKEN_<action>_<customerID>: LOGOFF unmounts the customer's drives, DELETEREG also
+            // forgets them and their registrations.
+            string[] parts = token.Split('_');
+            if (parts.Length != 3 || parts[0] != "PASSTOKEN")
+            {
+                return false;
+            }
+            string customerID = parts[2];
+            lock (_lock)
+            {
+                foreach (MappedDrive d in _state.Drives.Where(d => d.Drive.customerID == customerID))
+                {
+                    d.Mounted = false;
+                }
+                if (parts[1] == "DELETEREG")
+                {
+                    _state.Drives.RemoveAll(d => d.Drive.customerID == customerID);
+                    foreach (string key in _state.Registrations.Keys.Where(k => k.StartsWith(customerID + "|")).ToList())
+                    {
+                        _state.Registrations.Remove(key);
+                    }
+                }
+                Save();
+            }
+            return true;
+        }
+
+        private FuncResult<bool> Execute(string method, string body)
+        {
+            switch (method)
+            {
+                case "DRIVEMGR_MAPD":
+                case "DRIVEMGR_UPDA":
+                case "DRIVEMGR_UMAP":
+                case "DRIVEMGR_REPAIR_DRIVE_COMPOMENT":
+                    return DriveCommand(method, string.IsNullOrEmpty(body) ? null : JsonConvert.DeserializeObject<DirInfo>(body));
+                case "STOPTRANSFER":
+                    return StopTransfer(body);
+                case "CLEARCACHE":
+                case "CLEARDB":
+                case "LOCKACTION":
+                    return new FuncResult<bool> { Result = true };
+                case "ORIGINALNAME":
+                    // "<cloud path>|<customer ID>": no name is changed on the way, so the path is its own original.
+                    return new FuncResult<bool> { Result = true, Description = body.Split('|')[0] };
+                default:
+                    return new FuncResult<bool> { Description = "Unknown command " + method };
+            }
+        }
+
+        /// <summary>
+        /// MAPD mounts a drive on the host its cloud path was registered with (the path must be a
+        /// folder of the customer); UPDA changes the record of a drive it keeps; UMAP unmounts it;
+        /// the repair without a drive checks all drives can still be served.
+        /// </summary>
+        public FuncResult<bool> DriveCommand(string method, DirInfo di)
+        {
+            lock (_lock)
+            {
+                if (di == null)
+                {
+                    return new FuncResult<bool> { Result = method == "DRIVEMGR_REPAIR_DRIVE_COMPOMENT" };
+                }
+                MappedDrive known = _state.Drives.FirstOrDefault(d => d.Drive.customerID == di.customerID && string.Equals(d.Drive.driveLetter, di.driveLetter, StringComparison.OrdinalIgnoreCase));
+                switch (method)
+                {
+                    case "DRIVEMGR_MAPD":
+                    case "DRIVEMGR_REPAIR_DRIVE_COMPOMENT":
+                        if (!_state.Registrations.TryGetValue(Key(di.customerID, di.cloudPath), out string host))
+                        {
+                            return new FuncResult<bool> { Description = "The path " + di.cloudPath + " is not registered." };
+                        }
+                        string folder = LocalPath(di.customerID, di.cloudPath);
+                        if (_dataRoot != null && (folder == null || !Directory.Exists(folder)))
+                        {
+                            return new FuncResult<bool> { Description = "The cloud folder " + di.cloudPath + " does not exist." };
+                        }
+                        if (known == null)
+                        {
+                            known = new MappedDrive();
+                            _state.Drives.Add(known);
+                        }
+                        known.Drive = di;
+                        known.Host = host;
+                        known.Mounted = true;
+                        break;
+                    case "DRIVEMGR_UPDA":
+                        if (known == null)
+                        {
+                            return new FuncResult<bool> { Description = "The drive " + di.driveLetter + " is not mapped." };
+                        }
+                        known.Drive = di;
+                        break;
+                    case "DRIVEMGR_UMAP":
+                        if (known == null)
+                        {
+                            return new FuncResult<bool> { Description = "The drive " + di.driveLetter + " is not mapped." };
+                        }
+                        known.Mounted = false;
+                        break;
+                }
+                Save();
+                return new FuncResult<bool> { Result = true };
+            }
+        }
+
+        private string LocalPath(string customerID, string cloudPath)
+        {
+            if (_dataRoot == null)
+            {
+                return null;
+            }
+            string[] parts = NormalizePath(cloudPath).Split('/', StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Any(p => p == ".." || p == "."))
+            {
+                return null;
+            }
+            return Path.Combine(_dataRoot, "files", customerID, Path.Combine(parts));
+        }
+
+        /// <summary>
+        /// A WebDAV PROPFIND (depth 1) of a mounted drive, by the host it is served on: path is the
+        /// cloud path when it lies in the drive's folder, else a path inside the drive.
+        /// </summary>
+        public string PropFind(string host, string path)
+        {
+            MappedDrive drive;
+            lock (_lock)
+            {
+                drive = _state.Drives.FirstOrDefault(d => d.Mounted && d.Host == host);
+            }
+            string root = drive == null ? null : NormalizePath(drive.Drive.cloudPath);
+            string cloudPath = NormalizePath(path);
+            if (drive != null && root != "/" && !(cloudPath + "/").StartsWith(root + "/", StringComparison.OrdinalIgnoreCase))
+            {
+                cloudPath = NormalizePath(root + "/" + cloudPath);
+            }
+            string folder = drive == null ? null : LocalPath(drive.Drive.customerID, cloudPath);
+            if (drive == null || (_dataRoot != null && (folder == null || !Directory.Exists(folder) && !File.Exists(folder))))
+            {
+                return "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n";
+            }
+            StringBuilder xml = new StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<D:multistatus xmlns:D=\"DAV:\">\n");
+            AppendResponse(xml, cloudPath, folder == null ? null : (FileSystemInfo)new DirectoryInfo(folder));
+            if (folder != null && Directory.Exists(folder))
+            {
+                foreach (FileSystemInfo item in new DirectoryInfo(folder).EnumerateFileSystemInfos())
+                {
+                    AppendResponse(xml, NormalizePath(cloudPath + "/" + item.Name), item);
+                }
+            }
+            xml.Append("</D:multistatus>\n");
+            byte[] body = Encoding.UTF8.GetBytes(xml.ToString());
+            return "HTTP/1.1 207 Multi-Status\r\nContent-Type: text/xml; charset=utf-8\r\nContent-Length: " + body.Length + "\r\n\r\n" + xml;
+        }
+
+        private static void AppendResponse(StringBuilder xml, string path, FileSystemInfo item)
+        {
+            bool folder = item == null || item is DirectoryInfo;
+            string href = string.Join("/", path.Split('/').Select(Uri.EscapeDataString)) + (folder && path != "/" ? "/" : "");
+            xml.Append("<D:response><D:href>").Append(SecurityElement.Escape(href)).Append("</D:href><D:propstat><D:prop>");
+            xml.Append("<D:displayname>").Append(SecurityElement.Escape(path == "/" ? "" : path.Substring(path.LastIndexOf('/') + 1))).Append("</D:displayname>");
+            xml.Append(folder ? "<D:resourcetype><D:collection/></D:resourcetype>" : "<D:resourcetype/><D:getcontentlength>" + ((FileInfo)item).Length + "</D:getcontentlength>");
+            if (item != null)
+            {
+                xml.Append("<D:getlastmodified>").Append(item.LastWriteTimeUtc.ToString("R")).Append("</D:getlastmodified>");
+            }
+            xml.Append("</D:prop><D:status>HTTP/1.1 200 OK</D:status></D:propstat></D:response>\n");
+        }
+
+        /// <summary>
+        /// The push channel: the client's messages come one JSON line each; the answer to a key
+        /// (EncryptionKeyMessage with NewKey) goes back under its SesID.
+        /// </summary>
+        private void Notify(NetworkStream stream)
+        {
+            StreamWriter writer = new StreamWriter(stream, new UTF8Encoding(false)) { NewLine = "\r\n", AutoFlush = true };
+            lock (_lock)
+            {
+                writer.WriteLine("HTTP/1.1 200 OK");
+                _notifyClients.Add(writer);
+            }
+            new Thread(() =>
+            {
+                try
+                {
+                    string line;
+                    while ((line = ReadLine(stream)) != null)
+                    {
+                        if (!line.StartsWith("{"))
+                        {
+                            continue;
+                        }
+                        JObject msg = JObject.Parse(line);
+                        if ((string)msg["Command"] == "EncryptionKeyMessage")
+                        {
+                            string key = (string)msg["NewKey"];
+                            JObject answer = new JObject { ["Command"] = "EncryptionKeyMessage", ["SesID"] = msg["SesID"], ["Result"] = string.IsNullOrEmpty(key) ? "_CANCELLED_" : "OK" };
+                            lock (_lock)
+                            {
+                                writer.WriteLine(answer.ToString(Formatting.None));
+                            }
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                }
+                lock (_lock)
+                {
+                    _notifyClients.Remove(writer);
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>Sends each JSON line of text to every client on the push channel; transfers are kept for STOPTRANSFER.</summary>
+        public void Broadcast(string text)
+        {
+            foreach (string line in text.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("{")))
+            {
+                JObject msg = JObject.Parse(line);
+                lock (_lock)
+                {
+                    if ((string)msg["Command"] == "TransferItem" && msg["TransferItemID"] != null)
+                    {
+                        _transfers[(string)msg["TransferItemID"]] = msg;
+                    }
+                    foreach (StreamWriter w in _notifyClients.ToList())
+                    {
+                        try
+                        {
+                            w.WriteLine(msg.ToString(Formatting.None));
+                        }
+                        catch (Exception)
+                        {
+                            _notifyClients.Remove(w);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>A transfer the proxy pushed ends as failed, "Stopped", and the clients are told.</summary>
+        private FuncResult<bool> StopTransfer(string transferItemID)
+        {
+            JObject item;
+            lock (_lock)
+            {
+                if (!_transfers.TryGetValue(transferItemID ?? "", out item))
+                {
+                    return new FuncResult<bool> { Description = "No transfer " + transferItemID };
+                }
+                item = (JObject)item.DeepClone();
+            }
+            item["Action"] = 11; // TransferAction.Fail
+            item["Message"] = "Stopped";
+            item["TransferTime"] = DateTime.Now;
+            Broadcast(item.ToString(Formatting.None));
+            return new FuncResult<bool> { Result = true };
+        }
+
+        /// <summary>The --push option: a TransferItem (action Upload) or an EncryptionKeyMessage sent to the running proxy.</summary>
+        private static bool Push(int port, string ssid, string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.Error.WriteLine("--push transfer <path> [percent] | --push key <file> [action]");
+                return false;
+            }
+            JObject msg;
+            string path = args[1];
+            if (args[0] == "transfer")
+            {
+                double percent = args.Length > 2 ? double.Parse(args[2], System.Globalization.CultureInfo.InvariantCulture) : 100;
+                long size = 1048576;
+                msg = new JObject
+                {
+                    ["Command"] = "TransferItem",
+                    ["TransferItemID"] = StringUtil.GetMd5HashString(path),
+                    ["Action"] = 0, // TransferAction.Upload
+                    ["ObjName"] = path.Substring(path.LastIndexOfAny(new[] { '\\', '/' }) + 1),
+                    ["ObjPath"] = path,
+                    ["ObjSize"] = size,
+                    ["ObjDoneSize"] = (long)(size * percent / 100),
+                    ["Precentage"] = percent,
+                    ["Speed"] = "256 KB/s",
+                    ["Status"] = 0,
+                    ["Message"] = "",
+                    ["TransferTime"] = DateTime.Now,
+                };
+            }
+            else if (args[0] == "key")
+            {
+                msg = new JObject { ["Command"] = "EncryptionKeyMessage", ["SesID"] = Guid.NewGuid().ToString("N"), ["FileName"] = path, ["Action"] = args.Length > 2 ? int.Parse(args[2]) : 0 };
+            }
+            else
+            {
+                Console.Error.WriteLine("unknown message " + args[0]);
+                return false;
+            }
+            using (TcpClient client = new TcpClient())
+            {
+                client.Connect("127." + ssid + ".254.254", port);
+                byte[] body = Encoding.UTF8.GetBytes(msg.ToString(Formatting.None));
+                NetworkStream stream = client.GetStream();
+                Write(stream, "PUSH / HTTP/1.1\r\nContent-Length: " + body.Length + "\r\n\r\n");
+                stream.Write(body, 0, body.Length);
+                return ReadLine(stream) == "100";
+            }
+        }
+    }
+}
