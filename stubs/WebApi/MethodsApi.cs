@@ -255,6 +255,9 @@ namespace WebApi.StandIn
             var encoded = new[] { "File", "Xml", "Html" };
             var values = controls.Where(c => form.ContainsKey((string)c["key"]))
                 .ToDictionary(c => (string)c["key"], c => encoded.Contains((string)c["type"]) ? System.Net.WebUtility.UrlDecode(form[(string)c["key"]]) : form[(string)c["key"]]);
+            // A grid's rows are saved one by one (api/grid/row): the save records them as they stand.
+            foreach (var grid in controls.Where(c => (string)c["type"] == "Multiple"))
+                values[(string)grid["key"]] = Grid(methodOid, (int)grid["oid"]!, context ?? "")["Rows"]!.ToJsonString();
             Values[Key(methodOid, context ?? "")] = values;
             if (form.TryGetValue("wizardDisplayKey", out var wizardKey) && form.TryGetValue("wizardState", out var state))
                 WizardStates[wizardKey] = Uri.UnescapeDataString(state);

@@ -41,7 +41,7 @@ namespace TALRORO.Common.Share
 
         public string DataFolder
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "WellaNo", AssemName); }
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "WellaNo", AssemName); }
         }
 
         public Setting Setting

@@ -152,13 +152,7 @@ window.downloadFileFromStream = async function (fileName, streamRef) {
         if (el && labelId && document.getElementById(labelId)) el.setAttribute('aria-labelledby', labelId);
     };
 
-    // Shows or hides the saving modal of a method form (Bootstrap markup, no Bootstrap script).
-    window.OpenSavingModal = function (open) {
-        const modal = document.getElementById('mm-method-saving-modal');
-        if (!modal) return;
-        modal.style.display = open ? 'block' : 'none';
-        modal.classList.toggle('show', !!open);
-        document.body.classList.toggle('modal-open', !!open);
-    };
+    // The saving modal of a method form shows itself while the form saves; the page behind it stops scrolling.
+    window.OpenSavingModal = (open) => document.body.classList.toggle('modal-open', !!open);
     window.focusSummaryErrorElement = (id) => document.getElementById(id)?.focus();
 })();

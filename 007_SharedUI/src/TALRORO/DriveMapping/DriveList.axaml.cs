@@ -334,8 +334,7 @@ namespace TALRORO.DriveMapping
                 // disconnected.
                 if (!OperatingSystem.IsWindows())
                 {
-                    Uri url = new Uri(drive.driveURL);
-                    return Code.WebDAV.ProxyServer.TryToSendMsgToProxyProfind(url.AbsolutePath, url.Host, url.Port);
+                    return Code.WebDAV.ProxyServer.TryToSendMsgToProxyProfind(drive);
                 }
                 return Directory.Exists($"{drive.driveLetter}:\\");
             }

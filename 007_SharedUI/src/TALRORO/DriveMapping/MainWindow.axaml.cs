@@ -1226,9 +1226,10 @@ public partial class MainWindow : TALRORO.DriveMapping.Code.WindowBase
             string driverPath = drive.driveLetter + ":\\";
             try
             {
-                // The mapped drive root holds this marker file when it is reachable.
+                // The mapped drive root holds this marker file when it is reachable (off Windows:
+                // the proxy serves the drive).
                 string pckName = "DHQCDMT_4AC34EA9-F113-4A99-A1BB-6A7150FC3B59.ini";
-                isdirectory = TALRORO.Common.Util.LongFile.LongFile.Exists(driverPath + pckName);
+                isdirectory = OperatingSystem.IsWindows() ? TALRORO.Common.Util.LongFile.LongFile.Exists(driverPath + pckName) : ProxyServer.TryToSendMsgToProxyProfind(drive);
             }
             catch (Exception ex)
             {

@@ -321,10 +321,11 @@ namespace TALRORO.DriveMapping.Code
                                 result.Result = true;
                                 try
                                 {
-                                    // The new folder path is localParent, a backslash and newName.
-                                    // For example, "C:\M\Docs" and "New" give "C:\M\Docs\New". An
-                                    // exception's message becomes the text shown to the user.
-                                    LongDirectory.CreateDirectory((localParent + "\\" + newName));
+                                    // The new folder path is localParent and newName joined by
+                                    // the system's separator. For example, "C:\M\Docs" and "New"
+                                    // give "C:\M\Docs\New". An exception's message becomes the
+                                    // text shown to the user.
+                                    LongDirectory.CreateDirectory(Path.Combine(localParent, newName));
                                 }
                                 catch (Exception ex)
                                 {
@@ -412,7 +413,7 @@ namespace TALRORO.DriveMapping.Code
                                 // Only the last segment changes. For example, if localParent is
                                 // "C:\M", renaming "a.txt" to "b.txt" moves "C:\M\a.txt" to
                                 // "C:\M\b.txt".
-                                string newLocalPath = localParent + "\\" + newName;
+                                string newLocalPath = Path.Combine(localParent, newName);
                                 FuncResult<bool> result = new FuncResult<bool>();
                                 result.Result = true;
                                 try

@@ -203,7 +203,7 @@ namespace TALRORO.DriveMapping.MainUI
 			AsyncUI.AsyncRun(() =>
 			{
 				string folerPath = Utility.GetParentPathNormalized(cloudPath);
-				string folderName = cloudPath.Substring(folerPath.Length);
+				string folderName = Utility.GetThisName(cloudPath);
 				return APINewFolder(folerPath, folderName, "", "");
 			}, (FuncResult<bool> res) =>
 			{
@@ -248,7 +248,7 @@ namespace TALRORO.DriveMapping.MainUI
 			}
 			string newName = node.HeaderText;
 			string parentPath = Utility.GetParentPathNormalized(node.ServerPath);
-			node.ServerPath = parentPath + "\\" + newName;
+			node.ServerPath = Utility.CombinePath(parentPath, newName);
 			if (string.Equals(node.ServerPath, cloudPath, StringComparison.OrdinalIgnoreCase))
 			{
 				return;
@@ -274,7 +274,7 @@ namespace TALRORO.DriveMapping.MainUI
 						TreeViewWithIcons childNote = selectedNote.Items[selectedNote.Items.Count - 1] as TreeViewWithIcons;
 						childNote.ServerPath = cloudPath;
 						string folerPath = Utility.GetParentPathNormalized(cloudPath);
-						string folderName = cloudPath.Substring(folerPath.Length);
+						string folderName = Utility.GetThisName(cloudPath);
 						childNote.HeaderText = folderName;
 						addingNote = null;
 						if (!string.IsNullOrEmpty(res.Description))

@@ -118,10 +118,8 @@ namespace TALRORO.DriveMapping.Options
             AsyncUI.AsyncRun<string>(() =>
             {
                 string folder = GetLogPath("");
-                // Path.Combine leaves no trailing separator, so the leading backslash here
-                // supplies it.
-                string sfile = @"\info.log";
-                byte[] result = getBtyes(folder + sfile);
+                string sfile = "info.log";
+                byte[] result = getBtyes(Path.Combine(folder, sfile));
                 if (result == null) result = new byte[0];
                 // ASCII decoding turns every non-ASCII byte into '?', so one character per byte. A
                 // three-byte UTF-8 character arrives as "???", which the display code strips out.
@@ -166,8 +164,8 @@ namespace TALRORO.DriveMapping.Options
             AsyncUI.AsyncRun<string>(() =>
             {
                 string folder = GetLogPath("");
-                string sfile = @"\err.log";
-                byte[] result = getBtyes(folder + sfile);
+                string sfile = "err.log";
+                byte[] result = getBtyes(Path.Combine(folder, sfile));
                 if (result == null) result = new byte[0];
                 string strLog = Encoding.ASCII.GetString(result);
                 if (string.IsNullOrEmpty(strLog))
@@ -206,8 +204,8 @@ namespace TALRORO.DriveMapping.Options
             AsyncUI.AsyncRun<string>(() =>
             {
                 string folder = GetLogPath("");
-                string sfile = @"\perf.log";
-                byte[] result = getBtyes(folder + sfile);
+                string sfile = "perf.log";
+                byte[] result = getBtyes(Path.Combine(folder, sfile));
                 if (result == null) result = new byte[0];
                 string strLog = Encoding.ASCII.GetString(result);
                 if (string.IsNullOrEmpty(strLog))
@@ -243,8 +241,8 @@ namespace TALRORO.DriveMapping.Options
             AsyncUI.AsyncRun<string>(() =>
             {
                 string folder = GetLogPath("UILog");
-                string sfile = @"\info.log";
-                byte[] result = getBtyes(folder + sfile);
+                string sfile = "info.log";
+                byte[] result = getBtyes(Path.Combine(folder, sfile));
                 if (result == null) result = new byte[0];
                 string strLog = Encoding.ASCII.GetString(result);
                 if (string.IsNullOrEmpty(strLog))
@@ -281,8 +279,8 @@ namespace TALRORO.DriveMapping.Options
             AsyncUI.AsyncRun<string>(() =>
             {
                 string folder = GetLogPath("UILog");
-                string sfile = @"\err.log";
-                byte[] result = getBtyes(folder + sfile);
+                string sfile = "err.log";
+                byte[] result = getBtyes(Path.Combine(folder, sfile));
                 if (result == null) result = new byte[0];
                 string strLog = Encoding.ASCII.GetString(result);
                 if (string.IsNullOrEmpty(strLog))
@@ -512,13 +510,13 @@ namespace TALRORO.DriveMapping.Options
                 try
                 {
                     //  For system , delete *.log, if an exception
-                    string[] filelist = new string[] { @"\info.log", @"\err.log", @"\fs.log" };
+                    string[] filelist = new string[] { "info.log", "err.log", "fs.log" };
                     // File.Delete does nothing for a missing file, so only real failures such as a
                     // locked file reach the catch.
                     foreach (string s in filelist)
                     {
-                        File.Delete(systemLogs + s);
-                        File.Delete(uiLogs + s);
+                        File.Delete(Path.Combine(systemLogs, s));
+                        File.Delete(Path.Combine(uiLogs, s));
                     }
                 }
                 catch (Exception)

@@ -199,6 +199,7 @@ namespace TALRORO.DriveMapping.Code.Drive
             if (ProxyServer.RegistryMappingToken(formattedpath, ref token))
             {
                 url = ProxyServer.GetLocalMappingURL(formattedpath, token);
+                di.driveURL = url;
             }
             else
             {

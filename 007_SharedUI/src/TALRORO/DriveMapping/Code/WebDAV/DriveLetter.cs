@@ -780,6 +780,15 @@ namespace TALRORO.DriveMapping.Code.WebDAV
             string action = "PROPFIND";
             return TrytoSendSecurityPath(action, path, host, port, 30000);
         }
+
+        /// <summary>
+        /// Off Windows no drive letter is mounted: a drive is there while the proxy serves its URL.
+        /// </summary>
+        public static bool TryToSendMsgToProxyProfind(TALRORO.Common.WebDAV.DirInfo drive)
+        {
+            Uri url = new Uri(drive.driveURL);
+            return TryToSendMsgToProxyProfind(url.AbsolutePath, url.Host, url.Port);
+        }
         public static string TryToSendMsgToProxyClientSearch(string path, string host, int port, string bodyContent)
         {
             string action = "CLIENTSEARCH";

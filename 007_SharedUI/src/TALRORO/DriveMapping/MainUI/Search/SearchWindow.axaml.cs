@@ -516,8 +516,9 @@ namespace TALRORO.DriveMapping.MainUI.Search
 				return true;
 			}
 
-			// Check for absolute paths
-			return Path.IsPathRooted(path);
+			// Check for absolute paths. A drive path ("X:\...", as GetDrivePathFromDriveLetter
+			// builds it) counts as one on every system, not only where .NET roots it.
+			return Path.IsPathRooted(path) || (path.Length > 2 && path[1] == ':' && (path[2] == '\\' || path[2] == '/'));
 		}
 
 		private void BtnSearch_Click(object sender, RoutedEventArgs e)
