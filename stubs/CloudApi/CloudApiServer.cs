@@ -2,7 +2,8 @@
 // cloud-drive and remote-control clients call, in their reply format (">RETURN_KEY=value<" lines,
 // RETURN_STATUS 0 = OK, 1 = session invalid), from accounts it keeps in <data>/accounts.json (with
 // each one's address book, "Contacts"), each account's files under <data>/files/<customerID>, and
-// the shares, quick links, drop boxes and device access codes in <data>/records.json.
+// the shares, quick links, drop boxes and device access codes in <data>/records.json. It also serves
+// the signalling stand-in's hub (stubs/SignalingHub) at /SignalRConnHub, as the real host does.
 // Start: dotnet run --project stubs/CloudApi -- --urls http://127.0.0.1:5080 --data <dir> [--account user:password[:2fa]]
 using System;
 using System.Collections.Generic;
@@ -12,6 +13,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
 namespace CloudApi
@@ -63,9 +65,12 @@ namespace CloudApi
                 string[] parts = account.Split(':');
                 store.EnsureAccount(parts[0], parts.Length > 1 ? parts[1] : "", parts.Length > 2 && parts[2] == "2fa");
             }
+            // The remote-control client reaches its signalling hub on this same host.
+            builder.Services.AddSignalR();
             WebApplication app = builder.Build();
             Pages pages = new Pages(store);
             pages.Map(app);
+            app.MapHub<SignalingHub.StandIn.SignalRConnHub>("/SignalRConnHub");
             return app;
         }
     }

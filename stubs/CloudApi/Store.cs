@@ -181,7 +181,8 @@ namespace CloudApi
                     Email = email,
                 };
                 _accounts.Add(account);
-                Directory.CreateDirectory(HomeOf(account));
+                // Every drive holds the system folder \WellaNoData, where the clients keep their settings.
+                Directory.CreateDirectory(Path.Combine(HomeOf(account), "WellaNoData"));
                 Save();
                 return account;
             }

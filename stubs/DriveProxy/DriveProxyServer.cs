@@ -3,8 +3,8 @@
 // NOTIFY push channel) and on each mapped drive's host 127.<SSID>.<a>.<b>:<port>, and answers the
 // client's pseudo-HTTP requests: REGISTER/UNREGISTER tokens (CONNECTTEST, DELETESESSIONID, LOGOFF,
 // DELETEREG), EXECUTE of the drive manager's commands (DRIVEMGR_MAPD/UPDA/UMAP/REPAIR..., STOPTRANSFER,
-// CLEARCACHE, CLEARDB, LOCKACTION, ORIGINALNAME), and PROPFIND of a mapped drive, listed from the cloud
-// API stand-in's folder (<data>/files/<customerID>). The drives it was told of are kept in a state file.
+// CLEARCACHE, CLEARDB, LOCKACTION, ORIGINALNAME), PROPFIND and CLIENTSEARCH (the local search) of a mapped
+// drive, both from the cloud API stand-in's folder (<data>/files/<customerID>). The drives it was told of are kept in a state file.
 // PUSH (used by the --push option) hands a message to every client on the push channel.
 // Start: dotnet stubs/DriveProxy/bin/Debug/net10.0/DriveProxy.dll <port> [--data <cloud stand-in data dir>] [--ssid 0] [--state <file>]
 //   (the client starts it itself through its ProxyProcessPath setting, passing the port; --data and --ssid
@@ -237,6 +237,9 @@ namespace DriveProxy
                     case "PROPFIND":
                         Write(stream, PropFind(localHost, Uri.UnescapeDataString("/" + target)));
                         break;
+                    case "CLIENTSEARCH":
+                        Write(stream, ClientSearch(localHost, Uri.UnescapeDataString("/" + target), body));
+                        break;
                     case "NOTIFY":
                         keepOpen = true;
                         Notify(stream);
@@ -454,23 +457,26 @@ namespace DriveProxy
 
         /// <summary>
         /// A WebDAV PROPFIND (depth 1) of a mounted drive, by the host it is served on: path is the
-        /// cloud path when it lies in the drive's folder, else a path inside the drive.
+        /// cloud path when it lies in a drive's folder (the drive of the longest such folder), else a
+        /// path inside the host's drive.
         /// </summary>
         public string PropFind(string host, string path)
         {
+            string cloudPath = NormalizePath(path);
             MappedDrive drive;
             lock (_lock)
             {
-                drive = _state.Drives.FirstOrDefault(d => d.Mounted && d.Host == host);
-            }
-            string root = drive == null ? null : NormalizePath(drive.Drive.cloudPath);
-            string cloudPath = NormalizePath(path);
-            if (drive != null && root != "/" && !(cloudPath + "/").StartsWith(root + "/", StringComparison.OrdinalIgnoreCase))
-            {
-                cloudPath = NormalizePath(root + "/" + cloudPath);
+                List<MappedDrive> onHost = _state.Drives.Where(d => d.Host == host).ToList();
+                drive = onHost.Where(d => (cloudPath + "/").StartsWith(NormalizePath(d.Drive.cloudPath).TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
+                    .OrderByDescending(d => NormalizePath(d.Drive.cloudPath).Length).FirstOrDefault();
+                if (drive == null)
+                {
+                    drive = onHost.FirstOrDefault(d => d.Mounted);
+                    cloudPath = drive == null ? cloudPath : NormalizePath(drive.Drive.cloudPath + "/" + cloudPath);
+                }
             }
             string folder = drive == null ? null : LocalPath(drive.Drive.customerID, cloudPath);
-            if (drive == null || (_dataRoot != null && (folder == null || !Directory.Exists(folder) && !File.Exists(folder))))
+            if (drive == null || !drive.Mounted || (_dataRoot != null && (folder == null || !Directory.Exists(folder) && !File.Exists(folder))))
             {
                 return "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n";
             }
@@ -486,6 +492,89 @@ namespace DriveProxy
             xml.Append("</D:multistatus>\n");
             byte[] body = Encoding.UTF8.GetBytes(xml.ToString());
             return "HTTP/1.1 207 Multi-Status\r\nContent-Type: text/xml; charset=utf-8\r\nContent-Length: " + body.Length + "\r\n\r\n" + xml;
+        }
+
+        /// <summary>
+        /// A search in a mounted drive (path inside the drive) by the conditions of the HTML body
+        /// ("&lt;p&gt;KEY=value&lt;/p&gt;": SEARCHNAME, SEARCHCONTEXT, ISINCLUDESUBFOLDERS, ISFILTERTIME with
+        /// MODIFYTIMESTART/END, ISFILTERSIZE with MINSIZE/MAXSIZE, PAGE, PAGESIZE), answered as
+        /// RETURN_ lines (entry i as KEY_i), gzip-packed in base64.
+        /// </summary>
+        public string ClientSearch(string host, string path, string body)
+        {
+            Dictionary<string, string> cond = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(body ?? "", "<p>(\\w+)=([^<]*)</p>"))
+            {
+                cond[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+            }
+            string Cond(string key) => cond.TryGetValue(key, out string v) ? v : "";
+            MappedDrive drive;
+            lock (_lock)
+            {
+                drive = _state.Drives.FirstOrDefault(d => d.Mounted && d.Host == host);
+            }
+            string root = drive == null ? null : NormalizePath(drive.Drive.cloudPath + "/" + path);
+            string folder = root == null ? null : LocalPath(drive.Drive.customerID, root);
+            StringBuilder html = new StringBuilder("<html><body>\n");
+            if (folder == null || !Directory.Exists(folder))
+            {
+                html.Append("<p>RETURN_STATUS=1</p>\n");
+            }
+            else
+            {
+                string name = Cond("SEARCHNAME"), text = Cond("SEARCHCONTEXT");
+                bool sub = string.Equals(Cond("ISINCLUDESUBFOLDERS"), "True", StringComparison.OrdinalIgnoreCase);
+                bool byTime = string.Equals(Cond("ISFILTERTIME"), "True", StringComparison.OrdinalIgnoreCase);
+                bool bySize = string.Equals(Cond("ISFILTERSIZE"), "True", StringComparison.OrdinalIgnoreCase);
+                DateTime.TryParse(Cond("MODIFYTIMESTART"), null, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out DateTime start);
+                DateTime.TryParse(Cond("MODIFYTIMEEND"), null, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out DateTime end);
+                long.TryParse(Cond("MINSIZE"), out long min);
+                long.TryParse(Cond("MAXSIZE"), out long max);
+                List<FileSystemInfo> found = new DirectoryInfo(folder).EnumerateFileSystemInfos("*", sub ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly)
+                    .Where(i => name.Length == 0 || i.Name.Contains(name, StringComparison.OrdinalIgnoreCase))
+                    .Where(i => text.Length == 0 || i is FileInfo && File.ReadAllText(i.FullName).Contains(text, StringComparison.OrdinalIgnoreCase))
+                    .Where(i => !byTime || i.LastWriteTimeUtc >= start && i.LastWriteTimeUtc <= end)
+                    .Where(i => !bySize || i is FileInfo f && f.Length >= min && (max <= 0 || f.Length <= max))
+                    .OrderBy(i => i.FullName, StringComparer.OrdinalIgnoreCase).ToList();
+                int pageSize = int.TryParse(Cond("PAGESIZE"), out int ps) && ps > 0 ? ps : found.Count;
+                int page = int.TryParse(Cond("PAGE"), out int pg) && pg > 1 ? pg : 1;
+                List<FileSystemInfo> shown = found.Skip((page - 1) * pageSize).Take(pageSize).ToList();
+                html.Append("<p>RETURN_STATUS=0</p>\n");
+                string home = Path.Combine(_dataRoot, "files", drive.Drive.customerID);
+                for (int i = 0; i < shown.Count; i++)
+                {
+                    FileSystemInfo item = shown[i];
+                    string suffix = i == 0 ? "" : "_" + i;
+                    string cloud = "\\" + Path.GetRelativePath(home, item.FullName).Replace('/', '\\');
+                    DirectoryInfo dir = item as DirectoryInfo;
+                    void Add(string key, object value) => html.Append("<p>RETURN_").Append(key).Append(suffix).Append('=').Append(WebUtility.HtmlEncode(value.ToString())).Append("</p>\n");
+                    Add("TOTAL", found.Count);
+                    Add("OBJID", Math.Abs(cloud.ToLowerInvariant().GetHashCode()));
+                    Add("OBJNAME", item.Name);
+                    Add("OBJPATH", cloud);
+                    Add("OBJTYPE", dir == null ? 1 : 0);
+                    Add("OBJSIZE", dir == null ? ((FileInfo)item).Length : 0);
+                    Add("SUBFILESCOUNT", dir == null ? 0 : dir.GetFiles().Length);
+                    Add("SUBFOLDERSCOUNT", dir == null ? 0 : dir.GetDirectories().Length);
+                    Add("MODIFYTIME", item.LastWriteTimeUtc.ToString("yyyy-MM-dd HH:mm:ss"));
+                    Add("CREATETIME", item.CreationTimeUtc.ToString("yyyy-MM-dd HH:mm:ss"));
+                    Add("PERMISSIONID", 7);
+                    Add("SHAREID", 0);
+                }
+                if (shown.Count == 0)
+                {
+                    html.Append("<p>RETURN_TOTAL=0</p>\n");
+                }
+            }
+            html.Append("</body></html>\n");
+            MemoryStream packed = new MemoryStream();
+            using (System.IO.Compression.GZipStream gzip = new System.IO.Compression.GZipStream(packed, System.IO.Compression.CompressionMode.Compress, true))
+            {
+                byte[] data = Encoding.UTF8.GetBytes(html.ToString());
+                gzip.Write(data, 0, data.Length);
+            }
+            string reply = Convert.ToBase64String(packed.ToArray());
+            return "HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + reply.Length + "\r\n\r\n" + reply;
         }
 
         private static void AppendResponse(StringBuilder xml, string path, FileSystemInfo item)

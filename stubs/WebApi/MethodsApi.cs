@@ -19,6 +19,10 @@ namespace WebApi.StandIn
             var store = app.Services.GetRequiredService<Store>();
             var methods = new Methods(JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "methods.json")))!.AsObject(), store);
             var api = app.MapGroup("/api").RequireAuthorization();
+            // A method is a node too (the breadcrumb of /wizard/{oid} reads it as one).
+            foreach (var m in methods.All)
+                if (store.Node((int)m["oid"]!) == null)
+                    store.Data.Nodes.Add(new NodeItem { Oid = (int)m["oid"]!, Name = (string)m["name"], Title = (string)m["name"], Key = (string)m["displayKey"], TypeKey = "METHOD", TypeName = "Method" });
 
             api.MapGet("/method", (int methodOid, string contextIdentity) =>
                 methods.Find(m => (int)m["oid"]! == methodOid) is { } m ? Results.Json(methods.View(m, contextIdentity)) : Results.NotFound());
@@ -115,6 +119,8 @@ namespace WebApi.StandIn
 
         public JsonObject Find(Func<JsonObject, bool> match) =>
             _data["methods"]!.AsArray().Select(m => m!.AsObject()).FirstOrDefault(match);
+
+        public IEnumerable<JsonObject> All => _data["methods"]!.AsArray().Select(m => m!.AsObject());
 
         public JsonObject ByKey(string key) => Find(m => string.Equals((string)m["displayKey"], key, StringComparison.OrdinalIgnoreCase));
 

@@ -46,7 +46,11 @@ namespace WebApi.StandIn
             // Node views.
             api.MapGet("/views/views", (string section, string xpathContext) =>
                 new { views = data.Views.Where(v => (xpathContext ?? "").TrimEnd('/').EndsWith(v.GetProperty("typeKey").GetString())) });
-            api.MapGet("/methods", () => new { methods = Array.Empty<object>() });
+            api.MapGet("/methods", (string region, string xpathContext) => new
+            {
+                methods = data.RegionMethods.Where(r => r.Region == region && (xpathContext ?? "").TrimEnd('/').EndsWith(r.TypeKey))
+                    .SelectMany(r => r.Methods).Select(oid => store.Data.Methods.First(m => m.GetProperty("oid").GetInt32() == oid))
+            });
             api.MapGet("/nodeattributes", (int oid) => new { oid, attributes = tasks.Attributes(oid) });
             api.MapGet("/attributesbrowse", (string criteria) =>
             {
@@ -302,7 +306,11 @@ namespace WebApi.StandIn
         public List<DashboardItem> Dashboards { get; set; }
         public Dictionary<string, JsonElement> Pages { get; set; }
         public List<SearchItem> SearchHistory { get; set; }
+        public List<RegionMethods> RegionMethods { get; set; }
     }
+
+    /// <summary>The methods offered in a region (ITEMMENU: a node's actions) for the nodes of a type.</summary>
+    public record RegionMethods(string Region, string TypeKey, List<int> Methods);
 
     public record StepItem(string StepKey, string Name);
 

@@ -71,12 +71,23 @@ namespace TALRORO.Common.Util
         }
 
         /// <summary>
-        /// Starts this program with the user's session (enable) or stops doing so. Windows: the value
-        /// appName under HKCU\...\Run; elsewhere ~/.config/autostart/&lt;appName&gt;.desktop.
+        /// Starts this program with the user's session (enable) or stops doing so, with arguments
+        /// (e.g. "autorun") on its command line. Windows: the value appName under HKCU\...\Run;
+        /// elsewhere ~/.config/autostart/&lt;appName&gt;.desktop.
         /// </summary>
-        public static void RegisterInStartup(string appName, bool enable)
+        public static void RegisterInStartup(string appName, bool enable, string arguments = null)
         {
             string exePath = Environment.ProcessPath ?? Process.GetCurrentProcess().MainModule?.FileName;
+            string command = "\"" + exePath + "\"";
+            // Started through the dotnet host, the program is the entry assembly handed to it.
+            if (Path.GetFileNameWithoutExtension(exePath) == "dotnet")
+            {
+                command += " \"" + System.Reflection.Assembly.GetEntryAssembly()?.Location + "\"";
+            }
+            if (!string.IsNullOrEmpty(arguments))
+            {
+                command += " " + arguments;
+            }
             try
             {
                 if (OperatingSystem.IsWindows())
@@ -85,7 +96,7 @@ namespace TALRORO.Common.Util
                     {
                         if (enable)
                         {
-                            key.SetValue(appName, "\"" + exePath + "\"");
+                            key.SetValue(appName, command);
                         }
                         else if (key.GetValue(appName) != null)
                         {
@@ -103,7 +114,7 @@ namespace TALRORO.Common.Util
                 if (enable)
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(entry));
-                    File.WriteAllText(entry, "[Desktop Entry]\nType=Application\nName=" + appName + "\nExec=\"" + exePath + "\"\nX-GNOME-Autostart-enabled=true\n");
+                    File.WriteAllText(entry, "[Desktop Entry]\nType=Application\nName=" + appName + "\nExec=" + command + "\nX-GNOME-Autostart-enabled=true\n");
                 }
                 else if (File.Exists(entry))
                 {

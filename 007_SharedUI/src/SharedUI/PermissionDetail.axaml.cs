@@ -2,7 +2,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Media;
-using BusinessLogic.Utils.InputRemote;
 using BusinessLogic.WebRTC.VideoSources;
 using OBTARIO.SharedUI.MainUI;
 using PlatformAbstraction;
@@ -187,6 +186,12 @@ namespace SharedUI
                     _mainWindow.MainWindowActivatedEvent -= OnWindowActivated;
                 }
             }
+        }
+
+        /// <summary>The main window came forward: this window stays in front of it.</summary>
+        private void OnWindowActivated(object sender, EventArgs e)
+        {
+            Activate();
         }
 
         protected void btnClose_Click(object sender, RoutedEventArgs re)

@@ -105,6 +105,26 @@ namespace SharedUI
         private nint? wndHandle = null;
 
         /// <summary>
+        /// The permission window of one session (token) on this device, with the permission the
+        /// viewer starts with; properties carries its layout among the other sessions' windows.
+        /// </summary>
+        public SessionPermissionWindow(Token token, Permission permission, SessionPermissionWindowProperties properties)
+        {
+            InitializeComponent();
+            nowToken = token;
+            tokenID = token.TokenID;
+            permissionControl = permission;
+            _properties = properties;
+            windowId = tokenID;
+            validWndIDList = new List<int>();
+            Loaded += Window_Loaded;
+            Closed += Window_Closed;
+            Activated += OnWindowActivated;
+            Deactivated += OnWindowDeactivated;
+            SetupWindow(token.RemotePcName);
+        }
+
+        /// <summary>
         /// Runs once the window is loaded. _properties, nowToken, tokenID and permissionControl
         /// must already be set, since they are dereferenced here without null checks.
         /// </summary>
@@ -1068,7 +1088,6 @@ namespace SharedUI
         {
             this.CanResize = false;
             this.ExtendClientAreaToDecorationsHint = true;
-            this.ExtendClientAreaChromeHints = Avalonia.Platform.ExtendClientAreaChromeHints.NoChrome;
             this.ExtendClientAreaTitleBarHeightHint = -1;
 
             this.RemoteUserTextBlock.Text = name;

@@ -10,8 +10,6 @@ using SharedUI.MainUI;
 using SharedUI.Resource;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using static BusinessLogic.Utility;
-using SharedUI.GroupAccount;
 using TALRORO.APILibrary;
 using Avalonia.Threading;
 using Avalonia.Media;
@@ -86,6 +84,21 @@ namespace SharedUI
                     HideLoading();
                 });
             });
+        }
+
+        /// <summary>While the members load, the window shows what it waits for and takes no input.</summary>
+        private void ShowLoading(string message)
+        {
+            IsEnabled = false;
+            Cursor = new Cursor(StandardCursorType.Wait);
+            SetWindowTitle(message);
+        }
+
+        private void HideLoading()
+        {
+            IsEnabled = true;
+            Cursor = Cursor.Default;
+            SetWindowTitle(AppResource.AppWindowShareTitle);
         }
 
         private void Window_Closed(object? sender, System.EventArgs e)

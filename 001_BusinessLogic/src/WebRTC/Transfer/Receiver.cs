@@ -247,6 +247,8 @@ public class Receiver : PointBase, IAsyncDisposable
             }
 
             await BeginToReceiveData();
+            // An empty file is already moved into place and finished by BeginToReceiveData.
+            if (!File.Exists(_tempPath)) return;
             long pos = new FileInfo(_tempPath).Length;
             transferingParams.setBeginPos(pos);
 

@@ -11,20 +11,25 @@ namespace SharedUI.Shared.Common
     public partial class AttributeManagement
     {
         [Parameter] public BaseControl Control { get; set; }
+        [Parameter] public BaseControl ReadOnlyControl { get; set; }
 
         partial void BuildControl(RenderTreeBuilder builder)
         {
-            if (Control == null)
+            var control = Control ?? ReadOnlyControl;
+            if (control == null)
                 return;
-            builder.OpenElement(10, "div");
-            builder.AddAttribute(11, "class", "mm-attribute-name-browse");
-            builder.AddAttribute(12, "id", Control.ClientId + "-readonly-label");
-            builder.AddContent(13, Control.DisplayName);
-            builder.CloseElement();
+            if (ShowName)
+            {
+                builder.OpenElement(10, "div");
+                builder.AddAttribute(11, "class", "mm-attribute-name-browse");
+                builder.AddAttribute(12, "id", control.ClientId + "-readonly-label");
+                builder.AddContent(13, control.DisplayName);
+                builder.CloseElement();
+            }
             builder.OpenElement(14, "div");
             builder.AddAttribute(15, "class", "mm-attribute-value-browse");
-            builder.AddAttribute(16, "aria-labelledby", Control.ClientId + "-readonly-label");
-            builder.AddContent(17, Control is SelectControl select && !string.IsNullOrEmpty(select.ReadOnlyValue) ? select.ReadOnlyValue : Control.ValueString);
+            builder.AddAttribute(16, "aria-labelledby", control.ClientId + "-readonly-label");
+            builder.AddContent(17, !string.IsNullOrEmpty(control.ReadOnlyValue) ? control.ReadOnlyValue : control.ValueString);
             builder.CloseElement();
         }
     }

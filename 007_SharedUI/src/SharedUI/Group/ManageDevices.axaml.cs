@@ -2,12 +2,7 @@ using Avalonia.Controls;
 using TALRORO.Common.Util;
 using System;
 using System.Collections.Concurrent;
-using System.Reactive.Subjects;
 using Avalonia.Input;
-using WebViewCore.Events;
-using AvaloniaWebView;
-using WebViewCore.Configurations;
-using WebViewCore;
 using Avalonia.Interactivity;
 using System.IO;
 using TALRORO.Common.Util;
@@ -15,7 +10,6 @@ using TALRORO.Common.Share;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using BusinessLogic.WebRTC.Clipboard;
-using BusinessLogic.WebRTC.AvaloniaUI;
 using System.Threading.Tasks;
 using Avalonia.Threading;
 using System.Collections.ObjectModel;
@@ -23,13 +17,11 @@ using System.Linq;
 using TALRORO.Common;
 using Avalonia.Platform;
 using SharedUI.ViewModel;
-using SharedUI.Interface;
 using SharedUI.Viewer;
 using SharedUI.Controls;
 using SharedUI.ViewModels;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime;
-using BusinessLogic.Viewer;
 using System.Runtime.InteropServices;
 using Avalonia.Media;
 using TextCopy;
@@ -49,6 +41,28 @@ namespace SharedUI.Group
         private string localAuthCode = null;
         private MessageBox messageBox = null;
         public event Action<string, string> ConnectSent;
+
+        /// <summary>
+        /// The devices page of this device (localAuthCode): it signs in again with the saved account
+        /// when the page asks (type 2), else it opens at once.
+        /// </summary>
+        public ManageDevices(string localAuthCode)
+        {
+            InitializeComponent();
+            this.localAuthCode = localAuthCode;
+            customTitleBar = CustomTitleBar;
+            customTitleBar.WindowActionRequested += CustomTitleBar_WindowActionRequested;
+            DataContext = new ManageDevicesModel(this, WindowStateChagedCallBack);
+            PropertyChanged += OnWindowPropertyChanged;
+            KeyDown += ManageDevices_KeyDown;
+            LayoutUpdated += ManageDevices_LayoutUpdated;
+            Opened += OnWindowOpened;
+            Closed += (s, e) => Dispose();
+            MD_WebView.AdapterCreated += RDP_WebView_WebViewCreated;
+            MD_WebView.WebMessageReceived += MD_WebView_WebMessageReceived;
+            CBHiddenWindow.ClipboardDataUpdated += OnClipboardDataUpdatedAsync;
+            openMD();
+        }
         /// <summary>
         /// Detaches the clipboard handler so later clipboard updates no longer call into this
         /// window's page.
@@ -68,7 +82,7 @@ namespace SharedUI.Group
             }
             // The clipboard text is encoded so it can sit inside the single-quoted argument of
             // setCBData.
-            ExecuteJavaScript(MD_WebView.PlatformWebView, $" setCBData('{JavaScriptEncoder.Default.Encode(clipboardData)}')");
+            ExecuteJavaScript(MD_WebView, $" setCBData('{JavaScriptEncoder.Default.Encode(clipboardData)}')");
 
         }
 
@@ -187,7 +201,7 @@ namespace SharedUI.Group
                             // The JSON is placed inside a single-quoted JavaScript literal, so
                             // single quotes are backslash-escaped first.
                             jsonHistory = jsonHistory.Replace("'", "\\'");
-                            ExecuteJavaScript(MD_WebView.PlatformWebView, $" setHistoryData('{jsonHistory}')");
+                            ExecuteJavaScript(MD_WebView, $" setHistoryData('{jsonHistory}')");
                         }
                         LogUtil.LogInfo($"ManageDevices info 3 ############### --- {msg}:{HistoryList?.Count}");
                     }
@@ -221,7 +235,7 @@ namespace SharedUI.Group
                                 if (isChanged)
                                 {
                                     string msgshow = "Alias changed successfully!";
-                                    ExecuteJavaScript(MD_WebView.PlatformWebView, $" showToast('{msgshow}')");
+                                    ExecuteJavaScript(MD_WebView, $" showToast('{msgshow}')");
                                     SaveSetting(HistoryList);
                                 }
                             }
@@ -255,7 +269,7 @@ namespace SharedUI.Group
                                 if (isdeleted)
                                 {
                                     string msgshow = "Delete the device from history successfully!";
-                                    ExecuteJavaScript(MD_WebView.PlatformWebView, $" showToast('{msgshow}')");
+                                    ExecuteJavaScript(MD_WebView, $" showToast('{msgshow}')");
                                     // Removal happens after the loop because changing an
                                     // ObservableCollection while a foreach walks it throws. Index
                                     // counts the entries passed before the first match.
@@ -318,7 +332,7 @@ namespace SharedUI.Group
                             return;
                         }
                         ClipboardService.SetText(msg);
-                        ExecuteJavaScript(MD_WebView.PlatformWebView, $" showToast('{msgshow}')");
+                        ExecuteJavaScript(MD_WebView, $" showToast('{msgshow}')");
                     }
                     if (MsgType.Equals("9"))
                     {
@@ -370,7 +384,7 @@ namespace SharedUI.Group
         /// On macOS the script goes through PlatformCalls. Elsewhere ExecuteScriptAsync is started
         /// and not awaited, so script errors are not seen here.
         /// </summary>
-        public void ExecuteJavaScript(IPlatformWebView platformWebView, string script)
+        public void ExecuteJavaScript(NativeWebView platformWebView, string script)
         {
             if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
             {
@@ -378,7 +392,7 @@ namespace SharedUI.Group
             }
             else
             {
-                MD_WebView.ExecuteScriptAsync(script);
+                MD_WebView.InvokeScript(script);
             }
 
 
@@ -393,7 +407,7 @@ namespace SharedUI.Group
             AppDataPath.Instance.SaveSetting();
         }
 
-        private void RDP_WebView_WebViewCreated(object sender, WebViewCreatedEventArgs e)
+        private void RDP_WebView_WebViewCreated(object sender, EventArgs e)
         {
             MD_WebView.IsVisible = true;
         }
@@ -416,7 +430,7 @@ namespace SharedUI.Group
                 }
                 else
                 {
-                    pageURL = FileSystemUtil.GetAppInstallationPath() + "\\Group\\Html\\index.html";
+                    pageURL = System.IO.Path.Combine(FileSystemUtil.GetAppInstallationPath(), "Group", "Html", "index.html");
                 }
                 string iPlatformWebView = "AVALONIA.ALL";
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
@@ -437,7 +451,7 @@ namespace SharedUI.Group
                 {
                     if (File.Exists(pageURL))
                     {
-                        var platformWebView = MD_WebView.PlatformWebView;
+                        var platformWebView = MD_WebView;
                         // The message callback is registered before Url is set, so messages from
                         // the new page already reach ProcessWebMessage. On macOS nothing loads
                         // when the file is absent. The other path sets Url without that check.
@@ -447,17 +461,17 @@ namespace SharedUI.Group
                         uriBuilder.Query = ptStr;
                         // Get the full Uri from the builder
                         Uri fullUri = uriBuilder.Uri;
-                        MD_WebView.Url = fullUri;
+                        MD_WebView.Source = fullUri;
                     }
 
                 }
                 else
                 {
-                    var uriBuilder = new UriBuilder(pageURL);
+                    var uriBuilder = new UriBuilder(new Uri(pageURL));
                     uriBuilder.Query = ptStr;
                     // Get the full Uri from the builder
                     Uri fullUri = uriBuilder.Uri;
-                    MD_WebView.Url = fullUri;
+                    MD_WebView.Source = fullUri;
                 }
 
             });
@@ -465,7 +479,8 @@ namespace SharedUI.Group
 
         private void ManageDevices_LayoutUpdated(object sender, EventArgs e)
         {
-            WebView mdWebview = this.FindControl<WebView>("MD_WebView");
+            // The page's border is the Border around the web view.
+            Border mdWebview = this.FindControl<NativeWebView>("MD_WebView")?.Parent as Border;
             if (mdWebview != null)
             {
                 bool isMaximized = WindowState == Avalonia.Controls.WindowState.FullScreen;
@@ -573,9 +588,10 @@ namespace SharedUI.Group
             Clear();
         }
 
-        private void MD_WebView_WebMessageReceived(object sender, WebViewMessageReceivedEventArgs e)
+        private void MD_WebView_WebMessageReceived(object sender, WebMessageReceivedEventArgs e)
         {
-            ProcessWebMessage(e.MessageAsJson);
+            // ProcessWebMessage reads the message JSON-encoded, as the page's text is.
+            ProcessWebMessage(JsonConvert.SerializeObject(e.Body));
         }
 
 

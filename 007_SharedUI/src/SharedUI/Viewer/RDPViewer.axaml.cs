@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Input;
+using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using System;
 using Avalonia.Threading;
@@ -11,22 +12,16 @@ using BusinessLogic.WebRTC.webrtc;
 using BusinessLogic.WebRTC.Clipboard;
 using BusinessLogic.WebRTC.Transfer.filefolder;
 using TALRORO.Common.Share;
-using WebViewCore.Events;
 using Avalonia.Reactive;
 using TALRORO.Common;
 using TALRORO.Common.Util;
-using PlatformAbstraction.Windows;
-using BusinessLogic.Windows;
 using BusinessLogic.Utils;
 using SharedUI.Controls;
-using TALRORO.Common.Model;
-using BusinessLogic.Viewer;
 using System.Collections.Generic;
+using BusinessLogic.WebRTC.Transfer;
 using BusinessLogic.WebRTC.Transfer.data;
 using SharedUI.ViewModel;
-using AvaloniaWebView;
 using BusinessLogic.Utils.HID;
-using BusinessLogic.Viewer.UIUtils;
 using Newtonsoft.Json.Linq;
 using OBTARIO.SharedUI;
 
@@ -36,7 +31,7 @@ public partial class RDPViewer : Window,IDisposable
 {
 
     private RTCSignalHander signalHander;
-    public static Action<WebViewCore.IPlatformWebView, string> OnCallBack;
+    public static Action<NativeWebView, string> OnCallBack;
     public Action<String> OnRemoteConnected;
     public Action<String,String,String> updateAuthPWD;
     private string lastUpdatedPwd = null;
@@ -71,6 +66,26 @@ public partial class RDPViewer : Window,IDisposable
         InitializeComponent();
 
         Loaded += RDPViewer_Loaded;
+        // The title bar, window-state and power handlers the window's methods expect.
+        customTitleBar = CustomTitleBar;
+        customTitleBar.WindowActionRequested += CustomTitleBar_WindowActionRequested;
+        DataContext = new RDPViewerModel(this, WindowStateChagedCallBack);
+        PropertyChanged += OnWindowPropertyChanged;
+        KeyDown += RDPViewer_KeyDown;
+        LayoutUpdated += RDPViewer_LayoutUpdated;
+        Opened += OnWindowOpened;
+        Closed += DisposeHandler;
+        _timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+        _timer.Tick += Timer_Tick;
+    }
+
+    /// <summary>A viewer of the device authcodeID (password authcodePwd) from this device, localauthcodeID.</summary>
+    public RDPViewer(string authcodeID, string authcodePwd, string localauthcodeID) : this()
+    {
+        this.authcodeID = authcodeID;
+        this.authcodePwd = authcodePwd;
+        this.localauthcodeID = localauthcodeID;
+        Title = authcodeID;
     }
 
     /// <summary>
@@ -342,7 +357,8 @@ public partial class RDPViewer : Window,IDisposable
 
     private void RDPViewer_LayoutUpdated(object sender, EventArgs e)
     {
-        var webView = this.FindControl<WebView>("RDP_WebView");
+        // The page's border is the Border around the web view.
+        var webView = this.FindControl<NativeWebView>("RDP_WebView")?.Parent as Border;
         if (webView != null)
         {
             // The border is dropped in full screen and maximized states and set back to the XAML
@@ -416,7 +432,7 @@ public partial class RDPViewer : Window,IDisposable
 
         Dispatcher.UIThread.InvokeAsync(() =>
         {
-            signalHander.ExecuteJavaScript(RDP_WebView.PlatformWebView, $"refreshWindowStateIcons('" + stateStr + "')");
+            signalHander.ExecuteJavaScript(RDP_WebView, $"refreshWindowStateIcons('" + stateStr + "')");
         });
     }
 
@@ -442,7 +458,7 @@ public partial class RDPViewer : Window,IDisposable
                 // The window is closed when the "close2" message arrives.
                 Dispatcher.UIThread.InvokeAsync(async () =>
                 {
-                    signalHander.ExecuteJavaScript(RDP_WebView.PlatformWebView, $"showExitDialog()");
+                    signalHander.ExecuteJavaScript(RDP_WebView, $"showExitDialog()");
                 });
 
                 break;
@@ -451,7 +467,7 @@ public partial class RDPViewer : Window,IDisposable
                 {
                     // args[0] must be present for this action. MsgBackByOther passes null args
                     // only for other actions.
-                    signalHander.ExecuteJavaScript(RDP_WebView.PlatformWebView, $"btn_info_show_hide('" + args[0] + "')");
+                    signalHander.ExecuteJavaScript(RDP_WebView, $"btn_info_show_hide('" + args[0] + "')");
                 });
                 break;
         }
@@ -538,7 +554,7 @@ public partial class RDPViewer : Window,IDisposable
             Dispatcher.UIThread.InvokeAsync(async () =>
             {
                 // The page is reloaded with the last password stored by a "40" message.
-                signalHander.ExecuteJavaScript(RDP_WebView.PlatformWebView, $"pageReload('"+ lastUpdatedPwd + "')");
+                signalHander.ExecuteJavaScript(RDP_WebView, $"pageReload('"+ lastUpdatedPwd + "')");
             });
 
         }
@@ -601,7 +617,7 @@ public partial class RDPViewer : Window,IDisposable
         }
 
      
-        if (state == PowerManager.PowerChangedState.Resume || state == PowerManager.PowerChangedState.Wake)
+        if (state == PowerManager.PowerChangedState.RESUMEAUTOMATIC || state == PowerManager.PowerChangedState.RESUMESUSPEND)
         {
             lock(_lockObj)
             {
@@ -630,7 +646,7 @@ public partial class RDPViewer : Window,IDisposable
                             Dispatcher.UIThread.Post(() =>
                             {
                                 LogUtil.LogInfo("--- Device resumed from sleep! ---");
-                                signalHander.ExecuteJavaScript(RDP_WebView.PlatformWebView, $"reloadPage()");
+                                signalHander.ExecuteJavaScript(RDP_WebView, $"reloadPage()");
                             });
                         }
                         else
@@ -660,7 +676,7 @@ public partial class RDPViewer : Window,IDisposable
                     Dispatcher.UIThread.Post(() =>
                     {
                         LogUtil.LogInfo("--- Device resumed from sleep! ---");
-                         signalHander.ExecuteJavaScript(RDP_WebView.PlatformWebView, $"reloadPage()");
+                         signalHander.ExecuteJavaScript(RDP_WebView, $"reloadPage()");
                     });
 
                 }
@@ -673,7 +689,7 @@ public partial class RDPViewer : Window,IDisposable
         // Marshalled to the UI thread because the script runs on the web view.
         Dispatcher.UIThread.InvokeAsync(() =>
         {
-            signalHander.ExecuteJavaScript(RDP_WebView.PlatformWebView, "SimulateWindowsKey('" + vCode.ToString() + "', '" + upDown + "')");
+            signalHander.ExecuteJavaScript(RDP_WebView, "SimulateWindowsKey('" + vCode.ToString() + "', '" + upDown + "')");
         });
     }
 

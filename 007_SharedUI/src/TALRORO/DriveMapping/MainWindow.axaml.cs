@@ -1297,9 +1297,14 @@ public partial class MainWindow : TALRORO.DriveMapping.Code.WindowBase
             // directly.
             string tempPath = AppDomain.CurrentDomain.BaseDirectory + "CloudDrive.exe";
             var registry = Microsoft.Win32.Registry.CurrentUser;
-            var runKey = registry.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
-            runKey.SetValue("TALROROCloudDrive", "\"" + tempPath + "\" autorun");
-            registry.Close();
+            // Off Windows there is no registry (CurrentUser is null): an autostart entry instead.
+            if (registry == null)
+            {
+                RegistryHelper.RegisterInStartup("TALROROCloudDrive", true, "autorun");
+            }
+            var runKey = registry?.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
+            runKey?.SetValue("TALROROCloudDrive", "\"" + tempPath + "\" autorun");
+            registry?.Close();
         }
 
         if (StaticView.vmSettings.IsEnableEventLog)

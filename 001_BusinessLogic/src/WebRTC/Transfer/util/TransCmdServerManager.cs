@@ -12,6 +12,8 @@ namespace BusinessLogic.WebRTC.Transfer.util
         /// </summary>
         private static volatile CommandServer transSver = null;
         public static event Action<int>? OnTransServerRestarted;
+        /// <summary>The port the transfer's command server listens on, 0 while it is not started.</summary>
+        public static int Port => transSver?.Port ?? 0;
 
         public static void StartTransCMDServer(bool IsRestart = false)
         {

@@ -66,7 +66,11 @@ namespace OBTARIO.SharedUI.MainUI
                 return;
             App.webRTCModel = new WebRTCModel(App.AuthCode.Replace(" ", string.Empty), 0, 0);
             App.webRTCModel.StartWebRTC();
+            ConnectSessions();
         }
+
+        /// <summary>Connects the viewer and device sides of the remote sessions; see MainWindow.Devices.cs.</summary>
+        partial void ConnectSessions();
 
         /// <summary>Opens the devices page (Group/ManageDevices); see MainWindow.Devices.cs.</summary>
         partial void OpenManageDevices();

@@ -347,12 +347,16 @@ public partial class SystemOptions : OptionControlBase
             return;
         string cmdline = AppDomain.CurrentDomain.BaseDirectory + "CloudDrive.exe";
         RegistryKey rLocalMachine = Registry.CurrentUser;
-        RegistryKey? rRoot = rLocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
+        // Off Windows there is no registry (CurrentUser is null): the start with the session is an
+        // autostart entry there.
+        RegistryKey? rRoot = rLocalMachine?.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
         try
         {
             try
             {
-                if (cbxEnableAutoRun?.IsChecked == true)
+                if (rRoot == null)
+                    RegistryHelper.RegisterInStartup("TALROROCloudDrive", cbxEnableAutoRun?.IsChecked == true, "autorun");
+                else if (cbxEnableAutoRun?.IsChecked == true)
                 {
                     rRoot.SetValue("TALROROCloudDrive", "\"" + cmdline + "\" autorun");
                     rLocalMachine.Close();

@@ -21,7 +21,8 @@ namespace TALRORO.DriveMapping.PopupDialog
 
         private void InitializeComponent()
         {
-            AvaloniaXamlLoader.Load(this);
+            // The generated loader also sets the named fields (txt... boxes) the handlers use.
+            InitializeComponent(true);
             this.tbEnterKey = this.FindControl<TextBlock>("TbEnterKeyControl");
         }
 

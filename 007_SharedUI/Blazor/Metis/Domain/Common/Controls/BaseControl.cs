@@ -285,7 +285,7 @@ namespace Metis.Domain.Common.Controls
         public bool Collapsed { get; set; }
     }
     public class NoInteractiveControl : BaseControl { }
-    public class ReadOnlyControl : BaseControl { }
+    public class ReadOnlyControl : NoInteractiveControl { }
     public class ReportControl : NoInteractiveControl
     {
         public string ReportDisplayKey { get; set; }

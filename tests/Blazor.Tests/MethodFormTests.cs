@@ -1,0 +1,105 @@
+using System.Net;
+using System.Text;
+using Bunit;
+using Blazored.LocalStorage;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using SharedUI.Helpers;
+using SharedUI.Repositories;
+using SharedUI.Shared;
+using SharedUI.Shared.Methods.Controls;
+
+namespace Blazor.Tests
+{
+    /// <summary>
+    /// A method form (MMMethodControlsManager) as the host joins it: it loads the method, checks its
+    /// controls before it saves, and posts the values.
+    /// </summary>
+    public class MethodFormTests : BunitContext
+    {
+        private readonly RecordingApi _api = new();
+
+        public MethodFormTests()
+        {
+            JSInterop.Mode = JSRuntimeMode.Loose;
+            AddAuthorization().SetAuthorized("jdoe");
+            _api.Replies["api/method?methodOid=501&contextXpath=ROOT&contextIdentity=1"] =
+                "{\"oid\":501,\"name\":\"New project\",\"editable\":true,\"saveButtonText\":\"Save\",\"controls\":[" +
+                "{\"oid\":1,\"key\":\"Title\",\"type\":\"Text\",\"displayName\":\"Project title\",\"required\":true,\"controlValue\":{\"item\":{\"value\":null}}}," +
+                "{\"oid\":2,\"key\":\"Country\",\"type\":\"Select\",\"displayName\":\"Country\",\"controlValue\":{\"isCatalog\":true,\"item\":{\"value\":\"CA\"}," +
+                "\"catalog\":{\"values\":[{\"value\":\"CA\",\"text\":\"Canada\",\"selected\":true},{\"value\":\"MX\",\"text\":\"Mexico\"}]}}}]}";
+            _api.Replies["api/method/save?methodOid=501&contextXpath=ROOT&contextIdentity=1"] = "{\"status\":\"Success\",\"oid\":70001}";
+            Services.AddLocalization();
+            Services.AddBlazoredLocalStorage();
+            Services.AddBlazoredToastForTests();
+            Services.AddSingleton(_api.Client());
+            Services.AddSingleton<IHttpWrapper>(new HttpWrapper(new SingleClientFactory(_api.Client())));
+            Services.AddSingleton(sp => new MMAppState(sp.GetRequiredService<NavigationManager>()));
+            Services.AddScoped<MLocalStorage>();
+        }
+
+        private IRenderedComponent<MMMethodControlsManager> RenderForm() =>
+            Render<MMMethodControlsManager>(p => p.Add(m => m.Oid, 501).Add(m => m.ContextIdentity, "1").Add(m => m.ContextXpath, "ROOT").Add(m => m.AddtoBreadcrum, false));
+
+        [Fact]
+        public void RequiredControlLeftEmptyStopsTheSaveAndShowsItsMessage()
+        {
+            var form = RenderForm();
+            form.WaitForAssertion(() => form.Find("#m501_Title"));
+
+            form.FindAll("button").First(b => b.TextContent.Trim() == "Save").Click();
+
+            form.WaitForAssertion(() => Assert.Contains("This field is required.", form.Markup));
+            Assert.Contains("There is a problem", form.Markup);
+            Assert.DoesNotContain(_api.Requests, r => r.StartsWith("POST api/method/save"));
+        }
+
+        [Fact]
+        public void FilledFormPostsEachControlsValueWithTheNotificationKey()
+        {
+            var form = RenderForm();
+            form.WaitForAssertion(() => form.Find("#m501_Title"));
+            form.Find("#m501_Title").Change("Regulatory files migration");
+            _api.NotifyEvery = true;
+
+            form.FindAll("button").First(b => b.TextContent.Trim() == "Save").Click();
+
+            form.WaitForAssertion(() => Assert.Contains(_api.Requests, r => r.StartsWith("POST api/method/save")), TimeSpan.FromSeconds(10));
+            var body = _api.Requests.First(r => r.StartsWith("POST api/method/save"));
+            Assert.Contains("Title=Regulatory+files+migration", body);
+            Assert.Contains("Country=CA", body);
+            Assert.Contains("notificationUniqueKey=", body);
+            form.WaitForAssertion(() => Assert.Contains(_api.Requests, r => r.StartsWith("GET api/notifications/")), TimeSpan.FromSeconds(10));
+            form.WaitForAssertion(() => Assert.Contains("Success", form.Find("#mm-method-saving-modal").TextContent), TimeSpan.FromSeconds(10));
+        }
+
+        private class SingleClientFactory(HttpClient client) : IHttpClientFactory
+        {
+            public HttpClient CreateClient(string name) => client;
+        }
+
+        /// <summary>
+        /// The fake API that also keeps each request (method, path and body) and answers a save's
+        /// notification with the save's own result.
+        /// </summary>
+        private class RecordingApi : FakeApi
+        {
+            public List<string> Requests { get; } = new();
+            public bool NotifyEvery { get; set; }
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                var path = request.RequestUri!.PathAndQuery.TrimStart('/');
+                var body = request.Content == null ? "" : await request.Content.ReadAsStringAsync(cancellationToken);
+                lock (Requests)
+                    Requests.Add($"{request.Method} {path} {body}");
+                if (NotifyEvery && path.StartsWith("api/notifications/"))
+                    return new HttpResponseMessage(HttpStatusCode.OK)
+                    {
+                        Content = new StringContent("{\"oid\":1,\"metadata\":\"{\\\"status\\\":\\\"Success\\\",\\\"messages\\\":[{\\\"status\\\":\\\"Success\\\",\\\"description\\\":\\\"Saved\\\"}]}\"}", Encoding.UTF8, "application/json")
+                    };
+                return await base.SendAsync(request, cancellationToken);
+            }
+        }
+    }
+}
