@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using Avalonia.Media.Imaging;
 
 namespace PlatformAbstraction.Linux;
@@ -9,16 +10,48 @@ namespace PlatformAbstraction.Linux;
 /// <summary>
 /// Screens, audio devices, permissions and sleep on Linux. Linux asks no permission for screen,
 /// microphone or accessibility, so those report granted. Sleep is held off with systemd-inhibit for
-/// as long as PreventSleep's child process lives. Window lists, thumbnails and secure display have no
-/// Linux side yet and return nothing.
+/// as long as PreventSleep's child process lives. Screens and application windows are those of the X
+/// display (libX11): one entry per X screen, and the named, mapped top-level windows. Thumbnails and
+/// secure display have no Linux side yet and return nothing.
 /// </summary>
 public class LinuxAppWindowManager : AppWindowManager
 {
     private static Process _sleepInhibitor;
     private static readonly object _locker = new object();
 
-    public override List<AppWindow> GetScreenWindows() => new List<AppWindow>();
-    public override List<AppWindow> GetAppWindows(int processID) => new List<AppWindow>();
+    public override List<AppWindow> GetScreenWindows()
+    {
+        List<AppWindow> screens = new List<AppWindow>();
+        WithDisplay(display =>
+        {
+            for (int i = 0; i < XScreenCount(display); i++)
+                screens.Add(new AppWindow { Id = i, Title = "Screen " + (i + 1) });
+        });
+        return screens;
+    }
+
+    /// <summary>The top-level windows with a name that are shown (processID is not told apart on X).</summary>
+    public override List<AppWindow> GetAppWindows(int processID)
+    {
+        List<AppWindow> windows = new List<AppWindow>();
+        WithDisplay(display =>
+        {
+            if (XQueryTree(display, XDefaultRootWindow(display), out _, out _, out IntPtr children, out uint count) == 0)
+                return;
+            for (int i = 0; i < count; i++)
+            {
+                IntPtr window = Marshal.ReadIntPtr(children, i * IntPtr.Size);
+                if (!IsViewable(display, window) || XFetchName(display, window, out IntPtr name) == 0)
+                    continue;
+                string title = Marshal.PtrToStringUTF8(name);
+                XFree(name);
+                if (!string.IsNullOrEmpty(title))
+                    windows.Add(new AppWindow { Id = (int)window, Title = title });
+            }
+            XFree(children);
+        });
+        return windows;
+    }
     public override Bitmap GetThumbnail(int srcType, int id) => null;
     public override string GetProcessName(int id)
     {
@@ -26,7 +59,54 @@ public class LinuxAppWindowManager : AppWindowManager
     }
     public override bool GetWindowAsRect(IntPtr hwnd, out RECT rect) { rect = new RECT(); return false; }
     public override bool IsMinimized(IntPtr hwnd) => false;
-    public override bool IsVisible(IntPtr hwnd) => false;
+    public override bool IsVisible(IntPtr hwnd)
+    {
+        bool visible = false;
+        WithDisplay(display => visible = IsViewable(display, hwnd));
+        return visible;
+    }
+
+    private static void WithDisplay(Action<IntPtr> action)
+    {
+        IntPtr display = IntPtr.Zero;
+        try
+        {
+            display = XOpenDisplay(IntPtr.Zero);
+            if (display != IntPtr.Zero)
+                action(display);
+        }
+        catch (DllNotFoundException)
+        {
+        }
+        finally
+        {
+            if (display != IntPtr.Zero)
+                XCloseDisplay(display);
+        }
+    }
+
+    /// <summary>map_state (at byte 92 of XWindowAttributes on 64-bit) is IsViewable, 2.</summary>
+    private static bool IsViewable(IntPtr display, IntPtr window)
+    {
+        IntPtr attributes = Marshal.AllocHGlobal(256);
+        try
+        {
+            return XGetWindowAttributes(display, window, attributes) != 0 && Marshal.ReadInt32(attributes, 92) == 2;
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(attributes);
+        }
+    }
+
+    [DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
+    [DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
+    [DllImport("libX11.so.6")] private static extern int XScreenCount(IntPtr display);
+    [DllImport("libX11.so.6")] private static extern IntPtr XDefaultRootWindow(IntPtr display);
+    [DllImport("libX11.so.6")] private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out uint count);
+    [DllImport("libX11.so.6")] private static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
+    [DllImport("libX11.so.6")] private static extern int XGetWindowAttributes(IntPtr display, IntPtr window, IntPtr attributes);
+    [DllImport("libX11.so.6")] private static extern int XFree(IntPtr data);
     public override void CaptureRestore(int id) { }
 
     /// <summary>The ALSA capture devices listed in /proc/asound/pcm ("cc-dd: id : name : capture 1").</summary>

@@ -4,6 +4,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
+using BusinessLogic.WebRTC.Transfer;
 using BusinessLogic.WebRTC.Transfer.data;
 using BusinessLogic.WebRTC.Transfer.filefolder;
 using BusinessLogic.WebRTC.Transfer.util;
@@ -11,12 +12,12 @@ using TALRORO.Common.Util;
 using ReactiveUI;
 using SharedUI.Controls;
 using SharedUI.MainUI;
-using SharedUI.Util;
 using SharedUI.ViewModels;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 
 namespace SharedUI
 {
@@ -480,5 +481,233 @@ namespace SharedUI
                 LogUtil.LogError(ex);
             }
         }
+
+        #region Transfer list, refreshes and the handlers the window's markup names
+
+        private TransferTaskManager transferTaskManager;
+
+        /// <summary>Set on a TextBox (true): the box selects all its text when it gets the focus.</summary>
+        public static readonly AttachedProperty<bool> SelectAllOnFocusProperty =
+            AvaloniaProperty.RegisterAttached<BrowseFilesWindow, TextBox, bool>("SelectAllOnFocus");
+
+        /// <summary>Binds the session's task list, totals and history (shared per remote device by TransferTaskManager).</summary>
+        public void LoadTransferList()
+        {
+            transferTaskManager = new TransferTaskManager(LocalCode, RemoteCode);
+            browseFilesViewModel.TransferList = transferTaskManager._taskList;
+            if (TransferTaskManager._totalParamsSets.TryGetValue(RemoteCode, out var total))
+                browseFilesViewModel.TotalTransParam = total;
+            if (TransferTaskManager._CachedhistoryTaskSets.TryGetValue(RemoteCode, out var history))
+                browseFilesViewModel.TransferHistoryList = history;
+        }
+
+        /// <summary>A finished task shows up in the folder it went to, when that folder is on screen.</summary>
+        public void TaskFinishRefresh(TransferTask task)
+        {
+            if (task.TransAction == TransAction.Upload.ToString())
+            {
+                if (TransUtils.ArePathsEqual(task.GetToSavePath(), remoteCurrentPath))
+                    RequireList(remoteCurrentPath);
+            }
+            else if (TransUtils.ArePathsEqual(task.GetToSavePath(), browseFilesViewModel.CurrentPath))
+            {
+                var item = DirectoryHelper.GetItemByFullPath(System.IO.Path.Combine(task.GetToSavePath(), task.FileName), task.IsFile, DateTime.Now);
+                browseFilesViewModel.InsertOneItem(TransAction.DOWNLOAD.ToString(), item);
+            }
+        }
+
+        public void ForceRefresh(bool isRemoteSource, string path)
+        {
+            if (isRemoteSource)
+            {
+                if (path == remoteCurrentPath)
+                    RequireList(path);
+            }
+            else if (path == browseFilesViewModel.CurrentPath)
+            {
+                browseFilesViewModel.LoadFolder(this, path);
+            }
+        }
+
+        public void NotifyCenter(string type, bool state, string des)
+        {
+            browseFilesViewModel.MsgColor = new Avalonia.Media.SolidColorBrush(state ? Avalonia.Media.Colors.Black : Avalonia.Media.Colors.Red);
+            browseFilesViewModel.Message = des;
+        }
+
+        private bool CheckIsExit(string path)
+        {
+            return path == FolderType.Root || System.IO.Directory.Exists(path);
+        }
+
+        private void ShowADialog(Window window, string msg, MessageBoxButtonType type)
+        {
+            _ = browseFilesViewModel.showADialog(window, "Tips", msg, type);
+        }
+
+        private void CloseDialog()
+        {
+            browseFilesViewModel.CloseDialog();
+        }
+
+        private DataGridColumn GetDataGridColumn(DataGrid dataGrid)
+        {
+            return dataGrid.Columns.FirstOrDefault(c => (c.Header as string) == "Name");
+        }
+
+        /// <summary>The end of editing a new remote folder's name renames it on the remote side.</summary>
+        private void AddEvent(DataGrid dataGrid)
+        {
+            dataGrid.CellEditEnded -= RemoteCellEditEnded;
+            dataGrid.CellEditEnded += RemoteCellEditEnded;
+        }
+
+        private void RemoteCellEditEnded(object? sender, DataGridCellEditEndedEventArgs e)
+        {
+            RemoteDataGrid.IsReadOnly = true;
+            if (e.EditAction == DataGridEditAction.Commit && e.Row.DataContext is DirectoryItem item)
+                browseFilesViewModel.CheckNewRemoteName(remoteCurrentPath, item);
+        }
+
+        private void OnGridPointerPressed(object? sender, PointerPressedEventArgs e)
+        {
+            _dragStart = e.GetPosition(this);
+            _isSelecting = true;
+        }
+
+        private void OnGridPointerReleased(object? sender, PointerReleasedEventArgs e)
+        {
+            _isSelecting = false;
+            _isDragging = false;
+        }
+
+        /// <summary>A press on the transfer list leaves the file lists' selections alone.</summary>
+        private void TransferPointerPressed(object? sender, PointerPressedEventArgs e)
+        {
+            _isSelecting = false;
+        }
+
+        /// <summary>Enter opens, Delete deletes (remote: on the remote side), F5 lists again.</summary>
+        private void DataGridKeyDown(object? sender, KeyEventArgs e)
+        {
+            if (sender is not DataGrid grid || _isEditing) return;
+            bool remote = grid == RemoteDataGrid;
+            if (e.Key == Key.Enter)
+            {
+                FileGrid_DoubleTapped(grid, e);
+                e.Handled = true;
+            }
+            else if (e.Key == Key.Delete)
+            {
+                if (remote) OnRemoteDelete(grid, e);
+                else browseFilesViewModel.DeleteItems(grid.SelectedItems.Cast<DirectoryItem>().ToList());
+                e.Handled = true;
+            }
+            else if (e.Key == Key.F5)
+            {
+                if (remote) OnRemoteRefresh(grid, e);
+                else OnLocalRefresh(grid, e);
+                e.Handled = true;
+            }
+        }
+
+        private void OnUpload(object? sender, RoutedEventArgs e)
+        {
+            var items = FileGridGray.SelectedItems.Cast<DirectoryItem>().ToList();
+            if (items.Count == 0)
+                ShowADialog(this, TransResource.SelectFileFolderFirstlyLocal, MessageBoxButtonType.enum_OK);
+            else if (string.IsNullOrEmpty(remoteCurrentPath) || remoteCurrentPath == FolderType.Root)
+                ShowADialog(this, TransResource.SelectTragetFirstly_up, MessageBoxButtonType.enum_OK);
+            else
+                FilesUpload?.Invoke(items, remoteCurrentPath, TransAction.Upload);
+        }
+
+        private void OnDownload(object? sender, RoutedEventArgs e)
+        {
+            var items = RemoteDataGrid.SelectedItems.Cast<DirectoryItem>().ToList();
+            if (items.Count == 0)
+                ShowADialog(this, TransResource.SelectFileFolderFirstlyRemote, MessageBoxButtonType.enum_OK);
+            else if (!CheckIsExit(browseFilesViewModel.CurrentPath) || browseFilesViewModel.CurrentPath == FolderType.Root)
+                ShowADialog(this, TransResource.SelectTragetFirstly_down, MessageBoxButtonType.enum_OK);
+            else
+                FilesDownload?.Invoke(browseFilesViewModel.CurrentPath, items, TransAction.DOWNLOAD);
+        }
+
+        private void OnLocalRefresh(object? sender, RoutedEventArgs e)
+        {
+            browseFilesViewModel.LoadFolder(this, browseFilesViewModel.CurrentPath);
+        }
+
+        private void OnLocalBack(object? sender, RoutedEventArgs e)
+        {
+            if (_history.Count > 0)
+                browseFilesViewModel.LoadFolder(this, _history.Pop());
+        }
+
+        private void OnRemoteRefresh(object? sender, RoutedEventArgs e)
+        {
+            RequireList(remoteCurrentPath ?? FolderType.Home);
+        }
+
+        private void OnRemoteBack(object? sender, RoutedEventArgs e)
+        {
+            if (_remoteHistory.Count > 0)
+                RequireList(_remoteHistory.Pop());
+        }
+
+        private void OnRemoteNewFolder(object? sender, RoutedEventArgs e)
+        {
+            SendFILECmdMessage?.Invoke(TransAction.CREATEDIR, TransUtils.GetBase64String(remoteCurrentPath), null, "");
+        }
+
+        private void OnRemoteDelete(object? sender, RoutedEventArgs e)
+        {
+            var names = RemoteDataGrid.SelectedItems.Cast<DirectoryItem>().Select(i => TransUtils.GetBase64String(i.Name)).ToList();
+            if (names.Count > 0)
+                SendFILECmdMessage?.Invoke(TransAction.DELETE, TransUtils.GetBase64String(remoteCurrentPath), names, "");
+        }
+
+        private void OnLocalHistorySelected(object? sender, SelectionChangedEventArgs e)
+        {
+            if ((sender as ComboBox)?.SelectedItem is string path && path != browseFilesViewModel.CurrentPath)
+                browseFilesViewModel.LoadFolder(this, path);
+        }
+
+        private void OnRemoteHistorySelected(object? sender, SelectionChangedEventArgs e)
+        {
+            if ((sender as ComboBox)?.SelectedItem is string path && path != remoteCurrentPath)
+                RequireList(path);
+        }
+
+        /// <summary>The selected tasks, or all of them when none is selected.</summary>
+        private List<short> SelectedTaskIDs()
+        {
+            var tasks = TranslistDataGrid.SelectedItems.Cast<TransferTask>().ToList();
+            if (tasks.Count == 0)
+                tasks = browseFilesViewModel.TransferList.Where(t => t != null).ToList();
+            return tasks.Select(t => t.TransTaskID).ToList();
+        }
+
+        private void OnTaskStop(object? sender, RoutedEventArgs e) => UpdateTaskState?.Invoke(SelectedTaskIDs(), TaskUpdateType.Issue);
+
+        private void OnTaskResume(object? sender, RoutedEventArgs e) => UpdateTaskState?.Invoke(SelectedTaskIDs(), TaskUpdateType.Progress);
+
+        private void OnTaskRemove(object? sender, RoutedEventArgs e) => UpdateTaskState?.Invoke(SelectedTaskIDs(), TaskUpdateType.Finish);
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            Dispose();
+        }
+
+        public void Dispose()
+        {
+            browseFilesViewModel.ShowRenameDialog -= BrowseFilesViewModel_ShowDialog;
+            browseFilesViewModel.ReNameChangeRemoteName -= ReNameChangeName;
+            MessageBack.Instance.MessageReturnBack -= MessageReturnBack;
+            transferTaskManager?.Dispose();
+            transferTaskManager = null;
+        }
+        #endregion
     }
 }

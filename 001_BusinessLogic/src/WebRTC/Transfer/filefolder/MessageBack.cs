@@ -45,7 +45,10 @@ namespace BusinessLogic.WebRTC.Transfer.filefolder
         public enum ActionBack
         {
             ReloadLocal,
-            ReloadRemote
+            ReloadRemote,
+            // A permission watch (started as Authorization) ends in a refresh of its folder.
+            Refresh,
+            Authorization = Refresh
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace OBTARIO.SharedUI.MainUI
             }
             if (!online)
             {
-                new MessageBox(AppResource.FailToAuthCode + " " + msg, MessageBoxButtonType.enum_OK) { WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog(this);
+                new MessageBox(msg, MessageBoxButtonType.enum_OK) { WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog(this);
                 return;
             }
             RDPViewer rdpViewer = new RDPViewer(authCode, password, App.AuthCode.Replace(" ", string.Empty));
@@ -85,7 +85,10 @@ namespace OBTARIO.SharedUI.MainUI
         {
             Token token = new Token { TokenID = session, RemotePcName = string.IsNullOrEmpty(remoteName) ? viewID : remoteName };
             TokenManager.Instance.AddToken(token);
-            SessionPermissionWindow window = new SessionPermissionWindow(token, new Permission(), new SessionPermissionWindowProperties { RemoteName = token.RemotePcName });
+            // Each session's window sits in the bottom-right corner, above the ones already open.
+            SessionPermissionWindowProperties properties = new SessionPermissionWindowProperties { RemoteName = token.RemotePcName, YIndex = PermissionWindowsHelper.Instance.Count() };
+            properties.LayoutAction = (tokenID, type, w, add) => ((SessionPermissionWindow)w).AutoLayout(properties.space * properties.YIndex);
+            SessionPermissionWindow window = new SessionPermissionWindow(token, new Permission(), properties);
             window.ChangeVideoSource = (tokenID, hwnd, type, name, permission) =>
             {
                 App.webRTCModel.ChangeScreenOption(hwnd, (int)type);
