@@ -94,6 +94,7 @@ namespace CloudApi
             Page(app, "/api/sharing/publish.aspx", ctx => WithSession(ctx, Publish));
             app.MapGet("/publish/{id}", PublishedFile);
             MapSharePages(app);
+            MapPreviewPages(app);
         }
 
         private static void Page(WebApplication app, string path, Func<HttpContext, Reply> handler)

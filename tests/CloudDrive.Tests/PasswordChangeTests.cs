@@ -3,6 +3,7 @@ using System.Threading;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using TALRORO.APILibrary.API;
+using TALRORO.Common;
 using TALRORO.Common.Util;
 using TALRORO.DriveMapping.Code;
 using TALRORO.DriveMapping.Options;
@@ -61,6 +62,9 @@ namespace CloudDrive.Tests
             Assert.Equal(TextResx.ChangePWDSuccess, Save("old-pass1", "new-pass2", "new-pass2"));
 
             Assert.Equal("new-pass2", WebDAVConfigHelper.Singleleton.GetValue("Password"));
+            // A session that ends is renewed with the new password.
+            Singleton<APIUtil>.Instance.LogOff(WellaNoSystem.Instance.SessionID);
+            Assert.True(Singleton<APIUtil>.Instance.APIGetFolderDetail("\\").Result);
             Assert.False(Singleton<APIUtil>.Instance.Logon(_user, "old-pass1").Result);
             Assert.True(Singleton<APIUtil>.Instance.Logon(_user, "new-pass2").Result);
         }

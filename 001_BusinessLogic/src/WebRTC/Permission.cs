@@ -1,5 +1,3 @@
-using BusinessLogic.WebRTC.VideoSources;
-
 namespace BusinessLogic.WebRTC
 {
     /// <summary>
@@ -12,12 +10,5 @@ namespace BusinessLogic.WebRTC
         public bool Microphone = true;
         public bool Clipboard = true;
         public bool Transfer = true;
-
-        /// <summary>Carries the permission into the session's ability, which WebRTCSender checks.</summary>
-        public void ApplyTo(RemoteEVROVIADeviceAbility ability)
-        {
-            ability.KBMouse = KeyboardMouse;
-            ability.Microphone = Microphone;
-        }
     }
 }

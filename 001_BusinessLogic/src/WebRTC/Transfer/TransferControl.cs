@@ -222,10 +222,8 @@ namespace BusinessLogic.WebRTC.Transfer
         {
             OnList(() =>
             {
-                taskManager.PauseTaskListCollectionNotify();
                 foreach (var task in tasks)
                     taskManager.SaveOneTask(task, false);
-                taskManager.ResumeTaskListCollectionNotify();
                 taskManager.SaveTaskListToXml();
                 // A task already in the list (same paths and way) is queued as the listed object.
                 foreach (var task in tasks)

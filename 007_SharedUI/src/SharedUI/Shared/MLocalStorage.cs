@@ -86,7 +86,6 @@ public class MLocalStorage
         {
             // Read before the checks, so Model must be set even when saving is off.
             var methodOID = Model.Oid.ToString();
-            Console.WriteLine($"DBG autosave {AutoSaveEnabled} {Model.ViewMode} {Enabled} {bcontrol.Key}");
             if (!this.AutoSaveEnabled)
             { return; }
 

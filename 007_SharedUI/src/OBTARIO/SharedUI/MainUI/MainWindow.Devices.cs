@@ -77,6 +77,9 @@ namespace OBTARIO.SharedUI.MainUI
             if (!RDPViewerObjectList.Instance.Add(authCode, rdpViewer))
                 return;
             rdpViewer.OnRemoteConnected = name => Dispatcher.UIThread.Post(() => controlHistoryList.UpdateHistoryList(name, authCode, password));
+            // This side's clipboard goes to the device while the viewer is open.
+            App.webRTCModel.PushClipboardToControlled += rdpViewer.OnPushedCipboard;
+            rdpViewer.Closed += (s, e) => App.webRTCModel.PushClipboardToControlled -= rdpViewer.OnPushedCipboard;
             rdpViewer.Show();
         }
 
@@ -96,7 +99,9 @@ namespace OBTARIO.SharedUI.MainUI
             };
             window.OnClose = tokenID =>
             {
+                // A session that never got its data channel is kept under viewer and device, not a token.
                 App.webRTCModel.RemoveWebRTCSession(tokenID, cameraID, viewID, true, false);
+                App.webRTCModel.RemoveWebRTCSession("", cameraID, viewID, true, false);
                 TokenManager.Instance.RemoveToken(tokenID);
                 window.CloseWindow(false);
             };

@@ -194,6 +194,8 @@ namespace TALRORO.DriveMapping.Options
                     // stay the same.
                     WebDAVConfigHelper.Singleleton.SetValue("Password", newPassword);
                     WellaNoSystem.Instance.password = newPassword;
+                    // A renewal of the session logs on again with the customer's password.
+                    Singleton<WebDAVSystem>.Instance.CurrentCustomer.Password = newPassword;
                     CustomMsgBox.Show(GetResString("ChangePWDSuccess"), this._windowBase, "");
                 }
                 else
@@ -270,6 +272,7 @@ namespace TALRORO.DriveMapping.Options
                             {
                                 WebDAVConfigHelper.Singleleton.SetValue("Password", newPassword);
                                 WellaNoSystem.Instance.password = newPassword;
+                                Singleton<WebDAVSystem>.Instance.CurrentCustomer.Password = newPassword;
                                 CustomMsgBox.Show(GetResString("ChangePWDSuccess"), this._windowBase, "");
                             }
                             else if(!string.IsNullOrEmpty(returnResult.Description))

@@ -340,13 +340,9 @@ namespace TALRORO.DriveMapping.Options
                     {
                         int bt = stream.ReadByte();
                         start++;
-                        if (bt == 13)
-                        {
-                            bt = stream.ReadByte();//10
-                            start++;
-                            if (bt == 10)
-                                break;
-                        }
+                        // A line ends in LF: CR LF on Windows, LF alone elsewhere.
+                        if (bt == 10)
+                            break;
                     }
                 }
                 // The buffer is sized from the position after the scan, so it holds only the bytes

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using OBTARIO.SharedUI;
+using SharedUI;
+using TALRORO.Common.Share;
+using TALRORO.Common.WebRTC;
+using TALRORO.Common.WebRTC.SignalRConnHub;
+using Xunit;
+
+namespace TeamAnywhere.Tests
+{
+    /// <summary>
+    /// The device side of a remote session as the program joins it: the main window registers this
+    /// device with the hub (served by the cloud API stand-in), and a viewer checks its ID and password.
+    /// </summary>
+    public class RemoteSessionUITests
+    {
+        private static void Until(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++)
+            {
+                Dispatcher.UIThread.RunJobs();
+                Thread.Sleep(100);
+            }
+            Assert.True(done());
+        }
+
+        [AvaloniaFact]
+        public void AWrongPasswordIsRefusedAndAnAcceptedViewerGetsAPermissionWindow()
+        {
+            var opened = new List<Window>();
+            Window.WindowOpenedEvent.AddClassHandler<Window>((w, e) => opened.Add(w));
+            var lifetime = new ClassicDesktopStyleApplicationLifetime();
+            new App { ApplicationLifetime = lifetime }.OnFrameworkInitializationCompleted();
+            lifetime.MainWindow.Show();
+            Until(() => App.webRTCModel != null && App.webRTCModel.IsConnect);
+            string deviceID = App.AuthCode.Replace(" ", string.Empty);
+            string password = AppDataPath.Instance.DecryptPassword(AppDataPath.Instance.Setting.AuthCodePassword);
+
+            var answers = new List<string>();
+            bool registered = false;
+            var viewer = new OBTARIOWebRTCServerSignalR("camera", new string[1], new List<WebRTCServerSignalR.CameraSource> { new() { ID = "444555666" } }, true, "tests");
+            viewer.Registed += (ok, ids) => registered = ok;
+            viewer.GotRemoteIDOnline += (code, pwd, action, msg) => { lock (answers) answers.Add(msg); };
+            try
+            {
+                Until(() => registered);
+                viewer.VerifyOBTARIOAuthCode(deviceID, password + "x", CheckDeviceIDAction.Connect);
+                Until(() => { lock (answers) return answers.Contains("password error"); });
+                Dispatcher.UIThread.RunJobs();
+                Assert.DoesNotContain(opened, w => w is SessionPermissionWindow);
+
+                viewer.VerifyOBTARIOAuthCode(deviceID, password, CheckDeviceIDAction.Connect);
+                Until(() => { lock (answers) return answers.Contains("success"); });
+                Until(() => opened.OfType<SessionPermissionWindow>().Count() == 1);
+            }
+            finally
+            {
+                viewer.Dispose();
+                foreach (var w in opened.ToList())
+                    w.Close();
+            }
+        }
+    }
+}
