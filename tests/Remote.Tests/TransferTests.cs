@@ -46,7 +46,6 @@ namespace Remote.Tests
         public TransferTests()
         {
             Directory.CreateDirectory(_dir);
-            TALRORO.Common.Util.LogUtil.SetLogRoot("/tmp/r4log"); TALRORO.Common.Util.LogUtil.Start(); //DEBUG
             var toHost = Channel.CreateUnbounded<Action>();
             var toViewer = Channel.CreateUnbounded<Action>();
             TransferControl viewer = null, host = null;

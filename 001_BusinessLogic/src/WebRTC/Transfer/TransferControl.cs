@@ -73,10 +73,17 @@ namespace BusinessLogic.WebRTC.Transfer
             }
         }
 
-        /// <summary>Runs a change of the task list on the UI thread when there is one (the list is bound to the window).</summary>
+        private static readonly object _listLock = new object();
+
+        /// <summary>
+        /// Runs a change of the task list on the UI thread when there is one (the list is bound to the
+        /// window), else one change at a time.
+        /// </summary>
         private static void OnList(Action action)
         {
-            if (Avalonia.Application.Current == null || Dispatcher.UIThread.CheckAccess())
+            if (Avalonia.Application.Current == null)
+                lock (_listLock) action();
+            else if (Dispatcher.UIThread.CheckAccess())
                 action();
             else
                 Dispatcher.UIThread.Post(action);
