@@ -54,6 +54,7 @@ namespace NativeRTCBridge
     private NativeInterop.BinaryMessageCallback _bMsgCallback;
     private NativeInterop.ConnectionChangedCallback _connectionChangedCallback;
     private NativeInterop.VideoSourceChangedCallback _videoSourceChangedCallback;
+    private NativeInterop.RemoteFrameCallback _remoteFrameCallback;
 
     public void Dispose()
     {
@@ -448,6 +449,11 @@ namespace NativeRTCBridge
     {
       OnVideoSrcChanged(chgOldType, chgNewType, srcType, srcIndex);
     }
+    /// <summary>Only a viewer shows the remote video, so this one is raised only when handled.</summary>
+    protected unsafe void remoteFrameCallback(IntPtr context, IntPtr bgra, int width, int height)
+    {
+      OnRenderRemote?.Invoke((byte*)bgra, (uint)width, (uint)height);
+    }
 
 
     /// <summary>
@@ -473,6 +479,8 @@ namespace NativeRTCBridge
       NativeInterop.SetSuccessOfferCallback(conductor, _successOfferCallback, IntPtr.Zero);
       _videoSourceChangedCallback = new NativeInterop.VideoSourceChangedCallback(videoSourceChangedCallback);
       NativeInterop.SetVideoSourceChangedCallback(conductor, _videoSourceChangedCallback, IntPtr.Zero);
+      _remoteFrameCallback = new NativeInterop.RemoteFrameCallback(remoteFrameCallback);
+      NativeInterop.SetRemoteFrameCallback(conductor, _remoteFrameCallback, IntPtr.Zero);
     }
   }
 }

@@ -58,6 +58,9 @@ namespace NativeRTCBridge
     public delegate void ConnectionChangedCallback(IntPtr context, int type, int newValue);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate void VideoSourceChangedCallback(IntPtr context, int chgOldType, int chgNewType, int srcType, int srcIndex);
+    /// <summary>A frame of the remote side's video as width * height BGRA pixels.</summary>
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    public delegate void RemoteFrameCallback(IntPtr context, IntPtr bgra, int width, int height);
 
     [DllImport(LibName, CallingConvention = CallingConvention.Cdecl)]
     public static extern ConductorHandle Create(int videoIndex, int videoType, int videoCaptureFps, int audioDeviceIndex);
@@ -173,6 +176,8 @@ namespace NativeRTCBridge
     public static extern void SetConnectionChangedCallback(ConductorHandle conductor, ConnectionChangedCallback callback, IntPtr context);
     [DllImport(LibName, CallingConvention = CallingConvention.Cdecl)]
     public static extern void SetVideoSourceChangedCallback(ConductorHandle conductor, VideoSourceChangedCallback callback, IntPtr context);
+    [DllImport(LibName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern void SetRemoteFrameCallback(ConductorHandle conductor, RemoteFrameCallback callback, IntPtr context);
 
     public static class MarshalHelper
     {

@@ -31,7 +31,7 @@ namespace Remote.Tests
     /// <summary>
     /// File transfer between a viewer's and a controlled device's TransferControl, joined by an
     /// in-memory data channel that keeps the order of each direction, as a WebRTC data channel does.
-    /// The viewer's blocks go through the transfer's command server (HTTP mode).
+    /// The viewer's blocks go both ways through the transfer's command server (HTTP mode).
     /// </summary>
     public class TransferTests : IDisposable
     {
@@ -51,12 +51,25 @@ namespace Remote.Tests
             TransferControl viewer = null, host = null;
             viewer = new TransferControl("V" + Guid.NewGuid().ToString("N"), "H" + Guid.NewGuid().ToString("N"), PointBelongType.VIEWER,
                 t => toHost.Writer.TryWrite(() => host.MsgArrived(t)), b => toHost.Writer.TryWrite(() => host.DataArrived(b)));
+            // The viewer's page hands the blocks it receives to the transfer's command server (http/POST).
             host = new TransferControl(viewer.RemoteDeviceID, viewer.LocalDeviceID, PointBelongType.CONTROLED,
-                t => toViewer.Writer.TryWrite(() => viewer.MsgArrived(t)), b => toViewer.Writer.TryWrite(() => viewer.DataArrived(b)));
+                t => toViewer.Writer.TryWrite(() => viewer.MsgArrived(t)), b => toViewer.Writer.TryWrite(() => PostBlock(viewer.RemoteDeviceID, b)));
             _viewer = viewer;
             _host = host;
             foreach (var channel in new[] { toHost, toViewer })
                 _ = Task.Run(async () => { await foreach (var deliver in channel.Reader.ReadAllAsync()) deliver(); });
+        }
+
+        private static readonly System.Net.Http.HttpClient Http = new System.Net.Http.HttpClient();
+
+        private static void PostBlock(string camID, byte[] block)
+        {
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, $"http://127.0.0.1:{BusinessLogic.WebRTC.Transfer.util.TransCmdServerManager.Port}/")
+            {
+                Content = new System.Net.Http.ByteArrayContent(block)
+            };
+            request.Headers.Add("Remote-CamID", camID);
+            Http.Send(request).EnsureSuccessStatusCode();
         }
 
         public void Dispose()

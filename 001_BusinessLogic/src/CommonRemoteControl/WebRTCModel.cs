@@ -35,6 +35,8 @@ namespace CommonRemoteControl
         private int shareType = 1;
         private string localDeviceID;
         private OBTARIOWebRTCServerSignalR webRTCServer;
+        /// <summary>Viewer ID plus camera ID: the session its code and password were accepted with.</summary>
+        private readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> acceptedSessions = new();
         public Action<string,string> OnReceiveMessage;
         public Action<string,string > GotViewID;
         public Action<string,string > GotCamStatu;
@@ -226,7 +228,10 @@ namespace CommonRemoteControl
 
         private void onCheckAuthCodePassword(string payload, string viewID, string dstCameraID, string remoteAuthCode, string remoteName, string session)
         {
-          
+            if ((int?)JObject.Parse(payload)["action"] == (int)CheckDeviceIDAction.Connect)
+            {
+                acceptedSessions[viewID + dstCameraID] = session;
+            }
             if (CheckCodePassword != null)
             {
                 CheckCodePassword(payload, viewID, dstCameraID, remoteAuthCode, remoteName, session);
@@ -325,6 +330,11 @@ namespace CommonRemoteControl
             webRTCSender.ChangeCallStatus = changeCallStatus;
             webRTCSender.OnUpdateToNormal = onUpdateToNormal;
             webRTCSender.ShowMessageBox = ShowMessageBox;
+            // The accepted session is the token the UI (the permission window) knows the session by.
+            if (acceptedSessions.TryGetValue(remoteID + cam.ID, out string accepted))
+            {
+                webRTCSender.TokenID = accepted;
+            }
             // Uses the share index and type current at creation; ChangeScreenOption affects only
             // later sessions.
             webRTCSender.CreateSession(remoteID, cam, false, 640, 480, shareIndex, shareType);
@@ -744,6 +754,25 @@ namespace CommonRemoteControl
                             }
                         }
                         l.Value.ChangeVideoSource(index, type);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// What the device's user now lets the viewer of this session use (its permission window):
+        /// keyboard and mouse, and the microphone for a voice call.
+        /// </summary>
+        public void UpdatePermission(Permission permission, string tokenID)
+        {
+            if (webRTCServer != null)
+            {
+                foreach (var l in webRTCServer.UserList)
+                {
+                    if (l.Value.TokenID == tokenID)
+                    {
+                        l.Value.Ability.KBMouse = permission.KeyboardMouse;
+                        l.Value.Ability.Microphone = permission.Microphone;
                     }
                 }
             }

@@ -69,7 +69,11 @@ namespace BusinessLogic.WebRTC.Transfer
                 _scheduler.TaskOneStart += StartTask;
                 _scheduler.TaskCheckEnd += () => { };
                 if (TransCMD.UseHttpMode)
+                {
                     TransCmdServerManager.StartTransCMDServer();
+                    // Blocks a viewer's page receives on its data channel come in through http/POST.
+                    POST.NewBinData_eventHandlers[remoteDeviceID] = (s, bin) => DataArrived(bin);
+                }
             }
         }
 
@@ -567,7 +571,18 @@ namespace BusinessLogic.WebRTC.Transfer
                                 { "type", TransCMD.TYPE_TRANS }, { "cmd", TransCMD.TRANSCHANNEL },
                                 { "step", TransCMD.Step.RESULT.ToString() }, { "state", TransModuleState.Enable.ToString() } }));
                         else
-                            ModuleStateChanged?.Invoke(Enum.Parse<TransModuleState>(root.GetProperty("state").GetString()));
+                        {
+                            var state = Enum.Parse<TransModuleState>(root.GetProperty("state").GetString());
+                            // The channel is ready: tasks left waiting (e.g. from the last session) are queued.
+                            if (state == TransModuleState.Enable && taskManager != null)
+                                OnList(() =>
+                                {
+                                    foreach (var task in taskManager._taskList.Where(t => t != null && t.TransStatus == TaskStatus.Waiting.ToString()))
+                                        _scheduler.AddWaitingTask(task, true);
+                                    _ = _scheduler.TryScheduleTasks();
+                                });
+                            ModuleStateChanged?.Invoke(state);
+                        }
                         break;
                 }
             }
@@ -687,6 +702,8 @@ namespace BusinessLogic.WebRTC.Transfer
                 DropPoints(rid);
             }
             taskManager?.Dispose();
+            if (taskManager != null)
+                POST.NewBinData_eventHandlers.Remove(RemoteDeviceID);
         }
     }
 }

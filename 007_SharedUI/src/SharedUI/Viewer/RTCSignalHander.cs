@@ -10,8 +10,10 @@ using BusinessLogic.WebRTC.Transfer.data;
 using BusinessLogic.WebRTC.Transfer.filefolder;
 using CommonRemoteControl;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using SharedUI.ViewModel;
 using TALRORO.Common.Util;
+using TALRORO.Common.WebRTC;
 
 namespace BusinessLogic.WebRTC.webrtc
 {
@@ -20,7 +22,8 @@ namespace BusinessLogic.WebRTC.webrtc
     /// connection of the model and the file transfer. The page posts {MsgType, MSG}: "1" a
     /// signalling message for the device, "2" a text message from the session's data channel, "3"
     /// open the file browser; the others (31-40) go to the viewer window. Messages of the device
-    /// for this viewer go to the page's onSignalMessage.
+    /// for this viewer go to the page's onSignalMessage and to the viewer's conductor (receiver),
+    /// which carries the data channel and shows the device's frames on the page.
     /// </summary>
     public class RTCSignalHander : IDisposable
     {
@@ -39,6 +42,7 @@ namespace BusinessLogic.WebRTC.webrtc
         private readonly string authcodeID, localauthcodeID;
         private readonly NativeWebView webView;
         private readonly Action<string, string> msgBack;
+        private readonly WebRTCReceiver receiver;
 
         public RTCSignalHander(WebRTCModel model, string authcodeID, string localauthcodeID, string authcodePwd, NativeWebView webView, Action<string, string> msgBack)
         {
@@ -47,9 +51,13 @@ namespace BusinessLogic.WebRTC.webrtc
             this.localauthcodeID = localauthcodeID;
             this.webView = webView;
             this.msgBack = msgBack;
+            receiver = new WebRTCReceiver(authcodeID, localauthcodeID);
+            receiver.SendMessage = (msg, camID, viewID) => model.SendMessageToCamera(msg, camID, viewID);
+            receiver.OnFrame = bmp => Dispatcher.UIThread.Post(() => ExecuteJavaScript(webView, $"showFrame('{Convert.ToBase64String(bmp)}')"));
             transferControl = new TransferControl(localauthcodeID, authcodeID, PointBelongType.VIEWER,
-                text => sendMessageByChannel(text),
-                data => Dispatcher.UIThread.Post(() => ExecuteJavaScript(webView, $"sendBinaryByChannel('{Convert.ToBase64String(data)}')")));
+                text => receiver.DataChannelSendText(text), data => receiver.DataChannelSendData(data));
+            receiver.OnChannelText = text => transferControl.MsgArrived(text);
+            receiver.OnChannelData = data => transferControl.DataArrived(data);
             model.OnReceiveMessage += OnDeviceMessage;
             webView.WebMessageReceived += (s, e) => ProcessWebMessage(e.Body);
 
@@ -65,6 +73,7 @@ namespace BusinessLogic.WebRTC.webrtc
             if (dstID != localauthcodeID || isdisposing)
                 return;
             Dispatcher.UIThread.Post(() => ExecuteJavaScript(webView, $"onSignalMessage('{JavaScriptEncoder.Default.Encode(payload)}')"));
+            receiver.OnSignalMessage(payload);
         }
 
         private void ProcessWebMessage(string message)
@@ -96,10 +105,10 @@ namespace BusinessLogic.WebRTC.webrtc
             }
         }
 
-        /// <summary>Text for the device over the page's data channel (clipboard, transfer).</summary>
+        /// <summary>Clipboard text (encoded) for the device over the session's data channel.</summary>
         public void sendMessageByChannel(string text)
         {
-            Dispatcher.UIThread.Post(() => ExecuteJavaScript(webView, $"sendByChannel('{JavaScriptEncoder.Default.Encode(text ?? "")}')"));
+            receiver.DataChannelSendText(new JObject { ["type"] = "clipboard", ["content"] = text }.ToString(Formatting.None));
         }
 
         public void ExecuteJavaScript(NativeWebView platformWebView, string script)
@@ -114,6 +123,7 @@ namespace BusinessLogic.WebRTC.webrtc
         {
             isdisposing = true;
             model.OnReceiveMessage -= OnDeviceMessage;
+            receiver.Cancel.Cancel();
             transferControl.Dispose();
         }
     }

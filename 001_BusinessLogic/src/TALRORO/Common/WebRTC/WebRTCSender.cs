@@ -86,7 +86,7 @@ namespace TALRORO.Common.WebRTC
             if (value == 1 && !isConnected)
             {
                 isConnected = true;
-                TokenID = Guid.NewGuid().ToString("N");
+                TokenID ??= Guid.NewGuid().ToString("N");
                 UpdateUserList?.Invoke(TokenID, this);
                 DataChannelSendText(JsonConvert.SerializeObject(new JObject { ["type"] = "token", ["tokenID"] = TokenID, ["deviceID"] = localDeviceID }));
                 Connected?.Invoke(TokenID, true, srcCameraID, remoteViewerID);

@@ -97,6 +97,7 @@ namespace OBTARIO.SharedUI.MainUI
                 App.webRTCModel.ChangeScreenOption(hwnd, (int)type);
                 App.webRTCModel.ChangeVideoSource(hwnd, tokenID, (int)type);
             };
+            window.UpdatePermission = App.webRTCModel.UpdatePermission;
             window.OnClose = tokenID =>
             {
                 // A session that never got its data channel is kept under viewer and device, not a token.

@@ -2169,6 +2169,9 @@ namespace SharedUI.Shared.Methods.Controls
 
                     await TriggerAssosiateChanges();
 
+                    // The change events fire once: a method without script of its own is done here too.
+                    _customJSCodeIsLoaded = true;
+
                     showLoader = false;
                 }
                 else
