@@ -5,6 +5,8 @@ using Avalonia.Headless;
 using CloudDrive.Tests;
 
 [assembly: AvaloniaTestApplication(typeof(TestApp))]
+// The client keeps its session, customer and settings in process-wide singletons: one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CloudDrive.Tests
 {

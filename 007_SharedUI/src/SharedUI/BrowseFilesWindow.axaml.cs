@@ -489,6 +489,8 @@ namespace SharedUI
         /// <summary>Set on a TextBox (true): the box selects all its text when it gets the focus.</summary>
         public static readonly AttachedProperty<bool> SelectAllOnFocusProperty =
             AvaloniaProperty.RegisterAttached<BrowseFilesWindow, TextBox, bool>("SelectAllOnFocus");
+        public static bool GetSelectAllOnFocus(TextBox box) => box.GetValue(SelectAllOnFocusProperty);
+        public static void SetSelectAllOnFocus(TextBox box, bool value) => box.SetValue(SelectAllOnFocusProperty, value);
 
         /// <summary>Binds the session's task list, totals and history (shared per remote device by TransferTaskManager).</summary>
         public void LoadTransferList()
@@ -590,7 +592,8 @@ namespace SharedUI
         /// <summary>Enter opens, Delete deletes (remote: on the remote side), F5 lists again.</summary>
         private void DataGridKeyDown(object? sender, KeyEventArgs e)
         {
-            if (sender is not DataGrid grid || _isEditing) return;
+            // Keys of a name being edited belong to its text box.
+            if (sender is not DataGrid grid || _isEditing || e.Source is TextBox) return;
             bool remote = grid == RemoteDataGrid;
             if (e.Key == Key.Enter)
             {

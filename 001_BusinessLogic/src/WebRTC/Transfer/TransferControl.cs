@@ -14,7 +14,8 @@ using TaskStatus = BusinessLogic.WebRTC.Transfer.data.TaskStatus;
 namespace BusinessLogic.WebRTC.Transfer
 {
     /// <summary>
-    /// The transfer's link to the data channel of one session, on each end. The viewer end keeps the
+    /// The transfer's link to the data channel of one session, on each end. Its events and the task
+    /// list's changes come on the UI thread. The viewer end keeps the
     /// task list (TransferTaskManager) and its scheduler, starts a Sender for an upload and a Receiver
     /// for a download; the controlled end answers file commands, listings and download requests and
     /// creates its points when the viewer's messages ask for them. Points are found by their running
@@ -581,7 +582,7 @@ namespace BusinessLogic.WebRTC.Transfer
                                         _scheduler.AddWaitingTask(task, true);
                                     _ = _scheduler.TryScheduleTasks();
                                 });
-                            ModuleStateChanged?.Invoke(state);
+                            OnList(() => ModuleStateChanged?.Invoke(state));
                         }
                         break;
                 }
@@ -636,7 +637,7 @@ namespace BusinessLogic.WebRTC.Transfer
                 var items = root.GetProperty("items").Deserialize<OneFolderAllItems>();
                 QueueTasks(FolderTasks(items, remote, local, TransAction.Download));
                 if (root.GetProperty("finish").GetInt32() >= root.GetProperty("total").GetInt32())
-                    ShowFechingProgress?.Invoke(false);
+                    OnList(() => ShowFechingProgress?.Invoke(false));
             }
         }
 
@@ -681,14 +682,15 @@ namespace BusinessLogic.WebRTC.Transfer
             DirectoryItem back = root.TryGetProperty("item", out var it) ? it.Deserialize<DirectoryItem>() : null;
             if (act == TransCMD.Action.LIST_ALL)
             {
-                GotFilesListBack?.Invoke(back);
+                OnList(() => GotFilesListBack?.Invoke(back));
                 return;
             }
             var plainNames = names.Select(TransUtils.GetFromBase64String).ToList();
             if (act == TransCMD.Action.RENAME)
                 plainNames.Add(TransUtils.GetFromBase64String(newName));
-            GotFileCMDResult?.Invoke(TransActionOf(act), back, plainNames, folder,
-                root.GetProperty("result1").GetBoolean(), root.GetProperty("result2").GetString());
+            bool result1 = root.GetProperty("result1").GetBoolean();
+            string result2 = root.GetProperty("result2").GetString();
+            OnList(() => GotFileCMDResult?.Invoke(TransActionOf(act), back, plainNames, folder, result1, result2));
         }
 
         #endregion
