@@ -39,7 +39,7 @@ public class LinuxFilesIcon : FilesIcon
 
     public override void DeleteToRecycleBin(string path)
     {
-        string trash = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Trash");
+        string trash = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Trash");
         Directory.CreateDirectory(Path.Combine(trash, "files"));
         Directory.CreateDirectory(Path.Combine(trash, "info"));
         string name = Path.GetFileName(path.TrimEnd('/'));

@@ -248,26 +248,35 @@ namespace BusinessLogic.WebRTC.Transfer
         private void StartTask(TransferTask task)
         {
             byte rid = task.RunningID;
-            OnList(() => task.TransStatus = TaskStatus.Started.ToString());
-            try
+            OnList(() =>
             {
-                if (task.TransAction == TransAction.Upload.ToString())
+                // Stopped between its pick and its start: it stays as the user left it.
+                if (task.TransStatus == TaskStatus.Paused.ToString() || task.TransStatus == TaskStatus.Error.ToString())
                 {
-                    var sender = NewSender(rid);
-                    sender.BeginSenderTask(task);
+                    _scheduler.RemoveRunningTask(task.TransTaskID);
+                    return;
                 }
-                else
+                task.TransStatus = TaskStatus.Started.ToString();
+                try
                 {
-                    NewReceiver(rid);
-                    SendTaskCMDJsonAs(TransCMD.Action.EXCUTE, TransCMD.Step.REQUEST.ToString(), PointType.RECEIVER, "", "", null,
-                        task.TransTaskID, rid, task);
+                    if (task.TransAction == TransAction.Upload.ToString())
+                    {
+                        var sender = NewSender(rid);
+                        sender.BeginSenderTask(task);
+                    }
+                    else
+                    {
+                        NewReceiver(rid);
+                        SendTaskCMDJsonAs(TransCMD.Action.EXCUTE, TransCMD.Step.REQUEST.ToString(), PointType.RECEIVER, "", "", null,
+                            task.TransTaskID, rid, task);
+                    }
                 }
-            }
-            catch (Exception ex)
-            {
-                LogUtil.LogError(ex);
-                TaskEnded(rid, TaskUpdateType.Issue, ex is FileNotFoundException ? 1 : 0, ex.Message);
-            }
+                catch (Exception ex)
+                {
+                    LogUtil.LogError(ex);
+                    TaskEnded(rid, TaskUpdateType.Issue, ex is FileNotFoundException ? 1 : 0, ex.Message);
+                }
+            });
         }
 
         /// <summary>A task's end as an UPDATE reports it: the task leaves the list (Finish) or shows its error (Issue).</summary>
