@@ -1,4 +1,6 @@
 using BusinessLogic.WebRTC.Clipboard;
+using BusinessLogic.WebRTC.Transfer;
+using BusinessLogic.WebRTC.Transfer.data;
 using NativeRTCBridge;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -12,11 +14,13 @@ namespace TALRORO.Common.WebRTC
     /// The shared device's side of a session: it offers the screen or window it shares and a data
     /// channel, and applies what the viewer sends over the channel (keyboard and mouse input,
     /// clipboard text, source changes, voice-call requests, close) as far as Ability allows.
+    /// File transfer messages and blocks go to the session's TransferControl.
     /// </summary>
     public class WebRTCSender : OBTARIOWebRTCSession
     {
         private const int CaptureFps = 25;
         private readonly string localDeviceID;
+        private TransferControl transferControl;
 
         public WebRTCSender(string remoteID, string session, string localDeviceID)
         {
@@ -39,12 +43,13 @@ namespace TALRORO.Common.WebRTC
             conductor.OnFailure += error => LogUtil.LogError($"Session {SessionID}: {error}");
             conductor.OnConnectionChanged += ConnectionChanged;
             conductor.OnDataMessage += HandleDataMessage;
-            conductor.OnDataBinaryMessage += data => LogUtil.LogInfo($"Session {SessionID}: {data.Length} bytes");
+            conductor.OnDataBinaryMessage += data => transferControl?.DataArrived(data);
             conductor.OnVideoSrcChanged += (oldStatus, newStatus, srcType, srcIndex) => LogUtil.LogInfo($"Session {SessionID}: source {srcType}/{srcIndex} {oldStatus}->{newStatus}");
 
             Cancel.Token.Register(() =>
             {
                 isConnected = false;
+                transferControl?.Dispose();
                 conductor.Stop();
             });
 
@@ -88,6 +93,7 @@ namespace TALRORO.Common.WebRTC
                 isConnected = true;
                 TokenID ??= Guid.NewGuid().ToString("N");
                 UpdateUserList?.Invoke(TokenID, this);
+                transferControl ??= new TransferControl(localDeviceID, remoteViewerID, PointBelongType.CONTROLED, DataChannelSendText, conductor.DataChannelSendData, conductor.BufferedAmount);
                 DataChannelSendText(JsonConvert.SerializeObject(new JObject { ["type"] = "token", ["tokenID"] = TokenID, ["deviceID"] = localDeviceID }));
                 Connected?.Invoke(TokenID, true, srcCameraID, remoteViewerID);
             }
@@ -129,6 +135,9 @@ namespace TALRORO.Common.WebRTC
                         break;
                     case "mediaCall2":
                         HandleMediaCall(json);
+                        break;
+                    case "Trans":
+                        transferControl?.MsgArrived(msg);
                         break;
                     case "close":
                         RemoveWebRTCSession?.Invoke(TokenID, srcCameraID, remoteViewerID, false, true);
