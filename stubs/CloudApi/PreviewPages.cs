@@ -1,7 +1,10 @@
 // Stand-in for the cloud API server: the web pages the cloud-drive client opens for a file or
-// folder, the preview in its embedded browser (/file/FilePreview.aspx) and the static URL of a
-// published folder (/file/df.aspx/publish/<user>/<publish name>/...), served from the account's folder.
+// folder, the preview in its embedded browser (/file/FilePreview.aspx), the static URL of a
+// published folder (/file/df.aspx/publish/<user>/<publish name>/...), and the browser's log-on
+// (/api/secure/autologon.aspx) with the pages of the Explorer menu's lists (locks, shares,
+// publishes, drop boxes, the shares of a path), plain lists of what the stand-in keeps.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -17,6 +20,53 @@ namespace CloudApi
         {
             app.MapGet("/file/FilePreview.aspx", FilePreview);
             app.MapGet("/file/df.aspx/publish/{user}/{**path}", PublishedByName);
+            app.MapGet("/api/secure/autologon.aspx", AutoLogon);
+            app.MapGet("/file/locklist.aspx", ctx => ListPage(ctx, "Locked files", a =>
+            {
+                lock (_lockLocker)
+                {
+                    return _locks.Values.Where(l => l.CustomerID == a.CustomerID && l.Expires > DateTime.UtcNow).Select(l => l.CloudPath + " (until " + l.Expires.ToString(TimeFormat) + " UTC)").ToList();
+                }
+            }));
+            app.MapGet("/sharing/ShareList.aspx", ctx => ListPage(ctx, "Shares", a => Shares(a, false, null)));
+            app.MapGet("/sharing/PublishList.aspx", ctx => ListPage(ctx, "Publishes", a => Shares(a, true, null)));
+            app.MapGet("/sharing/setpermission.aspx", ctx => ListPage(ctx, "Shares of " + ctx.Request.Query["path"], a => Shares(a, string.Equals(ctx.Request.Query["publish"], "true"), ctx.Request.Query["path"])));
+            app.MapGet("/DropBox/DropboxList.aspx", ctx => ListPage(ctx, "File drop boxes", a =>
+                _store.WithRecords(r => r.DropBoxes.Where(d => d.CustomerID == a.CustomerID).Select(d => d.Path + ": " + DropBoxUrl(ctx, d)).ToList(), false)));
+        }
+
+        /// <summary>Checks sesID, keeps it in a cookie and goes on to gotoURL.</summary>
+        private IResult AutoLogon(HttpContext ctx)
+        {
+            string sesID = ctx.Request.Query["sesID"];
+            if (_store.GetSession(sesID) == null)
+            {
+                return Results.Text("<html><body>The session has ended; log on again.</body></html>", "text/html");
+            }
+            ctx.Response.Cookies.Append("sesID", sesID);
+            return Results.Redirect((string)ctx.Request.Query["gotoURL"] ?? "/");
+        }
+
+        /// <summary>The shares (or the publishes, shared to ALL_MEMBERS) of the account, of path only when it is given.</summary>
+        private List<string> Shares(Account account, bool published, string path)
+        {
+            return _store.WithRecords(r => r.Shares.Where(s => s.CustomerID == account.CustomerID
+                && string.Equals(s.Users, "ALL_MEMBERS", StringComparison.OrdinalIgnoreCase) == published
+                && (string.IsNullOrEmpty(path) || string.Equals(s.ObjPath.TrimEnd('\\'), path.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase)))
+                .Select(s => s.ObjPath + " - " + s.Name + (published ? "" : " - " + (s.Users.Length == 0 ? "quick link" : s.Users))).ToList(), false);
+        }
+
+        /// <summary>A page listing what items gives for the account of the browser's session (cookie or sesID).</summary>
+        private Task ListPage(HttpContext ctx, string title, Func<Account, List<string>> items)
+        {
+            Session session = _store.GetSession(ctx.Request.Cookies["sesID"] ?? ctx.Request.Query["sesID"]);
+            Account account = session == null ? null : _store.Get(session.CustomerID);
+            if (account == null)
+            {
+                return Results.Text("<html><body>Log on first.</body></html>", "text/html", statusCode: StatusCodes.Status401Unauthorized).ExecuteAsync(ctx);
+            }
+            return Results.Text("<html><body><h3>" + WebUtility.HtmlEncode(title) + "</h3><ul>"
+                + string.Concat(items(account).Select(i => "<li>" + WebUtility.HtmlEncode(i) + "</li>")) + "</ul></body></html>", "text/html").ExecuteAsync(ctx);
         }
 
         /// <summary>filePath of the session's account, shown in the page.</summary>

@@ -232,7 +232,9 @@ namespace DriveProxy
                         break;
                     case "EXECUTE":
                         string text = string.IsNullOrEmpty(body) ? "" : StringUtil.DecryptCustomString(body);
-                        Write(stream, JsonConvert.SerializeObject(Execute(target, text)) + "\r\n");
+                        FuncResult<bool> executed = Execute(target, text);
+                        // ORIGINALNAME answers with the path line itself, the other methods with FuncResult JSON.
+                        Write(stream, (target == "ORIGINALNAME" ? executed.Description : JsonConvert.SerializeObject(executed)) + "\r\n");
                         break;
                     case "PROPFIND":
                         Write(stream, PropFind(localHost, Uri.UnescapeDataString("/" + target)));

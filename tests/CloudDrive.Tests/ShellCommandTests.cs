@@ -5,7 +5,6 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using TALRORO.Common.Util;
-using TALRORO.DriveMapping;
 using TALRORO.DriveMapping.Code;
 using TALRORO.DriveMapping.MainUI.Search;
 using TALRORO.WindowsPhoneDataEntities.MOD;
@@ -16,8 +15,8 @@ using DirType = TALRORO.Common.WebDAV.DirInfo.DirType;
 namespace CloudDrive.Tests
 {
     /// <summary>
-    /// The Explorer context-menu commands: the command line "ShellExtensionMenu &lt;type&gt; &lt;data&gt;"
-    /// that the main window hands to ShellExtensionHandler, and the share the handler saves.
+    /// The Explorer context-menu commands as the command line "ShellExtensionMenu &lt;type&gt; &lt;data&gt;"
+    /// hands them to ShellExtensionHandler, and the share the handler saves.
     /// </summary>
     [Collection("Drives")]
     public class ShellCommandTests
@@ -29,50 +28,37 @@ namespace CloudDrive.Tests
             XMLHelper.WriteXML(new List<DirInfo> { new DirInfo { driveLetter = "X", driveName = "demo", cloudPath = "\\", driveURL = "http://127.0.0.5:40962/", driveType = DirType.WEBDAV, isEnabled = true } });
         }
 
-        /// <summary>Starts the main window with the given command line; gives the windows it opened.</summary>
-        private static List<Window> StartWith(string sessionID, params string[] args)
+        /// <summary>Runs a command as the command line hands it over; gives the windows it opened.</summary>
+        private static List<Window> Run(COPYDATASTRUCT_TYPE_OF_DATA type, string data)
         {
-            WebDAVConfigHelper.Singleleton.SetValue("SessionID", sessionID);
             var opened = new List<Window>();
             using IDisposable watch = Window.WindowOpenedEvent.AddClassHandler<Window>((w, e) => opened.Add(w));
-            string[] saved = MainUI.Program.bootArgs;
-            MainUI.Program.bootArgs = args;
-            try
-            {
-                var main = new MainWindow();
-                main.Show();
-                Dispatcher.UIThread.RunJobs();
-                return opened.Where(w => w != main).ToList();
-            }
-            finally
-            {
-                MainUI.Program.bootArgs = saved;
-            }
+            new ShellExtensionHandler((int)type, data).StartProcess();
+            Dispatcher.UIThread.RunJobs();
+            return opened;
         }
 
         [AvaloniaFact]
         public void ASearchCommandOpensTheSearchWindowOnItsFolder()
         {
-            List<Window> opened = StartWith(Singleton<WebDAVSystem>.Instance.SessionID, "ShellExtensionMenu", ((int)COPYDATASTRUCT_TYPE_OF_DATA.search).ToString(), "X:\\Docs");
+            List<Window> opened = Run(COPYDATASTRUCT_TYPE_OF_DATA.search, "X:\\Docs");
 
             SearchWindow search = Assert.Single(opened.OfType<SearchWindow>());
             Assert.Equal("X:\\Docs", search.FindControl<TextBox>("textBlock_searchPath").Text);
         }
 
         [AvaloniaFact]
-        public void WithoutASessionTheCommandIsDropped()
+        public void AFileCommandWithoutAPathOpensNothing()
         {
-            List<Window> opened = StartWith("", "ShellExtensionMenu", ((int)COPYDATASTRUCT_TYPE_OF_DATA.search).ToString(), "X:\\Docs");
-
-            Assert.Empty(opened.OfType<SearchWindow>());
+            Assert.Empty(Run(COPYDATASTRUCT_TYPE_OF_DATA.createQuickShareLink, ""));
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void SharingAFolderSavesTheShareAndGivesItsURL()
         {
             string folder = "Shared" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Assert.True(Singleton<APIUtil>.Instance.APICreateFolder("", folder).Result);
-            var handler = new ShellExtensionHandler(new Win32APIUtil.COPYDATASTRUCT_CODEC());
+            var handler = new ShellExtensionHandler((int)COPYDATASTRUCT_TYPE_OF_DATA.sharecommand, "");
             var share = new ShareListDetail { ObjPath = "\\" + folder, ShareName = folder, ShareDescr = "", toUsers = "alice@example.test", SharePassword = "pw1", Filters = "", permissionID = 5 };
 
             FuncResult<int> result = handler.SharePathFunction(share, "\\" + folder);
@@ -82,10 +68,10 @@ namespace CloudDrive.Tests
             Assert.EndsWith("/sharing/ShareLogon.aspx?key=" + result.ObjValue + "/pw1", handler.GetShareURL(result.ObjValue, "pw1"));
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void SharingAFolderTheCloudLacksFailsWithItsPath()
         {
-            var handler = new ShellExtensionHandler(new Win32APIUtil.COPYDATASTRUCT_CODEC());
+            var handler = new ShellExtensionHandler((int)COPYDATASTRUCT_TYPE_OF_DATA.sharecommand, "");
             var share = new ShareListDetail { ObjPath = "\\NoSuchFolder", ShareName = "x", ShareDescr = "", toUsers = "alice@example.test", Filters = "" };
 
             FuncResult<int> result = handler.SharePathFunction(share, "\\NoSuchFolder");

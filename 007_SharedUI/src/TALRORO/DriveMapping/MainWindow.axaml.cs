@@ -256,31 +256,20 @@ public partial class MainWindow : TALRORO.DriveMapping.Code.WindowBase
     /// <param name="data">Application-specific payload.</param>
     private void ProcessShellExtensionCommand(COPYDATASTRUCT_TYPE_OF_DATA command, string data)
     {
-        // As WndProc does for WM_COPYDATA: without a session ID the command is dropped; else the
-        // payload is handed over as UTF-16 text, whose last byte ShellExtensionHandler leaves out.
+        // As WndProc does for WM_COPYDATA: without a session ID the command is dropped.
         if (string.IsNullOrEmpty(WebDAVConfigHelper.Singleleton.GetValue("SessionID")))
         {
             LogUtil.LogInfo("ProcessShellExtensionCommand: not logged on, command " + command + " dropped");
             return;
         }
-        byte[] payload = System.Text.Encoding.Unicode.GetBytes((data ?? "") + "\0");
-        var copyData = new Win32APIUtil.COPYDATASTRUCT_CODEC();
-        copyData.dwData = (nint)command;
-        copyData.cbData = payload.Length - 1;
-        copyData.lpData = Marshal.AllocHGlobal(payload.Length);
         try
         {
-            Marshal.Copy(payload, 0, copyData.lpData, payload.Length);
-            var handler = new ShellExtensionHandler(copyData);
+            var handler = new ShellExtensionHandler((int)command, data);
             handler.StartProcess();
         }
         catch (Exception ex)
         {
             LogUtil.LogError(ex);
-        }
-        finally
-        {
-            Marshal.FreeHGlobal(copyData.lpData);
         }
     }
 

@@ -73,6 +73,17 @@ namespace TALRORO.DriveMapping.Code
             catch (Exception ex) { LogUtil.LogError(ex); }
         }
 
+        /// <summary>
+        /// A command given as its type and text, as the command line "ShellExtensionMenu
+        /// &lt;type&gt; &lt;data&gt;" passes it.
+        /// </summary>
+        public ShellExtensionHandler(int dataType, string commandData)
+        {
+            this.dataType = dataType;
+            strCommandData = commandData ?? "";
+            LogUtil.LogInfo($"[Shell Menu] - CommandData:{strCommandData}, dataType:{dataType}");
+        }
+
         public void StartProcess()
         {
             // The early handlers check for empty data themselves. From publicFileWithOthers on,
