@@ -52,7 +52,8 @@ namespace Remote.Tests
         [Fact]
         public void AFileGoesToTheDeviceAndAnotherComesBackOverTheSessionsChannel()
         {
-            const string deviceID = "111222333", viewerID = "444555666";
+            // Device IDs of their own: the viewer's task list is kept per pair of IDs between runs.
+            string deviceID = Random.Shared.Next(100_000_000, 999_999_999).ToString(), viewerID = Random.Shared.Next(100_000_000, 999_999_999).ToString();
             string upload = NewFile(Path.Combine(_dir, "viewer", "report.bin"), 300_000);
             string download = NewFile(Path.Combine(_dir, "device", "log.bin"), 150_000);
             string downloads = Path.Combine(_dir, "downloads");
