@@ -80,5 +80,33 @@ namespace Blazor.Tests
             Assert.Null(builder.Breadcrumb);
             Assert.EndsWith("/notfound", Services.GetRequiredService<NavigationManager>().Uri);
         }
+
+        // A search result and a help page.
+        [Fact]
+        public async Task SearchResultKeepsTheTermsAndTheTypeInTheTrail()
+        {
+            var builder = await BuildAt("searchresults/category/ALL/terms/Dossier%20Alpha/types/PROJECT/101");
+
+            Assert.Equal(new[] { "/", "searchresults", "searchresults/category/ALL/terms/Dossier%20Alpha",
+                "searchresults/category/ALL/terms/Dossier%20Alpha/types/PROJECT/101" }, Urls(builder));
+            Assert.Equal("Terms: Dossier Alpha", builder.Breadcrumb.ListBreadcrumb[2].Title);
+            Assert.Equal("SEARCH", builder.SectionKey);
+            Assert.Equal("101", builder.Identity);
+            Assert.Equal("/PROJECT", builder.ContextXPath);
+            Assert.Equal(101, builder.Breadcrumb.CurrentNode.Oid);
+        }
+
+        [Fact]
+        public async Task HelpPageGoesThroughThePortal()
+        {
+            _api.Replies["api/node/getidentitynodes/30_31"] = $"[{FakeApi.Node(30, "Help portal", "HELP_PORTAL")},{FakeApi.Node(31, "Working with tasks", "HELP_PAGE")}]";
+            var builder = await BuildAt("help/30_31");
+
+            Assert.Equal(new[] { "/", "/help", "/help/30", "/help/30_31" }, Urls(builder));
+            Assert.Equal("HELP", builder.SectionKey);
+            Assert.Equal("30_31", builder.Identity);
+            Assert.Equal("/HELP_PORTAL/HELP_PAGE", builder.ContextXPath);
+            Assert.Equal(31, builder.Breadcrumb.CurrentNode.Oid);
+        }
     }
 }
