@@ -73,6 +73,19 @@ namespace Blazor.Tests
             form.WaitForAssertion(() => Assert.Contains("Success", form.Find("#mm-method-saving-modal").TextContent), TimeSpan.FromSeconds(10));
         }
 
+        [Fact]
+        public void FormOpenedBeforeTheShellLoadsTheSystemInfoAutoSavesItsDraft()
+        {
+            var form = RenderForm();
+            form.WaitForAssertion(() => form.Find("#m501_Title"));
+
+            form.Find("#m501_Title").Change("Regulatory files migration");
+            form.Find("#m501_Title").Blur();
+
+            form.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations,
+                i => i.Identifier == "localStorage.setItem" && ((string)i.Arguments[0]).EndsWith("_501_1")));
+        }
+
         private class SingleClientFactory(HttpClient client) : IHttpClientFactory
         {
             public HttpClient CreateClient(string name) => client;

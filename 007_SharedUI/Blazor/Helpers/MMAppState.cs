@@ -26,7 +26,8 @@ namespace SharedUI.Helpers
 
         public event Action ChangeState;
 
-        public SystemInfoDto SystemInfo { get; set; } = new SystemInfoDto();
+        /// <summary>Until the shell has loaded it, the method forms keep auto-saving (their default).</summary>
+        public SystemInfoDto SystemInfo { get; set; } = new SystemInfoDto { AutoSaveEnabled = true };
         public UserInfoDto UserInfo { get; set; } = new UserInfoDto();
         public bool IsDebugMode { get; set; }
         public bool ShorLogOutModal { get; set; }
