@@ -21,7 +21,8 @@ namespace BusinessLogic.WebRTC.webrtc
     /// The viewer's link between its page (Viewer/Html/index.html in a WebView), the signalling
     /// connection of the model and the file transfer. The page posts {MsgType, MSG}: "1" a
     /// signalling message for the device, "2" a text message from the session's data channel, "3"
-    /// open the file browser; the others (31-40) go to the viewer window. Messages of the device
+    /// open the file browser, "4" a text for the device over the data channel (keyboard and mouse
+    /// input); the others (31-40) go to the viewer window. Messages of the device
     /// for this viewer go to the page's onSignalMessage and to the viewer's conductor (receiver),
     /// which carries the data channel and shows the device's frames on the page.
     /// </summary>
@@ -93,6 +94,9 @@ namespace BusinessLogic.WebRTC.webrtc
                         break;
                     case "3":
                         BrowseFileLoad?.Invoke(true, null);
+                        break;
+                    case "4":
+                        receiver.DataChannelSendText(rtcMSG.MSG);
                         break;
                     default:
                         msgBack?.Invoke(rtcMSG.MsgType, rtcMSG.MSG);

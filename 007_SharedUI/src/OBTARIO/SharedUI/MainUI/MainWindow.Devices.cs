@@ -106,6 +106,14 @@ namespace OBTARIO.SharedUI.MainUI
                 TokenManager.Instance.RemoveToken(tokenID);
                 window.CloseWindow(false);
             };
+            // The viewer ended the session (its close message or a dropped data channel).
+            Action<string, bool, bool> onRemove = (tokenID, byUser, byRemote) =>
+            {
+                if (tokenID == session && byRemote)
+                    Dispatcher.UIThread.Post(() => { TokenManager.Instance.RemoveToken(tokenID); window.CloseWindow(true); });
+            };
+            App.webRTCModel.OnRemoveWebRTCSession += onRemove;
+            window.Closed += (s, e) => App.webRTCModel.OnRemoveWebRTCSession -= onRemove;
             window.Show();
         }
     }
