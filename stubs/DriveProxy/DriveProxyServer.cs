@@ -550,7 +550,8 @@ namespace DriveProxy
                     string cloud = "\\" + Path.GetRelativePath(home, item.FullName).Replace('/', '\\');
                     DirectoryInfo dir = item as DirectoryInfo;
                     void Add(string key, object value) => html.Append("<p>RETURN_").Append(key).Append(suffix).Append('=').Append(WebUtility.HtmlEncode(value.ToString())).Append("</p>\n");
-                    Add("TOTAL", found.Count);
+                    // The client reads RETURN_TOTAL as the number of entries in this reply.
+                    Add("TOTAL", shown.Count);
                     Add("OBJID", Math.Abs(cloud.ToLowerInvariant().GetHashCode()));
                     Add("OBJNAME", item.Name);
                     Add("OBJPATH", cloud);

@@ -866,7 +866,8 @@ namespace TALRORO.DriveMapping.Code.WebDAV
                             }
                             var index = driveURL.IndexOf(":");
                             string proxyHost = driveURL.Substring(0, index);
-                            string portString = driveURL.Substring(index + 1);
+                            // The URL carries the cloud path after the port unless the new cache engine is on.
+                            string portString = driveURL.Substring(index + 1).Split('/')[0];
                             return new Tuple<string, int>(proxyHost, StringUtil.StrToInt(portString));
                         }
                     }

@@ -267,7 +267,7 @@ public partial class SelectSearchPathWindow: WindowBase
                         {
                             break;
                         }
-                        selectedMappedLocalPath = Path.Combine(selectedMappedLocalPath, folder);
+                        selectedMappedLocalPath = selectedMappedLocalPath.TrimEnd('\\') + "\\" + folder;
 
                         treeViewItem = FindChildTreeViewItem(parentTreeItem, selectedMappedLocalPath);
                         // A child missing from an unloaded parent may simply not be fetched yet,
@@ -442,7 +442,7 @@ public partial class SelectSearchPathWindow: WindowBase
             addedTreeItem.ServerPath = "\\\\";
             addedTreeItem.FolderPermission = 7; //set "WellaNoShare" folder full control permission
             addedTreeItem.HasChildren = true;
-            addedTreeItem.MappedLocalPath = Path.Combine(storageNode.MappedLocalPath, objKey);
+            addedTreeItem.MappedLocalPath = storageNode.MappedLocalPath.TrimEnd('\\') + "\\" + objKey;
             addedTreeItem.PropertyChanged += treeNode_PropertyChanged;
             storageNode.Items.Add(addedTreeItem);
         }
