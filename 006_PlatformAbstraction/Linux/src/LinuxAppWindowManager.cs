@@ -57,7 +57,30 @@ public class LinuxAppWindowManager : AppWindowManager
     {
         try { return Process.GetProcessById(id).ProcessName; } catch (ArgumentException) { return string.Empty; }
     }
-    public override bool GetWindowAsRect(IntPtr hwnd, out RECT rect) { rect = new RECT(); return false; }
+    /// <summary>The window's area on the root window: its size from XGetWindowAttributes (width, height at bytes 8, 12), its origin from XTranslateCoordinates.</summary>
+    public override bool GetWindowAsRect(IntPtr hwnd, out RECT rect)
+    {
+        RECT area = new RECT();
+        bool found = false;
+        if (hwnd != IntPtr.Zero)
+            WithDisplay(display =>
+            {
+                IntPtr attributes = Marshal.AllocHGlobal(256);
+                try
+                {
+                    found = XGetWindowAttributes(display, hwnd, attributes) != 0
+                        && XTranslateCoordinates(display, hwnd, XDefaultRootWindow(display), 0, 0, out area.Left, out area.Top, out _) != 0;
+                    area.Right = area.Left + Marshal.ReadInt32(attributes, 8);
+                    area.Bottom = area.Top + Marshal.ReadInt32(attributes, 12);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(attributes);
+                }
+            });
+        rect = area;
+        return found;
+    }
     public override bool IsMinimized(IntPtr hwnd) => false;
     public override bool IsVisible(IntPtr hwnd)
     {
@@ -107,6 +130,7 @@ public class LinuxAppWindowManager : AppWindowManager
     [DllImport("libX11.so.6")] private static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
     [DllImport("libX11.so.6")] private static extern int XGetWindowAttributes(IntPtr display, IntPtr window, IntPtr attributes);
     [DllImport("libX11.so.6")] private static extern int XFree(IntPtr data);
+    [DllImport("libX11.so.6")] private static extern int XTranslateCoordinates(IntPtr display, IntPtr src, IntPtr dest, int x, int y, out int destX, out int destY, out IntPtr child);
     public override void CaptureRestore(int id) { }
 
     /// <summary>The ALSA capture devices listed in /proc/asound/pcm ("cc-dd: id : name : capture 1").</summary>

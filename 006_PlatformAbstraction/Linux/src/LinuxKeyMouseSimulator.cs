@@ -8,7 +8,8 @@ namespace PlatformAbstraction.Linux;
 /// <summary>
 /// Remote keyboard and mouse input on an X11 desktop through the XTEST extension (libXtst), and a
 /// clipboard watcher that polls the clipboard text (TextCopy, which needs xsel). Pointer positions
-/// arrive in the viewer's picture (X, Y within CW x CH) and are scaled to the screen. A JavaScript key
+/// arrive in the viewer's picture (X, Y within CW x CH) and are scaled to the shared source: the
+/// screen, or the application window that SourceType/SourceIndex name. A JavaScript key
 /// name becomes an X keysym: printable characters are their own keysym (Unicode ones 0x01000000 +
 /// code point), named keys go through KeyNames.
 /// </summary>
@@ -114,11 +115,20 @@ public class LinuxKeyMouseSimulator : KeyMouseSimulator
     {
         if (Display == IntPtr.Zero)
             return;
-        int screen = XDefaultScreen(Display);
-        float x = eventData.CW > 0 ? eventData.X * XDisplayWidth(Display, screen) / eventData.CW : eventData.X;
-        float y = eventData.CH > 0 ? eventData.Y * XDisplayHeight(Display, screen) / eventData.CH : eventData.Y;
-        XTestFakeMotionEvent(Display, screen, (int)x, (int)y, 0);
+        AppWindowManager.RECT area = SourceArea(eventData.SourceType, eventData.SourceIndex);
+        float x = eventData.CW > 0 ? eventData.X * (area.Right - area.Left) / eventData.CW : eventData.X;
+        float y = eventData.CH > 0 ? eventData.Y * (area.Bottom - area.Top) / eventData.CH : eventData.Y;
+        Tuple<float, float> point = RePosition(Tuple.Create(x, y), area.Left, area.Top);
+        XTestFakeMotionEvent(Display, XDefaultScreen(Display), (int)point.Item1, (int)point.Item2, 0);
         XFlush(Display);
+    }
+
+    /// <summary>The shared source's area on the X screen: an application window (source type 2, its X window id as index) or the whole screen.</summary>
+    private AppWindowManager.RECT SourceArea(string sourceType, string sourceIndex)
+    {
+        if (sourceType == "2" && long.TryParse(sourceIndex, out long id) && new LinuxAppWindowManager().GetWindowAsRect((IntPtr)id, out AppWindowManager.RECT window))
+            return window;
+        return new AppWindowManager.RECT { Right = getScreenWidth(), Bottom = getScreenHeight() };
     }
 
     private void Button(EventData eventData, uint button, bool down)
@@ -172,8 +182,8 @@ public class LinuxKeyMouseSimulator : KeyMouseSimulator
 
     public override float GetWindowScale(float realWith, int sourceIndex, int sourceType)
     {
-        int width = getScreenWidth();
-        return width > 0 ? realWith / width : 1;
+        AppWindowManager.RECT area = SourceArea(sourceType.ToString(), sourceIndex.ToString());
+        return area.Right > area.Left ? realWith / (area.Right - area.Left) : 1;
     }
 
     public override bool CapsLockIsOn()

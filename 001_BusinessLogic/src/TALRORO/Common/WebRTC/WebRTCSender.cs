@@ -21,6 +21,7 @@ namespace TALRORO.Common.WebRTC
         private const int CaptureFps = 25;
         private readonly string localDeviceID;
         private TransferControl transferControl;
+        private int shareIndex, shareType;
 
         public WebRTCSender(string remoteID, string session, string localDeviceID)
         {
@@ -32,6 +33,7 @@ namespace TALRORO.Common.WebRTC
         public override void CreateSession(string remoteID, WebRTCServerSignalR.CameraSource cam, bool isViewer, int width, int height, int shareIndex, int shareType)
         {
             srcCameraID = cam.ID;
+            (this.shareIndex, this.shareType) = (shareIndex, shareType);
             remoteViewerID = remoteID;
             CheckUserList?.Invoke(srcCameraID, remoteViewerID, this);
 
@@ -44,7 +46,7 @@ namespace TALRORO.Common.WebRTC
             conductor.OnConnectionChanged += ConnectionChanged;
             conductor.OnDataMessage += HandleDataMessage;
             conductor.OnDataBinaryMessage += data => transferControl?.DataArrived(data);
-            conductor.OnVideoSrcChanged += (oldStatus, newStatus, srcType, srcIndex) => LogUtil.LogInfo($"Session {SessionID}: source {srcType}/{srcIndex} {oldStatus}->{newStatus}");
+            conductor.OnVideoSrcChanged += (oldStatus, newStatus, srcType, srcIndex) => { LogUtil.LogInfo($"Session {SessionID}: source {srcType}/{srcIndex} {oldStatus}->{newStatus}"); if (newStatus == 1) (this.shareIndex, this.shareType) = (srcIndex, srcType); };
 
             Cancel.Token.Register(() =>
             {
@@ -117,7 +119,10 @@ namespace TALRORO.Common.WebRTC
                             LogUtil.LogInfo($"Session {SessionID}: input refused, keyboard and mouse not allowed");
                             return;
                         }
-                        SimulateInput(json["event"].ToObject<EventData>());
+                        // The input lands on the source this session shares unless the event names one.
+                        EventData input = json["event"].ToObject<EventData>();
+                        (input.SourceIndex, input.SourceType) = (input.SourceIndex ?? shareIndex.ToString(), input.SourceType ?? shareType.ToString());
+                        SimulateInput(input);
                         break;
                     case "clipboard":
                         string text = StringUtil.DecodeMessage((string)json["content"]);
