@@ -21,14 +21,7 @@ namespace Blazor.Tests
 
         public TasksListTests()
         {
-            JSInterop.Mode = JSRuntimeMode.Loose;
-            AddAuthorization().SetAuthorized("jdoe");
-            Services.AddLocalization();
-            Services.AddBlazoredToastForTests();
-            Services.AddSingleton(_api.Client());
-            Services.AddSingleton(sp => new MMAppState(sp.GetRequiredService<NavigationManager>()));
-            _state = Services.GetRequiredService<MMAppState>();
-            _state.CurrentContext.SectionKey = "MYTASKS";
+            _state = this.AddMyTasksServices(_api.Client());
             _state.CurrentContext.XPath = "/SYSTEM_ROOT";
             _state.CurrentContext.Identity = "1";
             _api.Replies["api/Category"] = "{\"categories\":[{\"title\":\"All\"},{\"title\":\"Labeling\"}]}";
@@ -95,6 +88,23 @@ namespace Blazor.Tests
                 var json = $"{{\"tasks\":[{string.Join(",", items)}],\"totalItems\":{Total}}}";
                 return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(json, Encoding.UTF8, "application/json") });
             }
+        }
+    }
+
+    internal static class MyTasksServices
+    {
+        /// <summary>The services My Tasks' components take, signed in as jdoe; gives the app state, in the MYTASKS section.</summary>
+        public static MMAppState AddMyTasksServices(this BunitContext context, HttpClient client)
+        {
+            context.JSInterop.Mode = JSRuntimeMode.Loose;
+            context.AddAuthorization().SetAuthorized("jdoe");
+            context.Services.AddLocalization();
+            context.Services.AddBlazoredToastForTests();
+            context.Services.AddSingleton(client);
+            context.Services.AddSingleton(sp => new MMAppState(sp.GetRequiredService<NavigationManager>()));
+            var state = context.Services.GetRequiredService<MMAppState>();
+            state.CurrentContext.SectionKey = "MYTASKS";
+            return state;
         }
     }
 }

@@ -20,14 +20,7 @@ namespace Blazor.Tests
 
         public WorkflowBarTests()
         {
-            JSInterop.Mode = JSRuntimeMode.Loose;
-            AddAuthorization().SetAuthorized("jdoe");
-            Services.AddLocalization();
-            Services.AddBlazoredToastForTests();
-            Services.AddSingleton(_api.Client());
-            Services.AddSingleton(sp => new MMAppState(sp.GetRequiredService<NavigationManager>()));
-            _state = Services.GetRequiredService<MMAppState>();
-            _state.CurrentContext.SectionKey = "MYTASKS";
+            _state = this.AddMyTasksServices(_api.Client());
             _state.CurrentContext.Identity = "10_102";
             _api.Replies["api/Workflow?queueOid=10&direction=Done&identity=10_102"] = "[{\"stepKey\":\"SUB_3_APPROVAL\",\"name\":\"Approval\"}]";
             _api.Replies["api/Workflow/queues/SUB_3_APPROVAL/forward"] =
