@@ -609,7 +609,7 @@ public partial class Logon : WindowBase
 
     private void btnApple_Click(object? sender, RoutedEventArgs e)
     {
-        var backUrl = "https://" + WellaNoSystem.Instance.Host + "/api/secure/auth/desktop/logon.aspx";
+        var backUrl = WellaNoSystem.Instance.UrlBase + "/api/secure/auth/desktop/logon.aspx";
         var ssoFlow = new SSOlogonProvide
         {
             authorizationEndpoint = backUrl,
