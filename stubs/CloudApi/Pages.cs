@@ -95,6 +95,7 @@ namespace CloudApi
             app.MapGet("/publish/{id}", PublishedFile);
             MapSharePages(app);
             MapPreviewPages(app);
+            MapWebPages(app);
         }
 
         private static void Page(WebApplication app, string path, Func<HttpContext, Reply> handler)
@@ -176,8 +177,8 @@ namespace CloudApi
             bool verified = !account.TwoFactor || account.VerifiedDevices.Contains(deviceID);
             Session session = _store.NewSession(account, deviceID, verified);
             Reply reply = new Reply(verified ? 0 : 69);
-            reply.Add("SESSIONID", session.ID).Add("SUPPORTFULLTEXTSEARCH", 1).Add("CUSTOMERID", account.CustomerID)
-                .Add("PARENTID", 0).Add("GROUPNAME", "").Add("SUBGROUPID", 0).Add("SUBGROUPNAME", "")
+            reply.Add("SESSIONID", session.ID).Add("SUPPORTFULLTEXTSEARCH", account.SupportFullTextSearch ? 1 : 0).Add("CUSTOMERID", account.CustomerID)
+                .Add("PARENTID", account.ParentID).Add("GROUPNAME", "").Add("SUBGROUPID", 0).Add("SUBGROUPNAME", "")
                 .Add("USERNAME", account.Username).Add("USERTYPE", account.UserType).Add("FIRSTNAME", account.FirstName)
                 .Add("LASTNAME", account.LastName).Add("HOMEPHONENUMBER", account.HomePhone);
             return reply;
@@ -189,7 +190,7 @@ namespace CloudApi
                 .Add("CUSTOMERID", a.CustomerID).Add("USERNAME", a.Username).Add("PASSWORD", a.Password).Add("EMAIL", a.Email)
                 .Add("FIRSTNAME", a.FirstName).Add("LASTNAME", a.LastName).Add("ADDRESSLINE1", "").Add("ADDRESSLINE2", "")
                 .Add("CITY", "").Add("STATEID", "").Add("ZIP", "").Add("COUNTRYID", "").Add("HOMEPHONENUMBER", a.HomePhone)
-                .Add("CELLPHONENUMBER", "").Add("REFERALID", "").Add("USERTYPE", a.UserType).Add("PARENTID", 0)
+                .Add("CELLPHONENUMBER", "").Add("REFERALID", "").Add("USERTYPE", a.UserType).Add("PARENTID", a.ParentID)
                 .Add("GROUPID", 0).Add("GROUPNAME", "").Add("SUBGROUPID", 0).Add("SUBGROUPNAME", "")
                 .Add("CREATEDTIME", a.CreatedTime).Add("CASH", a.Cash));
         }
@@ -273,13 +274,20 @@ namespace CloudApi
         /// <summary>
         /// The drive-mapping settings: the WebDAVSettings.ini the client uploaded to
         /// \WellaNoData\WebDAV, as it is ("key=value" lines in blocks); empty when there is none.
+        /// With mergeGroupSettings=true the group's settings come first, a blank line after them: the
+        /// WebDAVSettings.ini in the group owner's \WellaNoData\GroupWebDAV (written by hand), apart
+        /// from what a member uploads.
         /// </summary>
         private async Task DriveSettings(HttpContext ctx)
         {
             Session session = _store.GetSession(ctx.Request.Query["sesID"]);
             Account account = session == null || !session.Verified ? null : _store.Get(session.CustomerID);
             string file = account == null ? null : _store.LocalPath(account, "\\WellaNoData\\WebDAV\\WebDAVSettings.ini");
-            byte[] body = file != null && File.Exists(file) ? File.ReadAllBytes(file) : new byte[0];
+            Account owner = account == null ? null : account.ParentID == 0 ? account : _store.Get(account.ParentID);
+            string groupFile = owner == null || !string.Equals(ctx.Request.Query["mergeGroupSettings"], "true", StringComparison.OrdinalIgnoreCase)
+                ? null : _store.LocalPath(owner, "\\WellaNoData\\GroupWebDAV\\WebDAVSettings.ini");
+            string text = (groupFile != null && File.Exists(groupFile) ? File.ReadAllText(groupFile) + "\n\n" : "") + (file != null && File.Exists(file) ? File.ReadAllText(file) : "");
+            byte[] body = Encoding.UTF8.GetBytes(text);
             ctx.Response.StatusCode = account == null ? StatusCodes.Status403Forbidden : StatusCodes.Status200OK;
             ctx.Response.ContentType = "text/plain; charset=utf-8";
             ctx.Response.ContentLength = body.Length;
@@ -365,10 +373,18 @@ namespace CloudApi
                 .Add("AUTOUPDATE", release.GetValueOrDefault("AutoUpdate", "false"));
         }
 
+        /// <summary>The account's group: its owner (the account itself when it has no ParentID) and the accounts whose ParentID is that owner.</summary>
         private Reply GroupMembers(HttpContext ctx, Account account)
         {
-            return new Reply(0).Add("CUSTOMERID", account.CustomerID).Add("USERNAME", account.Username).Add("EMAIL", account.Email)
-                .Add("PARENTID", 0).Add("SUBGROUPID", 0);
+            long owner = account.ParentID == 0 ? account.CustomerID : account.ParentID;
+            List<Account> members = _store.All().Where(a => a.CustomerID == owner || a.ParentID == owner).ToList();
+            Reply reply = new Reply(0);
+            for (int i = 0; i < members.Count; i++)
+            {
+                reply.Add("CUSTOMERID", members[i].CustomerID, i).Add("USERNAME", members[i].Username, i).Add("EMAIL", members[i].Email, i)
+                    .Add("PARENTID", members[i].ParentID, i).Add("SUBGROUPID", 0, i);
+            }
+            return reply.Add("OBJNAME_NUM", members.Count - 1);
         }
 
         /// <summary>The account's key pair (RSA, made on first use, kept in &lt;data&gt;/keys).</summary>
@@ -442,7 +458,7 @@ namespace CloudApi
             return BitConverter.ToInt32(hash, 0) & 0x7FFFFFFF;
         }
 
-        /// <summary>The list fields of a file or folder at index.</summary>
+        /// <summary>The list fields of a file or folder at index; the account owns it, so its permission is full control (7).</summary>
         private void AddItem(Reply reply, Account account, FileSystemInfo info, int index)
         {
             string cloudPath = _store.CloudPath(account, info.FullName);
@@ -452,7 +468,7 @@ namespace CloudApi
                 .Add("SUBFILESCOUNT", folder ? ((DirectoryInfo)info).GetFiles().Length : 0, index)
                 .Add("SUBFOLDERSCOUNT", folder ? ((DirectoryInfo)info).GetDirectories().Length : 0, index)
                 .Add("MODIFYTIME", info.LastWriteTimeUtc, index).Add("CREATETIME", info.CreationTimeUtc, index)
-                .Add("SHAREID", 0, index).Add("PERMISSIONID", 0, index).Add("CREATEID", account.CustomerID, index)
+                .Add("SHAREID", 0, index).Add("PERMISSIONID", 7, index).Add("CREATEID", account.CustomerID, index)
                 .Add("MD5CODE", folder ? "" : Convert.ToHexString(MD5.HashData(File.ReadAllBytes(info.FullName))).ToLowerInvariant(), index);
         }
 

@@ -1,8 +1,9 @@
 // Stand-in for the cloud API server: the web pages the cloud-drive client opens for a file or
 // folder, the preview in its embedded browser (/file/FilePreview.aspx), the static URL of a
 // published folder (/file/df.aspx/publish/<user>/<publish name>/...), and the browser's log-on
-// (/api/secure/autologon.aspx) with the pages of the Explorer menu's lists (locks, shares,
-// publishes, drop boxes, the shares of a path), plain lists of what the stand-in keeps.
+// (/secure/autologon.aspx; one page calls it as /api/secure/autologon.aspx) with the pages of the
+// Explorer menu's lists (locks, shares, publishes, drop boxes, the shares of a path), plain lists
+// of what the stand-in keeps.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +21,7 @@ namespace CloudApi
         {
             app.MapGet("/file/FilePreview.aspx", FilePreview);
             app.MapGet("/file/df.aspx/publish/{user}/{**path}", PublishedByName);
+            app.MapGet("/secure/autologon.aspx", AutoLogon);
             app.MapGet("/api/secure/autologon.aspx", AutoLogon);
             app.MapGet("/file/locklist.aspx", ctx => ListPage(ctx, "Locked files", a =>
             {

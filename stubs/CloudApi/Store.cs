@@ -27,6 +27,10 @@ namespace CloudApi
         public long MaxDownloadBytes { get; set; } = 50L * 1024 * 1024 * 1024;
         public long UsedDownloadBytes { get; set; }
         public DateTime CreatedTime { get; set; } = DateTime.UtcNow;
+        /// <summary>The group's owner (a customer ID) for a member of a group; 0 for an owner or an account on its own (kept by hand in accounts.json).</summary>
+        public long ParentID { get; set; }
+        /// <summary>Whether the search looks into file contents (SUPPORTFULLTEXTSEARCH at log-on).</summary>
+        public bool SupportFullTextSearch { get; set; } = true;
         /// <summary>The address book: group name to the e-mail addresses in it (kept by hand in accounts.json).</summary>
         public Dictionary<string, List<string>> Contacts { get; set; } = new Dictionary<string, List<string>>();
     }
@@ -194,6 +198,25 @@ namespace CloudApi
             lock (_locker)
             {
                 File.WriteAllText(_accountsFile, JsonSerializer.Serialize(_accounts, new JsonSerializerOptions { WriteIndented = true }));
+            }
+        }
+
+        /// <summary>Deletes the account: its sessions, shares, drop boxes and drive go with it.</summary>
+        public void Remove(Account account)
+        {
+            lock (_locker)
+            {
+                _accounts.Remove(account);
+                foreach (string id in _sessions.Where(s => s.Value.CustomerID == account.CustomerID).Select(s => s.Key).ToList())
+                {
+                    _sessions.Remove(id);
+                }
+                Save();
+                WithRecords(r => r.Shares.RemoveAll(s => s.CustomerID == account.CustomerID) + r.DropBoxes.RemoveAll(d => d.CustomerID == account.CustomerID), true);
+                if (Directory.Exists(HomeOf(account)))
+                {
+                    Directory.Delete(HomeOf(account), true);
+                }
             }
         }
 
