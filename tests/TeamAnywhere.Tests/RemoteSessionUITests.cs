@@ -6,8 +6,13 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
+using BusinessLogic.WebRTC;
+using BusinessLogic.WebRTC.VideoSources;
 using OBTARIO.SharedUI;
+using PlatformAbstraction;
 using SharedUI;
+using SharedUI.Model;
+using SharedUI.ViewModels;
 using TALRORO.Common.Share;
 using TALRORO.Common.WebRTC;
 using TALRORO.Common.WebRTC.SignalRConnHub;
@@ -65,6 +70,29 @@ namespace TeamAnywhere.Tests
                 viewer.Dispose();
                 foreach (var w in opened.ToList())
                     w.Close();
+            }
+        }
+
+        [AvaloniaFact]
+        public void PickingAScreenSwitchesTheSessionToIt()
+        {
+            PlatformManager.Initialize(App.PlatformAssemblyName);
+            // Screen 1 as the helper's scan lists it (the headless tests have no display to scan).
+            SourceViewShareHelper.Instance.RemoteDesktopList.Add(new RemoteItem { ID = 0, Name = "Screen 1", sourceViewType = VideoSrcType.DESKTOP });
+            var switched = new List<(int, VideoSrcType)>();
+            var window = new SessionPermissionWindow(new Token { TokenID = "screen-test", RemotePcName = "viewer" }, new Permission(), new SessionPermissionWindowProperties());
+            window.ChangeVideoSource = (tokenID, hwnd, type, name, permission) => switched.Add((hwnd, type));
+            try
+            {
+                window.Show();
+                Dispatcher.UIThread.RunJobs();
+                window.ChangeVideosourceFromView(0);
+                Assert.Equal((0, VideoSrcType.Screen), Assert.Single(switched));
+            }
+            finally
+            {
+                window.Close();
+                SourceViewShareHelper.Instance.RemoteDesktopList.Clear();
             }
         }
     }

@@ -126,7 +126,7 @@ public class LinuxKeyMouseSimulator : KeyMouseSimulator
     /// <summary>The shared source's area on the X screen: an application window (source type 2, its X window id as index) or the whole screen.</summary>
     private AppWindowManager.RECT SourceArea(string sourceType, string sourceIndex)
     {
-        if (sourceType == "2" && long.TryParse(sourceIndex, out long id) && new LinuxAppWindowManager().GetWindowAsRect((IntPtr)id, out AppWindowManager.RECT window))
+        if (sourceType == "1" && long.TryParse(sourceIndex, out long id) && new LinuxAppWindowManager().GetWindowAsRect((IntPtr)id, out AppWindowManager.RECT window))
             return window;
         return new AppWindowManager.RECT { Right = getScreenWidth(), Bottom = getScreenHeight() };
     }

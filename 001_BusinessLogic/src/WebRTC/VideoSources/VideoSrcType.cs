@@ -1,17 +1,18 @@
 namespace BusinessLogic.WebRTC.VideoSources
 {
     /// <summary>
-    /// The source type the conductor and the source lists take as an int: 0 lists the screens,
-    /// 1 the application windows. The upper-case names are the same values under the names the
-    /// data-channel messages use.
+    /// The source type the conductor and the source lists take as an int: 0 the screens, 1 the
+    /// application windows (also the index of their tab in the share list). Each kind goes by the
+    /// several names its callers use: a screen Screen, SCREEN, DESKTOP or FullScreen, a window
+    /// Application, APP, HWND or (in the older share-list model) Camera.
     /// </summary>
     public enum VideoSrcType
     {
         Screen = 0,
         Camera = 1,
-        Application = 2,
-        FullScreen = 3,
-        HWND = 4,
+        Application = 1,
+        FullScreen = Screen,
+        HWND = Application,
         SCREEN = Screen,
         APP = Application,
         DESKTOP = FullScreen
