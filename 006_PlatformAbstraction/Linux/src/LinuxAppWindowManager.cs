@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using Avalonia;
 using Avalonia.Media.Imaging;
+using Avalonia.Platform;
 
 namespace PlatformAbstraction.Linux;
 
@@ -11,8 +13,8 @@ namespace PlatformAbstraction.Linux;
 /// Screens, audio devices, permissions and sleep on Linux. Linux asks no permission for screen,
 /// microphone or accessibility, so those report granted. Sleep is held off with systemd-inhibit for
 /// as long as PreventSleep's child process lives. Screens and application windows are those of the X
-/// display (libX11): one entry per X screen, and the named, mapped top-level windows. Thumbnails and
-/// secure display have no Linux side yet and return nothing.
+/// display (libX11): one entry per X screen, and the named, mapped top-level windows. Secure display
+/// has no Linux side yet and does nothing.
 /// </summary>
 public class LinuxAppWindowManager : AppWindowManager
 {
@@ -52,7 +54,34 @@ public class LinuxAppWindowManager : AppWindowManager
         });
         return windows;
     }
-    public override Bitmap GetThumbnail(int srcType, int id) => null;
+    /// <summary>
+    /// The picture of a screen (an id below the screen count, as GetScreenWindows numbers them) or of
+    /// a window's area on its screen, read from the root window with XGetImage (ZPixmap, 32 bits a
+    /// pixel in BGRX order on a 24-bit display; data at byte 16, bytes_per_line at 44 of the XImage).
+    /// </summary>
+    public override Bitmap GetThumbnail(int srcType, int id)
+    {
+        Bitmap picture = null;
+        WithDisplay(display =>
+        {
+            bool isScreen = id >= 0 && id < XScreenCount(display);
+            int screen = isScreen ? id : XDefaultScreen(display), width = XDisplayWidth(display, screen), height = XDisplayHeight(display, screen);
+            RECT area = new RECT { Right = width, Bottom = height };
+            if (!isScreen && !GetWindowAsRect((IntPtr)id, out area))
+                return;
+            int left = Math.Max(area.Left, 0), top = Math.Max(area.Top, 0);
+            width = Math.Min(area.Right, width) - left;
+            height = Math.Min(area.Bottom, height) - top;
+            IntPtr image = width > 0 && height > 0 ? XGetImage(display, XRootWindow(display, screen), left, top, (uint)width, (uint)height, ~0UL, 2) : IntPtr.Zero;
+            if (image == IntPtr.Zero)
+                return;
+            IntPtr data = Marshal.ReadIntPtr(image, 16);
+            picture = new Bitmap(PixelFormat.Bgra8888, AlphaFormat.Opaque, data, new PixelSize(width, height), new Vector(96, 96), Marshal.ReadInt32(image, 44));
+            XFree(data);
+            XFree(image);
+        });
+        return picture;
+    }
     public override string GetProcessName(int id)
     {
         try { return Process.GetProcessById(id).ProcessName; } catch (ArgumentException) { return string.Empty; }
@@ -125,6 +154,11 @@ public class LinuxAppWindowManager : AppWindowManager
     [DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
     [DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
     [DllImport("libX11.so.6")] private static extern int XScreenCount(IntPtr display);
+    [DllImport("libX11.so.6")] private static extern int XDefaultScreen(IntPtr display);
+    [DllImport("libX11.so.6")] private static extern int XDisplayWidth(IntPtr display, int screen);
+    [DllImport("libX11.so.6")] private static extern int XDisplayHeight(IntPtr display, int screen);
+    [DllImport("libX11.so.6")] private static extern IntPtr XRootWindow(IntPtr display, int screen);
+    [DllImport("libX11.so.6")] private static extern IntPtr XGetImage(IntPtr display, IntPtr drawable, int x, int y, uint width, uint height, ulong planeMask, int format);
     [DllImport("libX11.so.6")] private static extern IntPtr XDefaultRootWindow(IntPtr display);
     [DllImport("libX11.so.6")] private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out uint count);
     [DllImport("libX11.so.6")] private static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
