@@ -59,6 +59,8 @@ namespace BusinessLogic.WebRTC.webrtc
                 text => receiver.DataChannelSendText(text), data => receiver.DataChannelSendData(data));
             receiver.OnChannelText = text => transferControl.MsgArrived(text);
             receiver.OnChannelData = data => transferControl.DataArrived(data);
+            // The device closed the session: the page's closed-session notice, and its exit dialog.
+            receiver.OnChannelChanged = open => { if (!open && !isdisposing) Dispatcher.UIThread.Post(() => ExecuteJavaScript(webView, "onSignalMessage('{\"type\":\"close\"}'); showExitDialog()")); };
             model.OnReceiveMessage += OnDeviceMessage;
             webView.WebMessageReceived += (s, e) => ProcessWebMessage(e.Body);
 
