@@ -109,6 +109,8 @@ namespace OBTARIO.SharedUI.MainUI
 
         private void ShowAccount()
         {
+            // The log-on reply has no e-mail address; the customer's profile (the account page's) is read now.
+            TALRORO.APILibrary.APIUtil.Instance.APIGetCustomerInfo(null);
             _viewModel.Username = WellaNoSystem.Instance.Customer?.Username ?? WellaNoSystem.Instance.username;
             _viewModel.LoginVisible = false;
             _viewModel.Message = "";
