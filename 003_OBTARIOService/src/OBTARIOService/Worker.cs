@@ -32,6 +32,9 @@ namespace OBTARIOService
 
             LogUtil.LogInfo($"Service started, ver={ver}");
 
+            // The commands reach the keyboard, mouse and windows through this OS's platform assembly, beside the exe as the app's.
+            PlatformAbstraction.PlatformManager.Initialize(OperatingSystem.IsWindows() ? "PlatformWindows.dll" : OperatingSystem.IsMacOS() ? "PlatformMac.dll" : "PlatformLinux.dll");
+
             //Start the service
             cmdSver = new CommandServer();
             // Not awaited, so ExecuteAsync goes on to start the app while the command server is
