@@ -1,5 +1,12 @@
+using System.Linq;
+using System.Threading;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
 using TALRORO.Common.Util;
 using TALRORO.DriveMapping.Code;
+using TALRORO.DriveMapping.MainUI;
 using Xunit;
 
 namespace CloudDrive.Tests
@@ -31,6 +38,40 @@ namespace CloudDrive.Tests
             Assert.False(result.Result);
             Assert.NotEqual(0, result.StatusCode);
             Assert.False(string.IsNullOrEmpty(result.Description));
+        }
+
+        [AvaloniaFact]
+        public void ASecondLogOnUsesTheNewSessionAfterTheMapDialogMadeAFolder()
+        {
+            Assert.True(Singleton<APIUtil>.Instance.Logon("demo", "demo123").Result);
+            // The map dialog opened on the storage root creates a folder there.
+            var dialog = new SelectServerPathDialog("\\");
+            dialog.Show();
+            Dispatcher.UIThread.RunJobs();
+            TreeViewWithIcons storage = dialog.FindControl<TreeView>("treeView").ItemsSource.Cast<TreeViewWithIcons>().First();
+            Pump(() => !storage.HasChildren);
+            dialog.FindControl<TreeView>("treeView").SelectedItem = storage;
+            dialog.FindControl<Button>("tbNewFolder").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            TextBlock path = dialog.FindControl<TextBlock>("textBlockPath");
+            Pump(() => path.Text != "\\");
+            dialog.Close();
+
+            Singleton<APIUtil>.Instance.LogOff(Singleton<WebDAVSystem>.Instance.SessionID);
+            Assert.True(Singleton<APIUtil>.Instance.Logon("demo", "demo123").Result);
+            var folder = Singleton<APIUtil>.Instance.GetFolderDetail(path.Text);
+
+            Assert.Equal(0, folder.status);
+            Assert.True(folder.Result);
+        }
+
+        private static void Pump(System.Func<bool> done)
+        {
+            for (int i = 0; i < 600 && !done(); i++)
+            {
+                Dispatcher.UIThread.RunJobs();
+                Thread.Sleep(25);
+            }
+            Assert.True(done());
         }
 
         [Fact]

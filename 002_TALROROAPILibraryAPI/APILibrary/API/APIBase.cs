@@ -37,7 +37,7 @@ namespace TALRORO.APILibrary.API
 
         private ICustomers _currentUser;
 
-        /// <summary>The customer the call is made for; by default the signed-in one. Its SesID, when set, is the session sent.</summary>
+        /// <summary>The customer the call is made for; by default the signed-in one. The SesID of one set for this call, when set, is the session sent.</summary>
         public ICustomers CurrentUser
         {
             get { return _currentUser ?? WellaNoSystem.Instance.Customer; }
@@ -87,7 +87,7 @@ namespace TALRORO.APILibrary.API
         {
             get
             {
-                string sesID = CurrentUser?.SesID;
+                string sesID = _currentUser?.SesID;
                 return string.IsNullOrEmpty(sesID) ? WellaNoSystem.Instance.SessionID : sesID;
             }
         }
