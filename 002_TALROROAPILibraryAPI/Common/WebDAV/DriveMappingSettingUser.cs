@@ -6,13 +6,14 @@ namespace TALRORO.Common.WebDAV
     /// Whom a drive entry of the mapping settings is for. The settings are sorted by this value,
     /// highest first, so the entries for one user or group claim a cloud folder before the plain ones.
     /// An entry with no user line is CLOUD; Default is the name the older settings code gives it.
-    /// The history entries (a "MyHistory" line) are the ones the history list shows as Group_DummyFileExist.
+    /// The history entries (a "MyHistory" line) are the ones the history list shows as Group_DummyFileExist,
+    /// and the user's own mapped drives (User) that the settings code keeps in UserPathsToMap.
     /// </summary>
     public enum DriveMappingSettingUser
     {
         Default = 0,
         CLOUD = Default,
-        User = 1,
+        User = CLOUD_HISTORY,
         TerminalServiceUsers = 2,
         UserAndTerminalServiceUsers = 3,
         WithStoredCredentials = 4,
