@@ -698,7 +698,7 @@ namespace TALRORO.DriveMapping
             }
 
             bool ifFindEnabledDrive = false;
-            bool bYesOrNo = CustomMsgBox.ShowYesOrNo(ResManager.GetResString("DriveRepairAskMsg"), HostWindow, ResManager.GetResString("MainUIRepair"), ResManager.GetResString("MainUITipCancel")).Value;
+            bool bYesOrNo = CustomMsgBox.ShowYesOrNo(string.Format(ResManager.GetResString("DriveRepairAskMsg"), string.Join(", ", checkedList.Select(d => d.driveLetter))), HostWindow, ResManager.GetResString("MainUIRepair"), ResManager.GetResString("MainUITipCancel")).Value;
 
             if (!bYesOrNo)
             {

@@ -273,7 +273,7 @@ namespace TALRORO.DriveMapping.Control
             String dbFilesPath = Path.Combine(cacheRoot, "DB");
             totalSize += DirSize(new DirectoryInfo(dbFilesPath));
 
-            string uiFilesPath = Path.Combine(cacheRoot, "UILog");
+            string uiFilesPath = LogUtil.GetLogRoot();
             totalSize += DirSize(new DirectoryInfo(uiFilesPath));
 
             string msg1 = WindowBase.GetResString("SupportLogFilesSize");
@@ -324,7 +324,7 @@ namespace TALRORO.DriveMapping.Control
             // The prefixes keep files with the same name from different folders from colliding. DB
             // files keep their own names.
             this.CopyFiles(logFilesPath, uploadPath, "proxy_");
-            string uiLogFilesPath = Path.Combine(cacheRoot, "UILog");
+            string uiLogFilesPath = LogUtil.GetLogRoot();
             this.CopyFiles(uiLogFilesPath, uploadPath, "UI_");
             string dbPath = Path.Combine(cacheRoot, "DB");
             this.CopyFiles(dbPath, uploadPath);
