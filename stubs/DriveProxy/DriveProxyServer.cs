@@ -5,7 +5,8 @@
 // DELETEREG), EXECUTE of the drive manager's commands (DRIVEMGR_MAPD/UPDA/UMAP/REPAIR..., STOPTRANSFER,
 // CLEARCACHE, CLEARDB, LOCKACTION, ORIGINALNAME), PROPFIND and CLIENTSEARCH (the local search) of a mapped
 // drive, both from the cloud API stand-in's folder (<data>/files/<customerID>). The drives it was told of are kept in a state file.
-// PUSH (used by the --push option) hands a message to every client on the push channel.
+// PUSH (used by the --push option) hands a message to every client on the push channel. Off Windows a
+// mapped drive's local path "<letter>:" in the working folder is linked to its cloud folder.
 // Start: dotnet stubs/DriveProxy/bin/Debug/net10.0/DriveProxy.dll <port> [--data <cloud stand-in data dir>] [--ssid 0] [--state <file>]
 //   (the client starts it itself through its ProxyProcessPath setting, passing the port; --data and --ssid
 //   then come from the environment variables DRIVEPROXY_DATA and DRIVEPROXY_SSID)
@@ -43,6 +44,10 @@ namespace DriveProxy
         /// <summary>"customerID|cloud path" → the host its latest REGISTER token named.</summary>
         public Dictionary<string, string> Registrations { get; set; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public List<MappedDrive> Drives { get; set; } = new List<MappedDrive>();
+        /// <summary>File path → the encryption key the client gave for it.</summary>
+        public Dictionary<string, string> Keys { get; set; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>The cloud paths the client unlocked (LOCKACTION).</summary>
+        public List<string> Unlocked { get; set; } = new List<string>();
     }
 
     public class DriveProxyServer
@@ -56,6 +61,8 @@ namespace DriveProxy
         private readonly List<StreamWriter> _notifyClients = new List<StreamWriter>();
         /// <summary>Transfers pushed to the clients, by TransferItemID, for STOPTRANSFER.</summary>
         private readonly Dictionary<string, JObject> _transfers = new Dictionary<string, JObject>();
+        /// <summary>Key requests pushed to the clients, by SesID, for the answer.</summary>
+        private readonly Dictionary<string, JObject> _keyRequests = new Dictionary<string, JObject>();
         private ProxyState _state = new ProxyState();
 
         public DriveProxyServer(int port, string ssid, string dataRoot, string stateFile)
@@ -378,12 +385,40 @@ namespace DriveProxy
                 case "CLEARCACHE":
                 case "CLEARDB":
                 case "LOCKACTION":
-                    return new FuncResult<bool> { Result = true };
+                    return Keep(method, body);
                 case "ORIGINALNAME":
                     // "<cloud path>|<customer ID>": no name is changed on the way, so the path is its own original.
                     return new FuncResult<bool> { Result = true, Description = body.Split('|')[0] };
                 default:
                     return new FuncResult<bool> { Description = "Unknown command " + method };
+            }
+        }
+
+        /// <summary>
+        /// CLEARCACHE ("&lt;cache root&gt;|&lt;customer ID&gt;") forgets the transfers and key requests it
+        /// keeps in memory; CLEARDB forgets the saved keys and unlocks; LOCKACTION records an unlock.
+        /// </summary>
+        private FuncResult<bool> Keep(string method, string body)
+        {
+            lock (_lock)
+            {
+                if (method == "CLEARCACHE")
+                {
+                    _transfers.Clear();
+                    _keyRequests.Clear();
+                    return new FuncResult<bool> { Result = true };
+                }
+                if (method == "CLEARDB")
+                {
+                    _state.Keys.Clear();
+                    _state.Unlocked.Clear();
+                }
+                else
+                {
+                    _state.Unlocked.Add(body);
+                }
+                Save();
+                return new FuncResult<bool> { Result = true };
             }
         }
 
@@ -422,6 +457,7 @@ namespace DriveProxy
                         known.Drive = di;
                         known.Host = host;
                         known.Mounted = true;
+                        Link(di.driveLetter, folder);
                         break;
                     case "DRIVEMGR_UPDA":
                         if (known == null)
@@ -443,6 +479,24 @@ namespace DriveProxy
             }
         }
 
+        /// <summary>
+        /// Off Windows a mapped drive's local path is the folder "&lt;letter&gt;:" in the working folder
+        /// (the client's, when it starts the proxy): it is made a link to the drive's cloud folder.
+        /// </summary>
+        private static void Link(string driveLetter, string folder)
+        {
+            DirectoryInfo link = new DirectoryInfo(driveLetter + ":");
+            if (OperatingSystem.IsWindows() || folder == null || link.Exists && link.LinkTarget == null)
+            {
+                return;
+            }
+            if (link.LinkTarget != null)
+            {
+                link.Delete();
+            }
+            Directory.CreateSymbolicLink(link.FullName, folder);
+        }
+
         private string LocalPath(string customerID, string cloudPath)
         {
             if (_dataRoot == null)
@@ -458,9 +512,9 @@ namespace DriveProxy
         }
 
         /// <summary>
-        /// A WebDAV PROPFIND (depth 1) of a mounted drive, by the host it is served on: path is the
-        /// cloud path when it lies in a drive's folder (the drive of the longest such folder), else a
-        /// path inside the host's drive.
+        /// A WebDAV PROPFIND (depth 1) of a mounted drive, by the host it is served on (drives another
+        /// account left there are unmounted): path is the cloud path when it lies in a drive's folder
+        /// (the drive of the longest such folder), else a path inside the host's drive.
         /// </summary>
         public string PropFind(string host, string path)
         {
@@ -468,7 +522,7 @@ namespace DriveProxy
             MappedDrive drive;
             lock (_lock)
             {
-                List<MappedDrive> onHost = _state.Drives.Where(d => d.Host == host).ToList();
+                List<MappedDrive> onHost = _state.Drives.Where(d => d.Host == host && d.Mounted).ToList();
                 drive = onHost.Where(d => (cloudPath + "/").StartsWith(NormalizePath(d.Drive.cloudPath).TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
                     .OrderByDescending(d => NormalizePath(d.Drive.cloudPath).Length).FirstOrDefault();
                 if (drive == null)
@@ -621,9 +675,10 @@ namespace DriveProxy
                         if ((string)msg["Command"] == "EncryptionKeyMessage")
                         {
                             string key = (string)msg["NewKey"];
-                            JObject answer = new JObject { ["Command"] = "EncryptionKeyMessage", ["SesID"] = msg["SesID"], ["Result"] = string.IsNullOrEmpty(key) ? "_CANCELLED_" : "OK" };
+                            JObject answer = new JObject { ["Command"] = "EncryptionKeyMessage", ["SesID"] = msg["SesID"] };
                             lock (_lock)
                             {
+                                answer["Result"] = string.IsNullOrEmpty(key) ? "_CANCELLED_" : CheckKey((string)msg["SesID"], key);
                                 writer.WriteLine(answer.ToString(Formatting.None));
                             }
                         }
@@ -639,6 +694,50 @@ namespace DriveProxy
             }) { IsBackground = true }.Start();
         }
 
+        /// <summary>
+        /// The answer to the key request sesID: a new encryption key (action 0) is saved for the
+        /// file, "OK"; a decryption key (action 1) is "OK" when it is the key saved for the file. The
+        /// request stays open until a key is taken.
+        /// </summary>
+        private string CheckKey(string sesID, string key)
+        {
+            if (!_keyRequests.TryGetValue(sesID ?? "", out JObject request))
+            {
+                return "NO_REQUEST";
+            }
+            string file = (string)request["FileName"];
+            if ((int)request["Action"] != 1)
+            {
+                _state.Keys[file] = key;
+                Save();
+            }
+            else if (!_state.Keys.TryGetValue(file, out string saved) || saved != key)
+            {
+                return "INCORRECT";
+            }
+            _keyRequests.Remove(sesID);
+            return "OK";
+        }
+
+        /// <summary>
+        /// A pushed transfer's size is its file's in a mounted drive's cloud folder, the done part
+        /// its percentage of that, the speed the done part gained since the push before.
+        /// </summary>
+        private void Measure(JObject msg)
+        {
+            string file = _state.Drives.Where(d => d.Mounted).Select(d => LocalPath(d.Drive.customerID, (string)msg["ObjPath"])).FirstOrDefault(File.Exists);
+            long size = file == null ? 0 : new FileInfo(file).Length;
+            long done = (long)(size * (double)msg["Precentage"] / 100);
+            double speed = 0;
+            if (_transfers.TryGetValue((string)msg["TransferItemID"], out JObject before) && (DateTime)msg["TransferTime"] > (DateTime)before["TransferTime"])
+            {
+                speed = (done - (long)before["ObjDoneSize"]) / ((DateTime)msg["TransferTime"] - (DateTime)before["TransferTime"]).TotalSeconds;
+            }
+            msg["ObjSize"] = size;
+            msg["ObjDoneSize"] = done;
+            msg["Speed"] = StringUtil.FormatSize(Math.Max(0, speed)) + "/s";
+        }
+
         /// <summary>Sends each JSON line of text to every client on the push channel; transfers are kept for STOPTRANSFER.</summary>
         public void Broadcast(string text)
         {
@@ -649,7 +748,15 @@ namespace DriveProxy
                 {
                     if ((string)msg["Command"] == "TransferItem" && msg["TransferItemID"] != null)
                     {
+                        if (msg["ObjSize"] == null)
+                        {
+                            Measure(msg);
+                        }
                         _transfers[(string)msg["TransferItemID"]] = msg;
+                    }
+                    else if ((string)msg["Command"] == "EncryptionKeyMessage")
+                    {
+                        _keyRequests[(string)msg["SesID"]] = msg;
                     }
                     foreach (StreamWriter w in _notifyClients.ToList())
                     {
@@ -698,7 +805,7 @@ namespace DriveProxy
             if (args[0] == "transfer")
             {
                 double percent = args.Length > 2 ? double.Parse(args[2], System.Globalization.CultureInfo.InvariantCulture) : 100;
-                long size = 1048576;
+                // The proxy adds the size, done size and speed (Measure).
                 msg = new JObject
                 {
                     ["Command"] = "TransferItem",
@@ -706,10 +813,7 @@ namespace DriveProxy
                     ["Action"] = 0, // TransferAction.Upload
                     ["ObjName"] = path.Substring(path.LastIndexOfAny(new[] { '\\', '/' }) + 1),
                     ["ObjPath"] = path,
-                    ["ObjSize"] = size,
-                    ["ObjDoneSize"] = (long)(size * percent / 100),
                     ["Precentage"] = percent,
-                    ["Speed"] = "256 KB/s",
                     ["Status"] = 0,
                     ["Message"] = "",
                     ["TransferTime"] = DateTime.Now,
