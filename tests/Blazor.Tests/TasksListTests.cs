@@ -67,26 +67,43 @@ namespace Blazor.Tests
             Assert.Equal(11, _state.TasksCriteria.TotalItems);
         }
 
+        [Fact]
+        public void TheSearchButtonEnablesOnceTheListHasLoaded()
+        {
+            _api.Late = true;
+            var tasks = Render<Tasks>();
+            tasks.WaitForAssertion(() => Assert.Equal(10, Titles(tasks).Length));
+            tasks.WaitForAssertion(() => Assert.False(tasks.Find("#search-button").HasAttribute("disabled")));
+
+            tasks.Find("#MyTask-search-text").Input("dossier");
+            tasks.Find("#search-button").Click();
+            tasks.WaitForAssertion(() => Assert.Equal("dossier", (string)_api.LastCriteria["SearchToken"]));
+        }
+
         /// <summary>
         /// The fake server's tasks: Task 101 to Task 1xx, paged by the criteria it is sent.
         /// </summary>
         private class TasksApi : FakeApi
         {
             public int Total { get; set; } = 12;
+            /// <summary>Answers after the caller has rendered, as a server does.</summary>
+            public bool Late { get; set; }
             public int Asked { get; private set; }
             public JObject LastCriteria { get; private set; }
 
-            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
             {
                 if (!request.RequestUri!.AbsolutePath.EndsWith("api/mytasks/getmytasks"))
-                    return base.SendAsync(request, cancellationToken);
+                    return await base.SendAsync(request, cancellationToken);
+                if (Late)
+                    await Task.Delay(20, cancellationToken);
                 Asked++;
                 LastCriteria = JObject.Parse(HttpUtility.ParseQueryString(request.RequestUri.Query)["criteria"]!);
                 int page = (int)LastCriteria["Page"]!, size = (int)LastCriteria["PageSize"]!;
                 var items = Enumerable.Range(101, Total).Skip((page - 1) * size).Take(size)
                     .Select(o => $"{{\"oid\":{o},\"title\":\"Task {o}\",\"queueOid\":10,\"typeKey\":\"PROJECT\",\"stepKey\":\"SUB_2_REVIEW\"}}");
                 var json = $"{{\"tasks\":[{string.Join(",", items)}],\"totalItems\":{Total}}}";
-                return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(json, Encoding.UTF8, "application/json") });
+                return new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
             }
         }
     }

@@ -13,7 +13,7 @@ namespace SharedUI.Shared.Common;
 /// Search box for one list section. It restores and reads per-section search state from MMAppState,
 /// keyed by the exact Section strings "MyTask", "ExploreDatabase", "Dashboard" and "MyItems".
 /// </summary>
-public class MMSearchTexGroup : ComponentBase
+public class MMSearchTexGroup : ComponentBase, IDisposable
 {
     [Inject] private MMAppState State { get; set; }
     [Parameter] public EventCallback<NodesCriteriaDto> Filtering { get; set; }
@@ -39,6 +39,9 @@ public class MMSearchTexGroup : ComponentBase
 
     protected override async Task OnInitializedAsync()
     {
+        // The list clears its loading flags after this group's parameters were set: each state
+        // change reads them again. Dispose removes the handler.
+        State.ChangeState += OnStateChanged;
 
         // Assigning through InputValue rather than the field also updates clearVisible, so a
         // restored token shows the clear button. "MyTask" skips an empty token, while the other
@@ -93,6 +96,17 @@ public class MMSearchTexGroup : ComponentBase
             isLoading = State.ItemsCriteria.isLoadingSearch;
             isButtonDisabled = State.ItemsCriteria.isSearchButtonDisabled;
         }
+    }
+
+    private void OnStateChanged()
+    {
+        OnParametersSet();
+        StateHasChanged();
+    }
+
+    public void Dispose()
+    {
+        State.ChangeState -= OnStateChanged;
     }
 
     protected override void OnAfterRender(bool firstRender)
