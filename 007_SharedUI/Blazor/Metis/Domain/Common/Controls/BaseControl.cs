@@ -295,7 +295,8 @@ namespace Metis.Domain.Common.Controls
     public class NumericControl : InputControlBase { }
     public class IntegerControl : InputControlBase
     {
-        protected override string FormatPattern => "N0";
+        /// <summary>Plain digits: the integer's input is a number input, which takes no group separators.</summary>
+        protected override string FormatPattern => "F0";
     }
     public class PercentageControl : InputControlBase { }
     public class MoneyControl : InputControlBase

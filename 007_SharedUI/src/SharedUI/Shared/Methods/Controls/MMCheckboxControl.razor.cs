@@ -88,9 +88,10 @@ public class MMCheckboxControl : MMBaseControl
     public override async Task SetVal(object value)
     {
         await base.SetVal(value);
-        // The base stores the raw value. Normalizing afterwards keeps CheckValue and ValueString
-        // in step.
+        // The base stores the raw value (and renders). Normalizing afterwards keeps CheckValue and
+        // ValueString in step; rendering again shows the box as it is before its change event reads it.
         SetCheckValue();
+        StateHasChanged();
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -78,8 +78,9 @@ namespace SharedUI.Shared.Methods.Controls
         public override async Task SetVal(object value)
         {
             await base.SetVal(value);
-            // Reformats the stored value after the base class sets it, then re-renders so the
-            // input shows the new text.
+            // Reformats the stored value (the formatter reads ValueDecimalStr) after the base
+            // class sets it, then re-renders so the input shows the new text.
+            Control.ValueDecimalStr = value?.ToString();
             Control.SetFormattedValue();
             StateHasChanged();
         }
