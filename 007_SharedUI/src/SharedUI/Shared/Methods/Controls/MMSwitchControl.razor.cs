@@ -22,6 +22,8 @@ public class MMSwitchControl: MMBaseControl
         await base.OnInitializedAsync();
 
         Control = (SwitchControl)Parameters?.Control!;
+        // The switch starts as its loaded value (or default) says: "true" in any case is on.
+        CheckValue = bool.TryParse(Control.ValueString, out var on) && on;
 
         Control.Loaded = !MethodStorage.Model.IsObserverOfAnyControl(Control);
 
