@@ -1,6 +1,6 @@
 // Stand-in for the web API server's methods (the forms the Blazor library runs): it keeps method
 // definitions (methods.json), answers a method with its controls and their values, the values a
-// control loads when another changes, a grid's rows (saved and removed one by one), tree nodes,
+// control loads when another changes, a grid's rows (saved and removed one by one, in sequence order), tree nodes,
 // uploaded files and a wizard's saved state; it checks and records each save (GET /standin/saves)
 // and answers its notification as the server's workflow would.
 using System.Collections.Concurrent;
@@ -223,9 +223,17 @@ namespace WebApi.StandIn
                     rows[index] = stored;
                 else
                     rows.Add(stored);
+                // The rows are kept (and answered) in the order of their sequence cell, so a moved row stays moved.
+                var ordered = rows.OrderBy(Sequence).ToList();
+                rows.Clear();
+                ordered.ForEach(rows.Add);
                 return Result("Success", "Row saved", oid);
             }
         }
+
+        /// <summary>A row's place in a grid with a sequence column (the code's "SEQUENCE" cell); 0 without one.</summary>
+        private static int Sequence(JsonNode row) =>
+            int.TryParse(row!["Attributes"]!.AsArray().FirstOrDefault(a => string.Equals((string)a!["Key"], "SEQUENCE", StringComparison.OrdinalIgnoreCase))?["Value"]?.ToString(), out var sequence) ? sequence : 0;
 
         public object RemoveRow(int methodOid, int controlOid, string context, JsonObject row)
         {

@@ -53,10 +53,10 @@ api.MapGet("/welcomepickup", (Store store, ClaimsPrincipal user) => store.Pickup
 api.MapGet("/MyMetrics", (Store store, ClaimsPrincipal user) => store.Metrics(User(user), DateTime.UtcNow.Date));
 api.MapGet("/homemethods", (Store store) => new { homeMethodsDtos = store.Data.Methods });
 
-// An unknown node is answered with null, which the library reads as "not found".
-api.MapGet("/node/{oid:int}", (Store store, int oid) => Results.Json(store.Node(oid)));
+// An unknown node is answered with the JSON null (not an empty body), which the library reads as "not found".
+api.MapGet("/node/{oid:int}", (Store store, int oid) => store.Node(oid));
 api.MapGet("/node/guid/{type}/{key}", (Store store, string type, string key) =>
-    Results.Json(store.Data.Nodes.FirstOrDefault(n => n.TypeKey == type && n.Key == key)));
+    store.Data.Nodes.FirstOrDefault(n => n.TypeKey == type && n.Key == key));
 api.MapGet("/node/getidentitynodes/{identity}", (Store store, string identity) =>
     identity.Split('_').Select(o => int.TryParse(o, out var oid) ? store.Node(oid) : null).Select(n => n ?? new NodeItem()).ToList());
 api.MapGet("/node/queuetask/{queue:int}/{task:int}", (Store store, int queue, int task) =>
