@@ -49,7 +49,7 @@ namespace Blazor.Tests
 
             form.FindAll("button").First(b => b.TextContent.Trim() == "Save").Click();
 
-            form.WaitForAssertion(() => Assert.Contains("This field is required.", form.Markup));
+            form.WaitForAssertion(() => Assert.Contains("is required", form.Markup));
             Assert.Contains("There is a problem", form.Markup);
             Assert.DoesNotContain(_api.Requests, r => r.StartsWith("POST api/method/save"));
         }

@@ -141,7 +141,7 @@ namespace Metis.Domain.Common.Controls
         public virtual bool IsValid()
         {
             if (Required && ViewMode == MethodViewMode.Editable && string.IsNullOrWhiteSpace(ValueString))
-                return SetValidateControl(false, "This field is required.");
+                return SetValidateControl(false, ""); // the page shows its localized "is required"
             return SetValidateControl(true, "");
         }
 
