@@ -141,7 +141,7 @@ namespace Metis.Domain.Common.Controls
         public virtual bool IsValid()
         {
             if (Required && ViewMode == MethodViewMode.Editable && string.IsNullOrWhiteSpace(ValueString))
-                return SetValidateControl(false, "This field is required.");
+                return SetValidateControl(false, ""); // the page shows its localized "is required"
             return SetValidateControl(true, "");
         }
 
@@ -295,7 +295,8 @@ namespace Metis.Domain.Common.Controls
     public class NumericControl : InputControlBase { }
     public class IntegerControl : InputControlBase
     {
-        protected override string FormatPattern => "N0";
+        /// <summary>Plain digits: the integer's input is a number input, which takes no group separators.</summary>
+        protected override string FormatPattern => "F0";
     }
     public class PercentageControl : InputControlBase { }
     public class MoneyControl : InputControlBase
