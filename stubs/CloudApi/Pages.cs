@@ -489,7 +489,9 @@ namespace CloudApi
             }
             int fetchNumber = int.TryParse(Param(ctx, "fetchNumber"), out int n) && n > 0 ? n : 3000;
             SearchOption option = Param(ctx, "recursive") == "1" ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
-            List<FileSystemInfo> items = dir.EnumerateFileSystemInfos("*", option).OrderBy(i => i is FileInfo).ThenBy(i => i.FullName, StringComparer.OrdinalIgnoreCase).Take(fetchNumber).ToList();
+            // fetchMethod 0 (the folder pickers) lists folders only; otherwise files and folders.
+            IEnumerable<FileSystemInfo> found = Param(ctx, "fetchMethod") == "0" ? dir.EnumerateDirectories("*", option) : dir.EnumerateFileSystemInfos("*", option);
+            List<FileSystemInfo> items = found.OrderBy(i => i is FileInfo).ThenBy(i => i.FullName, StringComparer.OrdinalIgnoreCase).Take(fetchNumber).ToList();
             Reply reply = new Reply(0);
             AddItem(reply, account, dir, 0);
             for (int i = 0; i < items.Count; i++)

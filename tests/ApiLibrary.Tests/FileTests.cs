@@ -37,7 +37,7 @@ namespace ApiLibrary.Tests
             Assert.Equal(content.Length, progress[progress.Count - 1].DoneSize);
 
             // The list is asked for zipped; the folder itself is left out.
-            FuncResult<List<ObjItemBase>> list = CloudApiFixture.Call(new APIGetFileFolderList("\\Docs", 0, false, 0, 3000));
+            FuncResult<List<ObjItemBase>> list = CloudApiFixture.Call(new APIGetFileFolderList("\\Docs", 2, false, 0, 3000));
             Assert.True(list.Result);
             ObjItemBase item = Assert.Single(list.ObjValue);
             Assert.Equal("notes.txt", item.ObjName);
