@@ -17,6 +17,10 @@ public class PlatformManager
     private static volatile KeyMouseSimulator _keyMouseSimulator;
     private static readonly object lockObject = new object();
 
+    /// <summary>This OS's platform assembly, the one Initialize loads from beside the exe.</summary>
+    public static string PlatformAssemblyName =>
+        OperatingSystem.IsWindows() ? "PlatformWindows.dll" : OperatingSystem.IsMacOS() ? "PlatformMac.dll" : "PlatformLinux.dll";
+
     public static void Initialize(string assemblyName)
     {
         // The path is relative to the app's base directory, not the working directory. LoadFrom

@@ -76,7 +76,7 @@ namespace TeamAnywhere.Tests
         [AvaloniaFact]
         public void PickingAScreenSwitchesTheSessionToIt()
         {
-            PlatformManager.Initialize(App.PlatformAssemblyName);
+            PlatformManager.Initialize(PlatformManager.PlatformAssemblyName);
             // Screen 1 as the helper's scan lists it (the headless tests have no display to scan).
             SourceViewShareHelper.Instance.RemoteDesktopList.Add(new RemoteItem { ID = 0, Name = "Screen 1", sourceViewType = VideoSrcType.DESKTOP });
             var switched = new List<(int, VideoSrcType)>();

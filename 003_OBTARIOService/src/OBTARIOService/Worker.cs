@@ -33,7 +33,7 @@ namespace OBTARIOService
             LogUtil.LogInfo($"Service started, ver={ver}");
 
             // The commands reach the keyboard, mouse and windows through this OS's platform assembly, beside the exe as the app's.
-            PlatformAbstraction.PlatformManager.Initialize(OperatingSystem.IsWindows() ? "PlatformWindows.dll" : OperatingSystem.IsMacOS() ? "PlatformMac.dll" : "PlatformLinux.dll");
+            PlatformAbstraction.PlatformManager.Initialize(PlatformAbstraction.PlatformManager.PlatformAssemblyName);
 
             //Start the service
             cmdSver = new CommandServer();

@@ -24,19 +24,6 @@ namespace OBTARIO.SharedUI
         /// <summary>The host side (signalling and sessions), started by MainWindow once AuthCode is known.</summary>
         public static WebRTCModel webRTCModel;
 
-        /// <summary>The platform assembly PlatformManager loads from beside the exe.</summary>
-        public static string PlatformAssemblyName
-        {
-            get
-            {
-                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
-                    return "PlatformWindows.dll";
-                if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
-                    return "PlatformMac.dll";
-                return "PlatformLinux.dll";
-            }
-        }
-
         public override void Initialize()
         {
             AvaloniaXamlLoader.Load(this);
@@ -44,7 +31,7 @@ namespace OBTARIO.SharedUI
 
         public override void OnFrameworkInitializationCompleted()
         {
-            PlatformManager.Initialize(PlatformAssemblyName);
+            PlatformManager.Initialize(PlatformManager.PlatformAssemblyName);
             // The account API (and signalling) host: the "host" setting (environment WELLANO_HOST,
             // e.g. http://127.0.0.1:5080), else the product's own.
             WellaNoSystem.Instance.StartApp("", DictUtil.GetValueWithDefault("host", "www.wellano.com"), "", "", true, true);
