@@ -650,7 +650,8 @@ namespace DriveProxy
 
         /// <summary>
         /// The push channel: the client's messages come one JSON line each; the answer to a key
-        /// (EncryptionKeyMessage with NewKey) goes back under its SesID.
+        /// (EncryptionKeyMessage with NewKey) goes back under its SesID. The dialog's "_CANCELLED_"
+        /// notice (no NewKey) ends its key request and is not answered: the dialog waits for none.
         /// </summary>
         private void Notify(NetworkStream stream)
         {
@@ -678,7 +679,12 @@ namespace DriveProxy
                             JObject answer = new JObject { ["Command"] = "EncryptionKeyMessage", ["SesID"] = msg["SesID"] };
                             lock (_lock)
                             {
-                                answer["Result"] = string.IsNullOrEmpty(key) ? "_CANCELLED_" : CheckKey((string)msg["SesID"], key);
+                                if (string.IsNullOrEmpty(key))
+                                {
+                                    _keyRequests.Remove((string)msg["SesID"] ?? "");
+                                    continue;
+                                }
+                                answer["Result"] = CheckKey((string)msg["SesID"], key);
                                 writer.WriteLine(answer.ToString(Formatting.None));
                             }
                         }
@@ -697,7 +703,7 @@ namespace DriveProxy
         /// <summary>
         /// The answer to the key request sesID: a new encryption key (action 0) is saved for the
         /// file, "OK"; a decryption key (action 1) is "OK" when it is the key saved for the file. The
-        /// request stays open until a key is taken.
+        /// request stays open until a key is taken or the dialog cancels it.
         /// </summary>
         private string CheckKey(string sesID, string key)
         {
