@@ -77,7 +77,7 @@ namespace TeamAnywhere.Tests
         public void PickingAScreenSwitchesTheSessionToIt()
         {
             PlatformManager.Initialize(PlatformManager.PlatformAssemblyName);
-            // Screen 1 as the helper's scan lists it (the headless tests have no display to scan).
+            // Screen 1 as the start's first load (FristLoad) lists it, before any refresh (the headless tests have no display to scan).
             SourceViewShareHelper.Instance.RemoteDesktopList.Add(new RemoteItem { ID = 0, Name = "Screen 1", sourceViewType = VideoSrcType.DESKTOP });
             var switched = new List<(int, VideoSrcType)>();
             var window = new SessionPermissionWindow(new Token { TokenID = "screen-test", RemotePcName = "viewer" }, new Permission(), new SessionPermissionWindowProperties());

@@ -123,7 +123,7 @@ public class LinuxKeyMouseSimulator : KeyMouseSimulator
         XFlush(Display);
     }
 
-    /// <summary>The shared source's area on the X screen: an application window (source type 2, its X window id as index) or the whole screen.</summary>
+    /// <summary>The shared source's area on the X screen: an application window (source type 1, its X window id as index) or the whole screen.</summary>
     private AppWindowManager.RECT SourceArea(string sourceType, string sourceIndex)
     {
         if (sourceType == "1" && long.TryParse(sourceIndex, out long id) && new LinuxAppWindowManager().GetWindowAsRect((IntPtr)id, out AppWindowManager.RECT window))

@@ -206,7 +206,7 @@ namespace SharedUI
             if (string.IsNullOrEmpty(AuthCode))
                 return;
 
-            ClipboardService.SetText(string.Format(AppResource.CopyID_MsgFormat, AuthCode));
+            ClipboardService.SetText(AuthCode);
 
             tbCopy.IsVisible = true;
             Task.Run(() =>

@@ -43,6 +43,8 @@ namespace OBTARIO.SharedUI.MainUI
                 _viewModel.Message = msg;
             });
             controlLocalDeviceInfo.GetDeviceAuthCode();
+            // The share lists' first load, once the share list has loaded and so hears its LoadFinishedEvent.
+            controlLocalShareList.Loaded += (s, e) => SourceViewShareHelper.Instance.FristLoad();
             // Choosing a device of the history fills the connect box.
             controlHistoryList.SetRemoteInfo += controlRemoteDeviceConnect.SetRemoteInfo;
 
