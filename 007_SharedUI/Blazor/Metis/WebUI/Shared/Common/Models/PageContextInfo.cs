@@ -8,6 +8,6 @@ namespace Metis.WebUI.Shared.Common.Models
         public string SectionKey { get; set; }
         public string RegionKey { get; set; }
         public string XPath { get; set; }
-        public string Identity { get; set; }
+        public string Identity { get; set; } = string.Empty;
     }
 }
