@@ -795,6 +795,11 @@ namespace CommonRemoteControl
         public void Dispose()
         {
             CBHiddenWindow.ClipboardDataUpdated-= OnClipboardDataUpdated;
+            if (webRTCServer != null)
+            {
+                webRTCServer.Dispose();
+                webRTCServer = null;
+            }
         }
    
 
