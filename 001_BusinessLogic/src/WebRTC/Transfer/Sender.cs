@@ -365,10 +365,10 @@ namespace BusinessLogic.WebRTC.Transfer
                         this.SendMsgBack("", TransCMD.POST, full);
                     }
                     catch(Exception err) {
-                        // Rethrown so the outer handler maps it to a cause code; wrapping in a
-                        // plain Exception means every failure, even cancellation, lands in the
-                        // generic branch with cause 0.
-                        throw new Exception(err.ToString());
+                        // Rethrown so the outer handler maps it to a cause code; the original
+                        // type is kept, so cancellation and IO errors reach their own branches.
+                        TransUtils.LogTest($"[Sender-{SenderID}-{_fileName}] {err.GetType().Name}");
+                        throw;
                     }
 
                     finally
