@@ -373,7 +373,7 @@ namespace BusinessLogic.WebRTC.Transfer
         // 保存或更新任务（线程安全）
         public bool SaveOneTask(TransferTask sendTask, bool saveback)
         {
-            _taskSemaphore.WaitAsync(); // 获取锁（异步等待）
+            _taskSemaphore.Wait(); // 获取锁（同步等待）
             try
             {
                 //判断是否存在相同任务
@@ -443,7 +443,7 @@ namespace BusinessLogic.WebRTC.Transfer
         /// </summary>
         public void UpdateOneTask(TransferTask task, bool deleteOld, bool savaBack, TaskUpdateType updateType)
         {
-            _taskSemaphore.WaitAsync(); // 获取锁（异步等待）
+            _taskSemaphore.Wait(); // 获取锁（同步等待）
             try
             {
                 if (_taskList == null || _taskList.Count == 0)
@@ -503,7 +503,7 @@ namespace BusinessLogic.WebRTC.Transfer
         public bool RemoveOneTask(int taskID, bool saveHistory, bool saveBack, TaskUpdateType action)
         {
             TransferTask waitToSaveTask = null;
-            _taskSemaphore.WaitAsync();
+            _taskSemaphore.Wait();
             try
             {
                 if (_taskList == null || _taskList.Count == 0)
@@ -597,7 +597,7 @@ namespace BusinessLogic.WebRTC.Transfer
         // 更新任务进度
         internal void updateTaskParamsByID(byte runID, double progress, string speedStr, string leftTime, double totalSpeed, PointBelongType pointBelong)
         {
-             _taskSemaphore.WaitAsync();
+             _taskSemaphore.Wait();
             try
             {
                 //先更新传输页面下方的统计列表
