@@ -22,7 +22,7 @@ namespace BusinessLogic.WebRTC.Transfer.data
             get
             {
                 // Upload shows the source path locally; every other action shows the save path.
-                return TransAction == data.TransAction.Upload.ToString() ? FilePath : ToSavePath;
+                return TransAction == data.TransAction.Upload.ToString() ? GetFilePath() : GetToSavePath();
             }
         }
 
@@ -31,7 +31,7 @@ namespace BusinessLogic.WebRTC.Transfer.data
         {
             get
             {
-                return TransAction == data.TransAction.Upload.ToString() ? ToSavePath : FilePath;
+                return TransAction == data.TransAction.Upload.ToString() ? GetToSavePath() : GetFilePath();
             }
         }
        
