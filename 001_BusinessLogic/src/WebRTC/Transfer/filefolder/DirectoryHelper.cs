@@ -68,6 +68,10 @@ namespace BusinessLogic.WebRTC.Transfer.filefolder
                     {
                         parentPath = "/";
                     }
+                    if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) && parentPath.EndsWith(":"))
+                    {
+                        parentPath += @"\";
+                    }
                     path = parentPath;
                     System.Threading.Thread.Sleep(10);
                 }
@@ -366,9 +370,8 @@ namespace BusinessLogic.WebRTC.Transfer.filefolder
         {
             string rPath = "";
             var storeUserPath = GetMacStoreUserPath();
-            // Both Desktop and Documents paths map to Desktop here, so the else branch below is
-            // never taken.
-            if (path.Contains(storeUserPath + "/Desktop") || path.Contains(storeUserPath + "/Documents"))
+            // Desktop paths map to Desktop and Documents paths map to Documents.
+            if (path.Contains(storeUserPath + "/Desktop"))
             {
                 rPath = storeUserPath + "/Desktop";
             }
@@ -423,6 +426,13 @@ namespace BusinessLogic.WebRTC.Transfer.filefolder
 
 
         private static readonly object _lockObj2 = new object();
+        private static readonly EnumerationOptions _recursiveSkipInaccessible = new EnumerationOptions
+        {
+            RecurseSubdirectories = true,
+            IgnoreInaccessible = true,
+            MatchType = MatchType.Win32,
+            AttributesToSkip = 0
+        };
         /// <summary>
         /// Flattens a folder into all of its files plus its empty folders; the root is always added
         /// as the first empty-folder entry.
@@ -437,7 +447,7 @@ namespace BusinessLogic.WebRTC.Transfer.filefolder
                 try
                 {
                     // This is a lazy sequence, and the Count() call below walks the tree again.
-                    var allFiles = Directory.EnumerateFiles(remotePath, "*.*", SearchOption.AllDirectories);
+                    var allFiles = Directory.EnumerateFiles(remotePath, "*.*", _recursiveSkipInaccessible);
                     foreach (var file in allFiles)
                     {
                         FileInfo file1 = new FileInfo(file);
@@ -458,7 +468,7 @@ namespace BusinessLogic.WebRTC.Transfer.filefolder
                         Length = 0,
                         IsFile = false
                     });
-                    var allFolders = Directory.EnumerateDirectories(remotePath, "*", SearchOption.AllDirectories);
+                    var allFolders = Directory.EnumerateDirectories(remotePath, "*", _recursiveSkipInaccessible);
                     foreach (var folder in allFolders)
                     {
                         try
