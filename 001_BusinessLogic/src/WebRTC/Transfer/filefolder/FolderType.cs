@@ -121,9 +121,10 @@ namespace BusinessLogic.WebRTC.Transfer.filefolder
                 var normalizedUserPath = System.IO.Path.GetFullPath(userProfilePath)
                     .TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
             
-                // This is a plain prefix test, so a sibling such as "C:\Users\xy" also matches a
-                // profile of "C:\Users\x".
-                return normalizedPath.StartsWith(normalizedUserPath, StringComparison.OrdinalIgnoreCase);
+                // Matches the profile folder itself or anything below it; a sibling such as
+                // "C:\Users\xy" does not match a profile of "C:\Users\x".
+                return string.Equals(normalizedPath, normalizedUserPath, StringComparison.OrdinalIgnoreCase) ||
+                       normalizedPath.StartsWith(normalizedUserPath + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
             }
             catch
             {
