@@ -54,6 +54,7 @@ namespace BusinessLogic.WebRTC.Transfer.http
 
             long totalSent = 0;
             bool isSuccess = true;
+            bool streamOpened = false;
 
             if (NotifyGetBlock_eventHandlers.TryGetValue(remoteCamID, out var eventHandler))
             {
@@ -61,11 +62,10 @@ namespace BusinessLogic.WebRTC.Transfer.http
                 {
                     try
                     {
-                        // The loop runs only while one more full block still fits under Get-Size.
-                        // For example, with a block size of 4 and Get-Size 10 it stops at
-                        // totalSent 8, since 8 + 4 is not below 10, so the tail is never
-                        // requested.
-                        while (totalSent + VariableBlockReader._blockSize < needSendSize)
+                        streamOpened = true;
+                        // The loop runs until Get-Size bytes have been sent or the handler has no
+                        // more data.
+                        while (totalSent < needSendSize)
                         {
                             // Blocks on the handler's task; an exception from the handler lands in
                             // the catch below.
@@ -93,9 +93,10 @@ namespace BusinessLogic.WebRTC.Transfer.http
                 isSuccess = false;
             }
 
-            // The 500 status applies only when sending failed and fewer bytes than requested went
-            // out. Once chunks have been written, the status line has already been sent.
-            if (!isSuccess && totalSent < needSendSize)
+            // The 500 status applies only when the output stream was never opened, sending failed
+            // and fewer bytes than requested went out. Once the stream has been used, the status
+            // line has already been sent.
+            if (!isSuccess && !streamOpened && totalSent < needSendSize)
             {
                 hCtx.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
                 hCtx.Response.StatusDescription = "Incomplete data.";
@@ -135,6 +136,7 @@ namespace BusinessLogic.WebRTC.Transfer.http
 
             long totalSent = 0;
             bool isSuccess = true;
+            bool streamOpened = false;
 
             if (NotifyGetBlock_eventHandlers.TryGetValue(remoteCamID, out var eventHandler))
             {
@@ -142,7 +144,8 @@ namespace BusinessLogic.WebRTC.Transfer.http
                 {
                     try
                     {
-                        while (totalSent + VariableBlockReader._blockSize < needSendSize)
+                        streamOpened = true;
+                        while (totalSent < needSendSize)
                         {
                             // A handler that returns a null task makes this await throw, which is
                             // handled as a failed transfer.
@@ -171,7 +174,7 @@ namespace BusinessLogic.WebRTC.Transfer.http
                 isSuccess = false;
             }
 
-            if (!isSuccess && totalSent < needSendSize)
+            if (!isSuccess && !streamOpened && totalSent < needSendSize)
             {
                 TransUtils.LogError("GET: Transfer sent: Incomplete data.");
                 hCtx.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
