@@ -3,6 +3,7 @@ using TALRORO.Common.Util;
 using TALRORO.WindowsPhoneDataEntities.MOD;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 
@@ -63,7 +64,7 @@ namespace TALRORO.APILibrary.API
             // DateTime.MinValue means no time filter; the time is sent as month/day/year 24-hour
             // text.
             if (LastModifyTimeUTC!= DateTime.MinValue)//不设置默认为不判断
-                sX  = $"{sX}&lastModifyTimeInUTC={LastModifyTimeUTC.ToString("MM/dd/yyyy HH:mm:ss")}";
+                sX  = $"{sX}&lastModifyTimeInUTC={TALRORO.Common.Util.UriUtil.EscapeDataString(LastModifyTimeUTC.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture))}";
             sX = sX + "&wellanozip=true&Base64Encode=false";
             // The start time is reset here so the slow-request log below measures only this send.
             dtReqStart = DateTime.Now;
