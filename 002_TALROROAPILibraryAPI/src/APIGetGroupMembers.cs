@@ -60,6 +60,12 @@ namespace TALRORO.APILibrary.API
                     fRet.Description = DictUtil.GetResource("API.Error");
                 }
             }
+            if (!fRet.Result)
+            {
+                fres.Result = false;
+                fres.status = fRet.status;
+                fres.Description = fRet.Description;
+            }
             if (ActionCallback != null)
             {
                 ActionCallback.Invoke(fres);
