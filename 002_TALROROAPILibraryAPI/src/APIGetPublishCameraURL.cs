@@ -22,8 +22,8 @@ namespace TALRORO.APILibrary.API
         /// </summary>
         public override void SendRequestToServer()
         {
-            // The path parameter follows the base URL directly, with no "&" inserted between them.
-            string url = $"{GetBaseUrlWithSessionID(APIURLsPool.API_GetPublishUrl, false)}path={StringUtil.GetAPIEscapeDataString(cameraID)}";
+            // The path parameter follows the base URL, separated from it by "&".
+            string url = $"{GetBaseUrlWithSessionID(APIURLsPool.API_GetPublishUrl, false)}&path={StringUtil.GetAPIEscapeDataString(cameraID)}";
             BeginSendRequest(url, "");
         }
 
