@@ -58,6 +58,12 @@ namespace NativeRTCBridge
 
     public void Dispose()
     {
+      if (conductor != null)
+      {
+        NativeInterop.Stop(conductor);
+        conductor.Dispose();
+        conductor = null;
+      }
     }
 
     private int videoDefaultFps = 25;
