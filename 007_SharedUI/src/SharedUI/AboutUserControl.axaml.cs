@@ -7,12 +7,14 @@ using TALRORO.WindowsPhoneDataEntities.MOD;
 using SharedUI.Resource;
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Runtime.InteropServices;
 
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
+using Avalonia.VisualTree;
 using System.Runtime.InteropServices.ComTypes;
 using ReactiveUI;
 
@@ -47,7 +49,7 @@ namespace SharedUI
             this.CopyrightTextBlock.Text = string.Format(AppResource.AboutCopyYear,year.Year);
         }
 
-        private void CheckUpdateClick(object sender, RoutedEventArgs e)
+        private async void CheckUpdateClick(object sender, RoutedEventArgs e)
         {
             GeneralUserControl.VersionInfo vinfo = new GeneralUserControl.VersionInfo();
             TALRORO.APILibrary.API.APICheckVersion versionApi = null;
@@ -63,17 +65,18 @@ namespace SharedUI
                     mre.Set();
                 });
                 versionApi.SendRequestToServer();
-                // Blocks the calling thread until the request's callback sets the event; the
-                // fields read below are only taken after this returns.
-                mre.WaitOne();
+                // Waits on a worker thread, leaving the calling thread free, until the request's
+                // callback sets the event; the fields read below are only taken after this returns.
+                await Task.Run(() => mre.WaitOne());
             }
             catch (Exception ex)
             {
                 LogUtil.LogError(ex);
             }
             // Null only when the API object could not be constructed; if the request itself threw,
-            // the result fields are still read and reported.
-            if (versionApi == null)
+            // the result fields are still read and reported. Nothing is reported once this page has
+            // left its window (the window closed or another page shown) while the check ran.
+            if (versionApi == null || !this.IsAttachedToVisualTree())
             {
                 return;
             }
