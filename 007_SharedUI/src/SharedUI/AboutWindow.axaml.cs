@@ -7,6 +7,7 @@ using SharedUI.Resource;
 using TALRORO.APILibrary;
 
 using System.Threading;
+using System.Threading.Tasks;
 using TALRORO.APILibrary.API;
 using System.Runtime.InteropServices;
 using Avalonia.Media.Imaging;
@@ -86,7 +87,7 @@ namespace SharedUI
                 };
                 api.SendRequestToServer();
                 // Returns only after ActionCallback calls Set on the event.
-                mEvent.WaitOne();
+                await Task.Run(() => mEvent.WaitOne());
 
             }
             catch (Exception ex)
@@ -95,8 +96,9 @@ namespace SharedUI
             }
 
             // Only a throw from the constructor leaves api null. A throw after construction still
-            // falls through and reads whatever the api fields hold.
-            if (api == null)
+            // falls through and reads whatever the api fields hold. Nothing is shown once the
+            // window was closed while the check ran.
+            if (api == null || !IsVisible)
                 return;
    
 
