@@ -101,13 +101,13 @@ namespace SharedUI.ExtensionWindow
        public void AddShareToken(int hwnd,string tokenID,string remoteName)
        {
            // If the token is already recorded, the window it pointed to is told to drop its
-           // highlight before the record is moved to the new window. A token therefore stays tied
-           // to exactly one window.
+           // highlight, unless another token still points at it, before the record is moved to the
+           // new window. A token therefore stays tied to exactly one window.
            ProcessData data = _shareTokenList.FindWithTokenID(tokenID);
            if(data != null){
-               // Border listeners are notified only when someone subscribes. The token record
-               // itself is always updated.
-               if(UpdateAppWndBorderColorEvent != null){
+               // Border listeners are notified only when someone subscribes and no other token still
+               // points at the old window. The token record itself is always updated.
+               if(UpdateAppWndBorderColorEvent != null && !GetShareTokenList().Any(d => d != data && d.Hwnd == data.Hwnd)){
                    ProcessData  dataInDict = _processDict.Find(data.Hwnd);
                    if(dataInDict != null){
                        dataInDict.IsShare = false;
@@ -146,7 +146,7 @@ namespace SharedUI.ExtensionWindow
            _shareTokenList.Delete(token);
            // The highlight is cleared for the hwnd passed in, not for whichever window the token's
            // record held.
-           if(UpdateAppWndBorderColorEvent != null){
+           if(UpdateAppWndBorderColorEvent != null && !IsAppShared(hwnd)){
                ProcessData  data = _processDict.Find(hwnd);
                if(data != null){
                    data.IsShare = false;
