@@ -199,8 +199,8 @@ namespace SharedUI.Group
                         {
                             string jsonHistory = JsonConvert.SerializeObject(HistoryList.ToList());
                             // The JSON is placed inside a single-quoted JavaScript literal, so
-                            // single quotes are backslash-escaped first.
-                            jsonHistory = jsonHistory.Replace("'", "\\'");
+                            // backslashes and single quotes are backslash-escaped first.
+                            jsonHistory = jsonHistory.Replace("\\", "\\\\").Replace("'", "\\'");
                             ExecuteJavaScript(MD_WebView, $" setHistoryData('{jsonHistory}')");
                         }
                         LogUtil.LogInfo($"ManageDevices info 3 ############### --- {msg}:{HistoryList?.Count}");
