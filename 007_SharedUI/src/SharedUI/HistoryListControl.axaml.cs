@@ -45,8 +45,8 @@ public partial class HistoryListControl : UserControl
             string remoteCode = historyListViewModel.HistoryList[listBox.SelectedIndex].RemoteAuthCode;
             string password = historyListViewModel.HistoryList[listBox.SelectedIndex].RemotePassword;
             password = AppDataPath.Instance.DecryptPassword(password);
-            // Spaces are stripped from the stored access code before it is handed on; ConnectClick
-            // passes the code as stored.
+            // Spaces are stripped from the stored access code before it is handed on, as in
+            // ConnectClick.
             remoteCode = remoteCode.Replace(" ", string.Empty) ?? string.Empty;
             if (App.webRTCModel != null)
             {
@@ -152,6 +152,7 @@ public partial class HistoryListControl : UserControl
         string remoteCode = historyListViewModel.HistoryList[LBRemoteHistoryList.SelectedIndex].RemoteAuthCode;
         string password = historyListViewModel.HistoryList[LBRemoteHistoryList.SelectedIndex].RemotePassword;
         password = AppDataPath.Instance.DecryptPassword(password);
+        remoteCode = remoteCode.Replace(" ", string.Empty) ?? string.Empty;
         if (App.webRTCModel != null)
         {
             SetRemoteInfo?.Invoke(remoteCode, password);
