@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Avalonia.Collections;
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
@@ -104,7 +105,9 @@ public class TextStyler
         
         // Built on a separate TextBlock first so the target's old Inlines are replaced in one
         // step.
+        var inlines = new List<Inline>(shadowTextBlock.Inlines);
+        shadowTextBlock.Inlines.Clear();
         textBlock.Inlines.Clear();
-        textBlock.Inlines.AddRange(shadowTextBlock.Inlines);
+        textBlock.Inlines.AddRange(inlines);
     }
 }
