@@ -334,6 +334,11 @@ namespace SharedUI
             {
                 macPermissionControl.StopTimer();
             }
+            StorePermissionControl? storePermissionControl = Container.Child as StorePermissionControl;
+            if (storePermissionControl != null)
+            {
+                storePermissionControl.StopTimer();
+            }
             this.Close();
         }
 
