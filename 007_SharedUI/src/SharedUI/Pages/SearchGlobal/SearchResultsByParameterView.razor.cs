@@ -157,7 +157,7 @@ public class SearchResultsByParameterView : MPageManager
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenComponent<PageTitle>(0);
-            builder.AddAttribute(1, "ChildContent", (RenderFragment)(title => title.AddContent(0, "Model.TypeName")));
+            builder.AddAttribute(1, "ChildContent", (RenderFragment)(title => title.AddContent(0, Model.TypeName)));
             builder.CloseComponent();
 
             builder.OpenComponent<AuthorizeView>(2);
