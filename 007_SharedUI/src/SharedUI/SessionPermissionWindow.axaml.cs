@@ -382,6 +382,8 @@ namespace SharedUI
             // handlers call into those controls.
             ClearTimer();
 
+            TokenManager.Instance.ChangeVideoSourceFromViewCallBack -= ChangeVideoSourceFromViewCallBack;
+
             // clear SourceViewConverter
             SourceViewDynamicConverterManager.UnRegisterConverter(tokenID);
 
