@@ -63,7 +63,7 @@ namespace SharedUI
 
                 RefreshSourceViews();
 
-                while(_bFinishedRefeshSourceView) {
+                while(!_bFinishedRefeshSourceView) {
                     Thread.Sleep(100);
                 }
 
