@@ -34,7 +34,7 @@ namespace SharedUI.Shared.Common.BrowseAttributes
                 valueParsedToDecimal = 0.0M;
             }
 
-            value = Math.Round(valueParsedToDecimal, 1);
+            value = valueParsedToDecimal;
 
 
         }
