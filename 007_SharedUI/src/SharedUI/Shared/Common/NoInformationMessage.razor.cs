@@ -45,7 +45,8 @@ public class NoInformationMessage : ComponentBase
 
         // Splitting only on "\n" keeps any "\r" from "\r\n" text inside each line. Every line,
         // including the last, is followed by a br.
-        foreach (string line in Message.Split("\n", StringSplitOptions.None))
+        string message = string.IsNullOrEmpty(Message) ? Localizer["NoInformationMessage"] : Message;
+        foreach (string line in message.Split("\n", StringSplitOptions.None))
         {
             // Sequence numbers repeat on each pass of the loop, which Blazor allows, but items are
             // matched by position because there are no keys.
