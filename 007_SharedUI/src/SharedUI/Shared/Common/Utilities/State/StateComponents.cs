@@ -425,7 +425,7 @@ SetOrder
 Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck("asc"
 )
 );
-            __builder.AddAttribute(14, "ColOrderSelected", "ColOrderSelected");
+            __builder.AddAttribute(14, "ColOrderSelected", ColOrderSelected);
             __builder.AddAttribute(15, "Title", 
 Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(
 Title
@@ -452,7 +452,7 @@ SetOrder
 )
 )
 );
-            __builder.AddAttribute(23, "ColOrderSelected", "ColOrderSelected");
+            __builder.AddAttribute(23, "ColOrderSelected", ColOrderSelected);
             __builder.AddAttribute(24, "ColorBackground", "#8dc63f");
             __builder.AddAttribute(25, "OrderDirection", 
 Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck("desc"
