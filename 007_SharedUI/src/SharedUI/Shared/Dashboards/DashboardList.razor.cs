@@ -175,7 +175,7 @@ namespace SharedUI.Shared.Dashboards
             try
             {
                 string? query = JsonConvert.SerializeObject(DashboardCriteria);
-                string uri = "api/dashboard/?criteria=" + query;
+                string uri = "api/dashboard/?criteria=" + Uri.EscapeDataString(query);
                 Model = await HttpClient?.GetFromJsonAsync<DashboardVM>(uri);
                 _dashboardDtos = Model?.Dashboards;
                 State.DashboardCriteria.CurrentPageItems = _dashboardDtos.Count;
