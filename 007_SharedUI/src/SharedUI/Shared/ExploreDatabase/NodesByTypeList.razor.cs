@@ -118,8 +118,8 @@ namespace SharedUI.Shared.ExploreDatabase{
 
         async Task GetNodesByTypes()
         {
-            // LoadingFlag blocks a second request while one is in flight. It is cleared only at
-            // the end of a successful load, so an exception in the try leaves it set.
+            // LoadingFlag blocks a second request while one is in flight. It is cleared when the
+            // load ends, whether or not it succeeds.
             if(!NodesCriteria.LoadingFlag){
                 try{
                     NodesCriteria.LoadingFlag = true;
@@ -166,6 +166,22 @@ namespace SharedUI.Shared.ExploreDatabase{
                     // No token is available, so the user is sent to sign in instead of seeing an
                     // error.
                     exception.Redirect();
+                }
+                finally
+                {
+                    if (NodesCriteria.LoadingFlag)
+                    {
+                        // A failed load counts as done for this page, filter and order, so the
+                        // state change below does not start it again at once.
+                        CurrentPage = NodesCriteria.Page;
+                        NodesCriteria.NewFilter = false;
+                        NodesCriteria.NewOrder = false;
+                        NodesCriteria.LoadingFlag = false;
+                        NodesCriteria.isLoadingSearch = false;
+                        NodesCriteria.isSearchButtonDisabled = false;
+                        NodesCriteria.Processing = false;
+                        State?.StateChanged();
+                    }
                 }
             }
         }
@@ -221,10 +237,10 @@ namespace SharedUI.Shared.ExploreDatabase{
                 foreach (var node in Types)
                 {
                     // Builds initials from the first letter of each space-separated word. For
-                    // example, "Work Order Item" gives "WOI". A double space yields an empty word,
-                    // and Substring(0, 1) would throw on it.
+                    // example, "Work Order Item" gives "WOI". Empty words from extra spaces are
+                    // skipped.
                     var _initial = "";
-                    var words = node.TypeName.Split(" ", StringSplitOptions.None);
+                    var words = node.TypeName.Split(" ", StringSplitOptions.RemoveEmptyEntries);
                     for (var index = 0; index < words.Length; index++)
                     {
                         _initial += words[index].Substring(0, 1);
