@@ -166,13 +166,13 @@ namespace SharedUI.Shared.Help
             helpVm = new HelpVm();
 
             if (Node.TypeKey.Equals("HELP_PORTAL"))
-                helpVm.Header = Model.Attributes.Find(attr => attr.Key.Equals("HELP_HEADING")).Value;
+                helpVm.Header = Model.Attributes.Find(attr => attr.Key.Equals("HELP_HEADING"))?.Value;
             else
             {
-                helpVm.Header = Model.Attributes.Find(attr => attr.Key.Equals("HEADER")).Value;
-                helpVm.Files = Model.Attributes.Find(attr => attr.Key.Equals("ELECTRONIC_FILE")).Value;
+                helpVm.Header = Model.Attributes.Find(attr => attr.Key.Equals("HEADER"))?.Value;
+                helpVm.Files = Model.Attributes.Find(attr => attr.Key.Equals("ELECTRONIC_FILE"))?.Value;
             }
-            helpVm.Text = Model.Attributes.Find(attr => attr.Key.Equals("HELP_TEXT")).Value;
+            helpVm.Text = Model.Attributes.Find(attr => attr.Key.Equals("HELP_TEXT"))?.Value;
             Attribute = new AttributeDto();
             Attribute.NodeOid = Node.Oid;
             Attribute.Key = "ELECTRONIC_FILE";
