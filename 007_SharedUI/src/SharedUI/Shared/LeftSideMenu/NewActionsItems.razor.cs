@@ -58,9 +58,8 @@ namespace SharedUI.Shared.LeftSideMenu
 
         protected override void OnAfterRender(bool firstRender)
         {
-            // Methods must be set by now, because Methods.HomeMethodsDtos is read without a null
-            // check.
-            var allItems = Methods.HomeMethodsDtos.Select(m => m).ToList();
+            // Methods may still be null here, in which case there are no items to cache.
+            var allItems = Methods?.HomeMethodsDtos.Select(m => m).ToList() ?? new List<MethodDto>();
             var itemsCant = allMethods == null ? 0 : allMethods.Count();
             // allMethods only ever grows. A filtered list is never larger than the stored full
             // list, so filtering never shrinks the cache, but a replacement list with fewer items
