@@ -14,6 +14,7 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Metis.WebUI.Shared.Authentication;
 using Metis.Domain.Enums;
 using System.Text;
+using System.Threading;
 using Microsoft.JSInterop;
 
 namespace SharedUI.Shared;
@@ -30,6 +31,8 @@ public class MLocalStorage
         /// by all anonymous sessions.
         /// </summary>
         private string? _userNameB64 = null;
+
+        private static readonly SemaphoreSlim _controlSaveLock = new SemaphoreSlim(1, 1);
 
         public bool Enabled { get; set; }
         public MethodVM Model { get; set; }
@@ -96,12 +99,15 @@ public class MLocalStorage
             { return; }
 
            
+            await _controlSaveLock.WaitAsync();
+            try
+            {
             await LoadUserNameAsync();
 
             AutoSavedMethod MethodToSave = new AutoSavedMethod();
 
-            // Read, change, write: two saves running on the same key at once can lose one of the
-            // changes.
+            // Read, change, write: control saves run one at a time, so none of their changes is
+            // lost.
             var metodojson = await _localStorage.GetItemAsStringAsync($"{_userNameB64}_{methodOID}_{contextIdentity}");
             if (metodojson != null)
             {
@@ -121,6 +127,11 @@ public class MLocalStorage
 
             var jsonControls = Newtonsoft.Json.JsonConvert.SerializeObject(MethodToSave.Controls);
             await _localStorage.SetItemAsStringAsync($"{_userNameB64}_{methodOID}_{contextIdentity}", jsonControls);
+            }
+            finally
+            {
+                _controlSaveLock.Release();
+            }
         }
 
         /// <summary>
