@@ -11,7 +11,7 @@ namespace SharedUI.Shared.Methods.Controls.Common
 {
     /// <summary>
     /// Builds query strings and fetches control values and grid data. One dictionary is reused
-    /// across calls, so a key stays set until a later call overwrites it.
+    /// across calls; the grid query clears it before setting its own keys.
     /// </summary>
     public class MControlValueManager
     {
@@ -68,7 +68,7 @@ namespace SharedUI.Shared.Methods.Controls.Common
             
             // Example: methodOid 12, controlOid 0, contextXpath "/a b", contextIdentity "12_5" and
             // an empty filter give "methodOid=12&contextXpath=%2fa+b&contextIdentity=12_5".
-            return string.Join("&", _datosQuery.Where(x => !_defaults.Contains(x.Value.ToLower())).Select(x => x.Key + "=" + HttpUtility.UrlEncode(x.Value)).ToArray());
+            return string.Join("&", _datosQuery.Where(x => !_defaults.Contains(x.Value?.ToLower() ?? "")).Select(x => x.Key + "=" + HttpUtility.UrlEncode(x.Value)).ToArray());
         }
         public async Task<BrabeniaGridVm> GetGridControlValue(int methodOid, int controlOid, string contextIdentity)
         {
@@ -99,12 +99,13 @@ namespace SharedUI.Shared.Methods.Controls.Common
         private string GetBrabeniaGridQuery(int methodOid, int controlOid, string contextIdentity)
         {
             _datosQuery ??= new Dictionary<string, string>();
+            _datosQuery.Clear();
 
             _datosQuery["methodOid"] = methodOid.ToString();
             _datosQuery["controlOid"] = controlOid.ToString();
             _datosQuery["contextIdentity"] = contextIdentity;
 
-            return string.Join("&", _datosQuery.Where(x => !_defaults.Contains(x.Value.ToLower())).Select(x => x.Key + "=" + HttpUtility.UrlEncode(x.Value)).ToArray());
+            return string.Join("&", _datosQuery.Where(x => !_defaults.Contains(x.Value?.ToLower() ?? "")).Select(x => x.Key + "=" + HttpUtility.UrlEncode(x.Value)).ToArray());
         }
     }
 }
