@@ -67,7 +67,7 @@ public class MMGDate : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "span");
-        builder.AddAttribute(1, "class", "@Celda.GetValidationStyle()");
+        builder.AddAttribute(1, "class", Celda.GetValidationStyle());
         builder.OpenComponent<SfDatePicker<DateTime?>>(2);
         builder.AddAttribute(3, "Value", Valor);
         builder.AddAttribute(4, "OnBlur", EventCallback.Factory.Create<FocusEventArgs>(this, OnBlur));
@@ -164,7 +164,7 @@ public class MMGDate : ComponentBase
             case "max":
                 try
                 {
-                    fecha = Convert.ToDateTime(date);
+                    fecha = string.IsNullOrEmpty(date) ? DateTime.Now.AddYears(50) : Convert.ToDateTime(date);
 
                 }
                 catch {
@@ -207,10 +207,10 @@ public class MMGDate : ComponentBase
 
     private void ValidaCelda()
     {
-        // These conversions run before the null checks below; a null bound converts to
+        // These conversions run before the null checks below; a null or empty bound becomes
         // DateTime.MinValue and is then ignored by those checks.
-        var MinValue = Convert.ToDateTime(RowColumn.MinValue);
-        var MaxValue = Convert.ToDateTime(RowColumn.MaxValue);
+        var MinValue = string.IsNullOrEmpty(RowColumn.MinValue) ? DateTime.MinValue : Convert.ToDateTime(RowColumn.MinValue);
+        var MaxValue = string.IsNullOrEmpty(RowColumn.MaxValue) ? DateTime.MinValue : Convert.ToDateTime(RowColumn.MaxValue);
         var valor = Valor;
 
 
@@ -221,6 +221,7 @@ public class MMGDate : ComponentBase
         }
         else
         {
+            Celda.Valid = true;
 
             if (RowColumn.MinValue != null && RowColumn.MinValue != "")
             {
