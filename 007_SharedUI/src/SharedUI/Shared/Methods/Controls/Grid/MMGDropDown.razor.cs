@@ -165,11 +165,11 @@ public class MMGDropDown : ComponentBase
         builder.AddAttribute(13, "ValueExpression", expresionValor);
         builder.AddAttribute(14, "ChildContent", (RenderFragment)(contenido =>
         {
-            // The change event is typed on string whatever TValue is, so it always routes to the
-            // string overload of OnChange.
-            contenido.OpenComponent<DropDownListEvents<string, CatItem>>(15);
+            // The change event is typed on TValue to match the list, and OnChangeTyped passes it
+            // on to the string overload of OnChange.
+            contenido.OpenComponent<DropDownListEvents<TValue, CatItem>>(15);
             contenido.AddAttribute(16, "ValueChange",
-                EventCallback.Factory.Create<ChangeEventArgs<string, CatItem>>(this, new Action<ChangeEventArgs<string, CatItem>>(OnChange)));
+                EventCallback.Factory.Create<ChangeEventArgs<TValue, CatItem>>(this, new Action<ChangeEventArgs<TValue, CatItem>>(OnChangeTyped)));
             contenido.CloseComponent();
 
             contenido.OpenComponent<DropDownListFieldSettings>(17);
@@ -339,6 +339,15 @@ public class MMGDropDown : ComponentBase
         }
     }
 
+    private void OnChangeTyped<TValue>(ChangeEventArgs<TValue, CatItem> item)
+    {
+        OnChange(new ChangeEventArgs<string, CatItem>
+        {
+            Value = item.Value?.ToString(),
+            ItemData = item.ItemData
+        });
+    }
+
     /// <summary>
     /// Dictionary.Add throws on an existing key, so any old title is removed first. Empty text
     /// leaves the current title in place.
@@ -447,12 +456,12 @@ public class MMGDropDown : ComponentBase
         switch (ContentType)
         {
             case DataType.Entero:
-                // Limits are converted before the emptiness check, and a null limit converts to 0.
+                // A limit is converted only when it is set; an unset limit becomes 0.
                 // Conversion does not decide whether a limit applies; the null/empty tests below
                 // do.
                 var vi = Convert.ToInt32(Celda.EditedValue);
-                var minValuei = Convert.ToInt32(RowColumn.MinValue);
-                var maxValuei = Convert.ToInt32(RowColumn.MaxValue);
+                var minValuei = RowColumn.MinValue != null && RowColumn.MinValue != "" ? Convert.ToInt32(RowColumn.MinValue) : 0;
+                var maxValuei = RowColumn.MaxValue != null && RowColumn.MaxValue != "" ? Convert.ToInt32(RowColumn.MaxValue) : 0;
 
                 if (Celda.EditedValue.ToString().Trim() == "")
                 {
@@ -460,6 +469,7 @@ public class MMGDropDown : ComponentBase
                 }
                 else
                 {
+                    Celda.Valid = true;
                     // The min message is written even when the value passes. It is cleared at the
                     // end whenever the cell is valid, so it only shows on failure.
                     if (RowColumn.MinValue != null && RowColumn.MinValue != "")
@@ -489,8 +499,8 @@ public class MMGDropDown : ComponentBase
             case DataType.NumeroDoble:
             case DataType.Dinero:
                 var vd = Convert.ToDouble(Celda.EditedValue);
-                var minValued = Convert.ToDouble(RowColumn.MinValue);
-                var maxValued = Convert.ToDouble(RowColumn.MaxValue);
+                var minValued = RowColumn.MinValue != null && RowColumn.MinValue != "" ? Convert.ToDouble(RowColumn.MinValue) : 0;
+                var maxValued = RowColumn.MaxValue != null && RowColumn.MaxValue != "" ? Convert.ToDouble(RowColumn.MaxValue) : 0;
 
                 if (Celda.EditedValue.ToString().Trim() == "")
                 {
@@ -498,6 +508,7 @@ public class MMGDropDown : ComponentBase
                 }
                 else
                 {
+                    Celda.Valid = true;
                     if (RowColumn.MinValue != null && RowColumn.MinValue != "")
                     {
                         Celda.Valid = vd < minValued ? false : true;
