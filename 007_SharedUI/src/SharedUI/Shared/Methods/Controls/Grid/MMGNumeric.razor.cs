@@ -347,6 +347,7 @@ namespace SharedUI.Shared.Methods.Controls.Grid
             
             else
             {
+                Celda.Valid = true;
                 if (RowColumn.MinValue != null && RowColumn.MinValue != "")
                 {
                     Celda.Valid = valor < Min ? false : true;
