@@ -175,7 +175,7 @@ namespace SharedUI.Shared.Methods.Controls.Grid
             {
                 if (int.TryParse(RowColumn.MinValue, out int minLength))
                 {
-                    if (value.Length < minLength)
+                    if (value.Length < minLength && (value != "" || RowColumn.Required))
                     {
                         Celda.Valid = false;
                         Celda.ValidationMessage = $"{Localizer[$"This field must be contain at least {minLength} characters."]}";
