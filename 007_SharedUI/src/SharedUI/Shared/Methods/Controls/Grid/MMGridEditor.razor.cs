@@ -219,7 +219,8 @@ namespace SharedUI.Shared.Methods.Controls.Grid
 
                     State.SetSavingGrid(false);
                     // The local copy is refreshed even when nothing was saved or the save failed.
-                    await MethodStorage?.AutoSaveHandler(MethodContext?.Identity, MetisGrid, Control?.Key);
+                    if (MethodStorage != null)
+                        await MethodStorage.AutoSaveHandler(MethodContext?.Identity, MetisGrid, Control?.Key);
 
                     await OnCompleteGridSaved.InvokeAsync();
 
@@ -334,7 +335,8 @@ namespace SharedUI.Shared.Methods.Controls.Grid
                                 // status skips validation and auto-save.
                                 IsLoadingAction = false;
                                 await ValidateDirtyValidRows();
-                                await MethodStorage?.AutoSaveHandler(MethodContext?.Identity, MetisGrid, Control?.Key);
+                                if (MethodStorage != null)
+                                    await MethodStorage.AutoSaveHandler(MethodContext?.Identity, MetisGrid, Control?.Key);
                             }
                         }
                         break;
@@ -359,11 +361,12 @@ namespace SharedUI.Shared.Methods.Controls.Grid
                                 {
                                     // On a rejected save this returns early, so Status and the
                                     // trailing SetSavingGrid(false) are skipped. Saving state
-                                    // stays whatever it was.
+                                    // is cleared before returning.
                                     if (!workflowResult.HasAnAcceptableStatus())
                                     {
                                         await ProcessWFRowMessages(rowToSave, workflowResult);
                                         rowToSave.ActionIsExecuting = false;
+                                        State.SetSavingGrid(false);
                                         return;
                                     }
                                     else
@@ -383,7 +386,8 @@ namespace SharedUI.Shared.Methods.Controls.Grid
                                     rowToSave.ActionIsExecuting = false;
                                     State.SetSavingGrid(false);
                                 }
-                                await MethodStorage?.AutoSaveHandler(MethodContext?.Identity, MetisGrid, Control?.Key);
+                                if (MethodStorage != null)
+                                    await MethodStorage.AutoSaveHandler(MethodContext?.Identity, MetisGrid, Control?.Key);
                                 await OnCompleteGridSaved.InvokeAsync();
                                 
                             }
@@ -859,7 +863,8 @@ namespace SharedUI.Shared.Methods.Controls.Grid
             {
                 if (!IsReadOnlyControl)
                 {
-                    await MethodStorage?.AutoSaveHandler(MethodContext?.Identity, MetisGrid, Control?.Key);
+                    if (MethodStorage != null)
+                        await MethodStorage.AutoSaveHandler(MethodContext?.Identity, MetisGrid, Control?.Key);
                 }
             }
         }
@@ -872,7 +877,8 @@ namespace SharedUI.Shared.Methods.Controls.Grid
                 {
                     if (!IsReadOnlyControl)
                     {
-                        await MethodStorage?.AutoSaveHandler(MethodContext?.Identity, MetisGrid, Control?.Key);
+                        if (MethodStorage != null)
+                            await MethodStorage.AutoSaveHandler(MethodContext?.Identity, MetisGrid, Control?.Key);
                     }
                 }
             }
@@ -1217,11 +1223,11 @@ namespace SharedUI.Shared.Methods.Controls.Grid
                                 // The result stays false once any row fails. The rows after it are
                                 // still attempted, but only each row's own success decides whether
                                 // that row is undirtied.
-                                savedRowsResult = savedRowsResult && wfm != null && wfm.HasAnAcceptableStatus();
-                                // This checks the running result, not this row's result, so after
-                                // one failure every later row takes this branch even when it was
-                                // saved.
-                                if (!savedRowsResult)
+                                var rowSaved = wfm != null && wfm.HasAnAcceptableStatus();
+                                savedRowsResult = savedRowsResult && rowSaved;
+                                // This checks this row's own result, so a saved row is finalized
+                                // even after an earlier failure.
+                                if (!rowSaved)
                                 {
                                     await ProcessWFRowMessages(row, wfm);
                                 }
@@ -1236,6 +1242,7 @@ namespace SharedUI.Shared.Methods.Controls.Grid
                         catch (Exception e)
                         {
                             Exception ex = e;
+                            savedRowsResult = false;
                             continue;
                         }
                         finally
@@ -1272,8 +1279,9 @@ namespace SharedUI.Shared.Methods.Controls.Grid
                                 row.ActionIsExecuting = true;
                                 StateHasChanged();
                                 var wfm = await SaveRowResultAsync(row);
-                                savedRowsResult = savedRowsResult && wfm != null && wfm.HasAnAcceptableStatus();
-                                if (!savedRowsResult)
+                                var rowSaved = wfm != null && wfm.HasAnAcceptableStatus();
+                                savedRowsResult = savedRowsResult && rowSaved;
+                                if (!rowSaved)
                                 {
                                     await ProcessWFRowMessages(row, wfm);
                                 }
@@ -1288,6 +1296,7 @@ namespace SharedUI.Shared.Methods.Controls.Grid
                         catch (Exception e)
                         {
                             Exception ex = e;
+                            savedRowsResult = false;
                             continue;
                         }
                         finally
