@@ -280,7 +280,7 @@ namespace SharedUI.Shared.Methods.Controls.Grid
             if (ExecuteGlobalAction is not null)
             {
                 _currentAction = ExecuteGlobalAction;
-                await JS.ElementClick($"#mm-multiple-control-meditor-btn-modal-open-{Control.ClientId}");    
+                await RowActionHandler(ExecuteGlobalAction);
                 await OnGlobalActionExecuted.InvokeAsync();
             }
             else 
