@@ -124,7 +124,7 @@ public class MMBaseControl : ComponentBase, IDisposable
 
         // IsLoading brackets the server call so the markup can show a loading state while it runs.
         BControl.IsLoading = true;
-        string filter = triggerValue.ToString();
+        string filter = triggerValue?.ToString();
         await LoadValueAsync(BControl.MethodOid, BControl.Oid, filter, State?.CurrentContext?.XPath, State?.CurrentContext?.Identity);
         BControl.IsLoading = false;
 
@@ -221,7 +221,7 @@ public class MMBaseControl : ComponentBase, IDisposable
     /// script access under "{MethodOid}_{Key}", so MethodOid 12 and Key "name" give "12_name".
     /// </summary>
     protected override async Task OnAfterRenderAsync(bool firstRender) {
-        if (firstRender) {
+        if (firstRender && BControl != null) {
             BControl.IsLoading = false;
             StateHasChanged();
             await JS.AddControlKeyToDotNetReference(BControl.Prefix, BControl.ClientId, $"{BControl.MethodOid}_{BControl.Key}");
