@@ -46,7 +46,7 @@ public class MMDatePickerControl : MMBaseControl
         if (Control != null && !Control.ValueString.IsUseful())
             SelectedDate = GetValidNullableDateTime(Control?.DefaultValue);
 
-        _ariaLabel = Control?.DisplayName + " " + ((Control?.Required ?? false) ? Localizer["required"] : string.Empty) + ", date format: yyyy-MM-dd.";
+        _ariaLabel = Control?.DisplayName + " " + ((Control?.Required ?? false) ? Localizer["required"] : string.Empty) + ", date format: " + _format + ".";
 
         await LoadContextValue();
         // A control that observes others stays not loaded until LoadControlValueAsync runs for it.
