@@ -70,11 +70,14 @@ public class MMDateRangeControl : ComponentBase, IDisposable
         _ariaDescribedBy = Control?.DisplayName + "-error";
         // The delegate is kept in a field so Dispose can unsubscribe this same instance. A new
         // lambda there would not match.
-        _valueChangedHandler = async (s, e) => await ControlValueChanged(s, e);
-        Control.ValueChanged += _valueChangedHandler;
-        // The control counts as loaded only when it observes no other control. Otherwise it waits
-        // for a linked field to push a value.
-        Control.Loaded = !MethodStorage.Model.IsObserverOfAnyControl(Control);
+        if (Control != null)
+        {
+            _valueChangedHandler = async (s, e) => await ControlValueChanged(s, e);
+            Control.ValueChanged += _valueChangedHandler;
+            // The control counts as loaded only when it observes no other control. Otherwise it waits
+            // for a linked field to push a value.
+            Control.Loaded = !MethodStorage.Model.IsObserverOfAnyControl(Control);
+        }
     }
 
     private bool IsReadOnly()
@@ -195,7 +198,7 @@ public class MMDateRangeControl : ComponentBase, IDisposable
     }
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (firstRender)
+        if (firstRender && Control != null)
         {
             // The .NET reference is created once, after the first render, when the element with
             // ClientId exists for script registration. Dispose releases it.
