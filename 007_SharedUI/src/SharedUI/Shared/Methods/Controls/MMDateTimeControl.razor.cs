@@ -51,7 +51,8 @@ namespace SharedUI.Shared.Methods.Controls
             await LoadContextValue();
             // A control that observes another control starts unloaded. LoadControlValueAsync marks
             // it loaded once its value has been fetched.
-            Control.Loaded = !MethodStorage.Model.IsObserverOfAnyControl(Control);
+            if (Control != null)
+                Control.Loaded = !MethodStorage.Model.IsObserverOfAnyControl(Control);
         }
 
         protected async override Task LoadControlValueAsync(object triggerValue, bool isSearch = false)
@@ -73,7 +74,7 @@ namespace SharedUI.Shared.Methods.Controls
             }
             else
             {
-                if (Control != null && Control.DefaultValue.IsUseful())
+                if (Control != null && Control.DefaultValue.IsUseful() && !Control.ValueString.IsUseful())
                 {
                     Control.ValueString = Control.DefaultValue.ToString();
                     SelectedDate = GetValidNullableDateTime(Control?.ValueString);
