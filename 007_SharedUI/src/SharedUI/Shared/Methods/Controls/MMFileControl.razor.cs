@@ -225,7 +225,18 @@ namespace SharedUI.Shared.Methods.Controls
             _isLoading = true;
 
             // get the files selected by the browser, max is 10 files selected
-            IReadOnlyList<IBrowserFile> selectedFiles = e.GetMultipleFiles(10);
+            IReadOnlyList<IBrowserFile> selectedFiles;
+            try
+            {
+                selectedFiles = e.GetMultipleFiles(10);
+            }
+            catch (InvalidOperationException ex)
+            {
+                ToastService.ShowWarning(ex.Message);
+                _isLoading = false;
+                StateHasChanged();
+                return;
+            }
 
             //files with 0 length, invalid
             List<IBrowserFile> invalidSizeFiles = new List<IBrowserFile>();
