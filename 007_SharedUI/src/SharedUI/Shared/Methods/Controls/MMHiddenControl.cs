@@ -11,6 +11,7 @@ namespace SharedUI.Shared.Methods.Controls
     public class MMHiddenControl : MMBaseControl
     {
         public DotNetObjectReference<MMHiddenControl> RefControl;
+        private bool changeTriggered;
         #region Inject
         [Inject] IStringLocalizer<SharedUI.Localization.Resources> Localizer { get; set; }
         private HiddenControl Control { get; set; }
@@ -21,7 +22,6 @@ namespace SharedUI.Shared.Methods.Controls
             await base.OnInitializedAsync();
 
             Control = (HiddenControl)BControl;
-            OnLoadControlJs();
             // Loaded starts false only when the model reports this control as an observer of
             // another control; LoadControlValueAsync then sets it true once the value arrives.
             Control.Loaded = !MethodStorage.Model.IsObserverOfAnyControl(Control);
@@ -41,7 +41,13 @@ namespace SharedUI.Shared.Methods.Controls
         {
             // Fires a DOM change event on the element whose id is ClientId, so listeners on the
             // hidden input run even though the user never edits it.
-            await this.JS.InvokeVoidAsync("mmJs.dotNetHelper.trigger", "#" + Control.ClientId, "change");
+            try
+            {
+                await this.JS.InvokeVoidAsync("mmJs.dotNetHelper.trigger", "#" + Control.ClientId, "change");
+            }
+            catch (Exception)
+            {
+            }
         }
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
@@ -50,6 +56,11 @@ namespace SharedUI.Shared.Methods.Controls
             // из-за переотрисовки.
             // После завершения инициализации мы вызываем для него базовый метод,
             // чтобы маркер работал только в первый раз.
+            if (!changeTriggered && Control != null)
+            {
+                changeTriggered = true;
+                OnLoadControlJs();
+            }
             if (firstRender)
             {
                 RefControl = DotNetObjectReference.Create(this);
