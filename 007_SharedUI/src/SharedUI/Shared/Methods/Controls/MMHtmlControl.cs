@@ -98,6 +98,7 @@ namespace SharedUI.Shared.Methods.Controls
             await base.OnInitializedAsync();
             Control = (HtmlControl)BControl;
             LoadContextValue();
+            first = false;
 
             // As in the hidden control, a control observing another starts unloaded until
             // LoadControlValueAsync completes.
@@ -171,8 +172,8 @@ namespace SharedUI.Shared.Methods.Controls
 
                 this.characteresCount = clearText.Length;
 
-                // The flag "first" is never cleared in this class, so while it stays true a
-                // required field is never marked invalid here.
+                // The flag "first" is cleared once the context value has loaded, so a required
+                // field is not marked invalid while that initial value is set.
                 if (Control.Required)
                 {
 
