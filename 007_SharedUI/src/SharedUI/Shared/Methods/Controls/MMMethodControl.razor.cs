@@ -286,8 +286,8 @@ namespace SharedUI.Shared.Methods.Controls
                                 content.OpenComponent<MMMethodControlsManager>(45);
                                 content.AddAttribute(46, "Oid", _currentAction.MethodOid);
                                 // NodeOid is never assigned when actions are built in
-                                // BuildControls, and _currentNodeOid is not used here.
-                                content.AddAttribute(47, "NodeId", _currentAction.NodeOid);
+                                // BuildControls, so the node oid parsed from the context is used.
+                                content.AddAttribute(47, "NodeId", _currentNodeOid);
                                 content.AddAttribute(48, "ContextIdentity", State.CurrentContext.Identity);
                                 content.AddAttribute(49, "ContextXpath", State.CurrentContext.XPath);
                                 content.AddAttribute(50, "AddtoBreadcrum", false);
