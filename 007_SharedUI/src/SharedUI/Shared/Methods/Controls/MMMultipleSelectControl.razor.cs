@@ -66,9 +66,10 @@ namespace SharedUI.Shared.Methods.Controls
             if (Control == null || Control?.ControlValue == null)
                 return Task.CompletedTask;
 
-            // The null check above covers only ControlValue; a missing catalog or values list
-            // still throws in the sort below.
+            // A missing catalog or values list leaves the items untouched.
             var items = Control?.ControlValue?.catalog?.values;
+            if (items == null)
+                return Task.CompletedTask;
             items = items.OrderByDescending(i => i.Selected).ThenBy(i => i.Text).ToList();
 
             Control.Values = items.Select(v => new SelectListItem
@@ -240,8 +241,9 @@ namespace SharedUI.Shared.Methods.Controls
             {
                 item.Selected = true;
             }
-            // ValueString is not rebuilt here; it stays in sync only if the value-changed
-            // notification reaches ControlValueChanged.
+            // ValueString is rebuilt here without an auto-save, so the value-changed notification
+            // carries the new selection.
+            SetValueString(false);
             Control.NotifyValueChanged();
             StateHasChanged();
         }
