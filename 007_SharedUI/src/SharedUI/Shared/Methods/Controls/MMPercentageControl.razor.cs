@@ -77,7 +77,7 @@ namespace SharedUI.Shared.Methods.Controls
                     {
                         if (double.TryParse(Control?.ControlValue.item.value, out double val))
                         {
-                            Value = val;
+                            Value = val * 100;
                             Control.ValueString = ToPercentageValueString(val);
                         }
                     }
@@ -89,7 +89,7 @@ namespace SharedUI.Shared.Methods.Controls
                 {
                     if (double.TryParse(Control.DefaultValue.ToString(), out double val))
                     {
-                        Value = val;
+                        Value = val * 100;
                         Control.ValueString = ToPercentageValueString(val);
                     }
                 }
@@ -124,9 +124,13 @@ namespace SharedUI.Shared.Methods.Controls
         }
         protected void LocalChangingValue(ChangeEventArgs e)
         {
-            // Typed text is stored as a fraction. Example: "25" becomes "0.25". Text that is not a
-            // number throws here.
-            Control.ValueString = Convert.ToString(Convert.ToDouble(e.Value.ToString()) / 100);
+            // Typed text is kept as the displayed percentage; AutoSaveControl saves it as a fraction.
+            // Example: "25" is saved as "0.25". Text that is not a number is ignored here.
+            if (!double.TryParse(e.Value?.ToString()?.Replace("%", "").Trim(), out double typed))
+            {
+                return;
+            }
+            Control.ValueString = typed.ToString();
             AutoSaveControl();
 
         }
@@ -142,9 +146,10 @@ namespace SharedUI.Shared.Methods.Controls
             {
                 // The division by 100 is done on a clone, so that the bound control keeps its own
                 // ValueString while the saved copy holds value / 100. Example: "50" is saved as
-                // "0.5".
+                // "0.5", and an emptied field is saved empty.
                 var controlclone = Control.Clone();
-                controlclone.ValueString = Convert.ToString(Convert.ToDouble(controlclone.ValueString) / 100);
+                if (!string.IsNullOrEmpty(controlclone.ValueString))
+                    controlclone.ValueString = Convert.ToString(Convert.ToDouble(controlclone.ValueString) / 100);
                 MethodStorage?.AutoSaveHandler(Parameters?.MethodContext?.Identity, controlclone);
             }
 
