@@ -138,11 +138,13 @@ namespace SharedUI.Shared.Methods.Controls
         public override async Task SetVal(object value)
         {
             // Matches case-insensitively by comparing lowercased strings, so "YES" selects the
-            // item with value "yes". This only marks the match; other Selected flags are left as
-            // they are.
+            // item with value "yes". Other Selected flags are cleared before the match is marked.
             var newValue = Control?.ControlValue?.catalog?.values.FirstOrDefault(v => v.Value.ToLower().Equals(value.ToString().ToLower()));
             if (newValue != null)
+            {
+                Control.ControlValue.catalog.values.ForEach(v => v.Selected = false);
                 newValue.Selected = true;
+            }
 
             await base.SetVal(value);
         }
@@ -161,11 +163,13 @@ namespace SharedUI.Shared.Methods.Controls
         public override void SelectListItem(int index)
         {
             // ElementAt throws for an index below 0 or at or above ListCount. Other selected items
-            // are not cleared, and nothing is saved.
+            // are cleared, and nothing is saved.
             var catalog = Control.ControlValue.catalog.values.ElementAt(index);
             if (catalog != null)
             {
+                Control.ControlValue.catalog.values.ForEach(v => v.Selected = false);
                 catalog.Selected = true;
+                Control.ValueString = catalog.Value;
             }
             StateHasChanged();
         }
