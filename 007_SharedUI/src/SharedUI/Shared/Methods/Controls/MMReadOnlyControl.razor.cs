@@ -108,8 +108,8 @@ namespace SharedUI.Shared.Methods.Controls
                 case "MONEY":
                 case "NUMERIC":
                 case "PERCENTAGE":
-                    // Numeric kinds are formatted with 2 here, whatever DecimalDigits holds.
-                    result = itemValue.GetValueStringFormatted(datatype, true, 2);
+                    // Numeric kinds are formatted with the control's DecimalDigits.
+                    result = itemValue.GetValueStringFormatted(datatype, true, Control.DecimalDigits);
                     break;
 
                 default:
