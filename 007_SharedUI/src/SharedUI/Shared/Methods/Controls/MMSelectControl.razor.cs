@@ -276,7 +276,10 @@ namespace SharedUI.Shared.Methods.Controls
                 {
                     currentValue = new Values() { Value = value.ToString(), Text = queryparameters["itemtext"] };
                     Control.ControlValue.catalog.values.Add(currentValue);
-                    Elements.Add(currentValue);
+                    if (!ReferenceEquals(Elements, Control.ControlValue.catalog.values))
+                    {
+                        Elements.Add(currentValue);
+                    }
                 }
             }
 
@@ -316,15 +319,22 @@ namespace SharedUI.Shared.Methods.Controls
 
 
         [JSInvokable("SelectListItem")]
-        public override void SelectListItem(int index)
+        public override async void SelectListItem(int index)
         {
             var value = Elements.ElementAt(index);
             if (value != null)
             {
+                foreach (var element in Elements)
+                {
+                    element.Selected = false;
+                }
                 value.Selected = true;
+                Control.ValueString = value.Value;
+                Control.ReadOnlyValue = value.Text;
+                ReadonlyValue = value.Text;
             }
 
-            Control.NotifyValueChanged();
+            await Control.NotifyValueChanged();
 
             StateHasChanged();
         }
