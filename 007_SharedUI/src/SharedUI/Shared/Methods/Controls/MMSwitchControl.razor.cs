@@ -31,6 +31,7 @@ public class MMSwitchControl: MMBaseControl
 
     void SetValueString()
     {
+        bool.TryParse(Control.ValueString, out CheckValue);
         CheckValue = !CheckValue;
         Control.ValueString = CheckValue.ToString();
         AutoSaveControl();
@@ -39,6 +40,7 @@ public class MMSwitchControl: MMBaseControl
     protected override async Task LoadControlValueAsync(object triggerValue, bool isSearch = false)
     {
         await base.LoadControlValueAsync(triggerValue, isSearch);
+        bool.TryParse(Control.ValueString, out CheckValue);
         Control.Loaded = true;
     }
 
