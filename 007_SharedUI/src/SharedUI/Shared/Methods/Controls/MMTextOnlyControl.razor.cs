@@ -7,6 +7,7 @@ using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using Metis.Domain.Common.Controls;
 using Metis.Domain.Common.Extensions;
+using Metis.WebUI.Shared.Services.Sanitizers;
 using SharedUI.Helpers;
 using SharedUI.Localization;
 using SharedUI.Shared.Common;
@@ -16,6 +17,9 @@ using System.Text.RegularExpressions;
 public class MMTextOnlyControl: MMBaseControl
 {
     private TextOnlyControl Control { get; set; } = null!;
+
+    [Inject]
+    private HtmlSanitizerService Sanitizer { get; set; } = null!;
 
     public DotNetObjectReference<MMTextOnlyControl>? RefControl;
     private ElementReference elementTextOnly;
@@ -69,7 +73,9 @@ public class MMTextOnlyControl: MMBaseControl
                 }
                 else
                 {
-                    value = value.ToString().Replace(Environment.NewLine, "<br/>");
+                    // Markup is written as HTML, so it is sanitized first: event handlers and
+                    // script links are removed, formatting and plain links are kept.
+                    value = Sanitizer.Sanitize(value.ToString().Replace(Environment.NewLine, "<br/>"), "");
                     await JS.InvokeVoidAsync("SetInnerHtml", $"#{identifier}", value);
                 }
             }
