@@ -53,9 +53,9 @@ public class MMTimePickerControl : MMBaseControl, IDisposable
 
     private void SetValueString()
     {
-        // A null time gives an empty string here, because Nullable<T>.ToString returns "" when it
-        // has no value.
-        Control.ValueString = TimeValue.ToString();
+        // A null time gives an empty string here, and a set time is written in the invariant
+        // 24-hour layout.
+        Control.ValueString = TimeValue?.ToString(TimeFormat, CultureInfo.InvariantCulture) ?? string.Empty;
         AutoSaveControl();
     }
 
