@@ -156,17 +156,18 @@ public class MMTreeControl : MMBaseControl
 
     /// <summary>
     /// A parent becomes selected only when every direct child is selected, and otherwise it is
-    /// deselected. Contains stops its key being added twice. This runs only for nodes that have at
-    /// least one child.
+    /// deselected. Its key is added or removed only when its own state changes. This runs only for
+    /// nodes that have at least one child.
     /// </summary>
     private void UpdateSelectParentNode(TreeNode treeNode)
     {
         var count = treeNode.Nodes.Count(n => n.IsSelected);
+        var wasSelected = treeNode.IsSelected;
 
         if (count == treeNode.Nodes.Count)
         {
             treeNode.IsSelected = true;
-            if (!nodesKey.Contains("|" + treeNode.Key))
+            if (!wasSelected)
             {
                 nodesKey.Add("|" + treeNode.Key);
             }
@@ -174,7 +175,10 @@ public class MMTreeControl : MMBaseControl
         else
         {
             treeNode.IsSelected = false;
-            nodesKey.Remove("|" + treeNode.Key);
+            if (wasSelected)
+            {
+                nodesKey.Remove("|" + treeNode.Key);
+            }
         }
     }
 
