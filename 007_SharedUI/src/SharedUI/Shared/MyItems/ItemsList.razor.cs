@@ -71,7 +71,7 @@ namespace SharedUI.Shared.MyItems
                     State.StateChanged();
 
                     (Nodes) = await Http.GetFromJsonAsync<MyItemsVM>("api/myitems/getmyitems?" +
-                        $"criteria={JsonConvert.SerializeObject(ItemsCriteria)}");
+                        $"criteria={Uri.EscapeDataString(JsonConvert.SerializeObject(ItemsCriteria))}");
 
                     Items = Nodes.Items;
 
@@ -100,6 +100,22 @@ namespace SharedUI.Shared.MyItems
                 catch (AccessTokenNotAvailableException exception)
                 {
                     exception.Redirect();
+                }
+                finally
+                {
+                    if (ItemsCriteria.LoadingFlag)
+                    {
+                        // A failed fetch counts as done for this page, filter and order, so the
+                        // state change below does not start it again at once.
+                        CurrentPage = ItemsCriteria.Page;
+                        ItemsCriteria.NewFilter = false;
+                        ItemsCriteria.NewOrder = false;
+                        ItemsCriteria.LoadingFlag = false;
+                        ItemsCriteria.isLoadingSearch = false;
+                        ItemsCriteria.isSearchButtonDisabled = false;
+                        ItemsCriteria.Processing = false;
+                        State.StateChanged();
+                    }
                 }
             }
         }
