@@ -500,12 +500,17 @@ namespace SharedUI.Shared.MyTasks
                 disabledButtonOk = false;
                 disabledButtonCancel = false;
             }
+            catch (AccessTokenNotAvailableException exception)
+            {
+                exception.Redirect();
+            }
             catch (Exception)
             {
                 _showLoader = false;
                 showButtonClose = true;
                 disabledButtonOk = false;
                 disabledButtonCancel = false;
+                toastService.ShowError(unExpectedErrorAtServer);
             }
         }
 
