@@ -54,7 +54,20 @@ public partial class NewActions : ComponentBase
         {
             // Reloaded on every open so the list matches the server at that moment. Closing sends
             // no request.
-            _methods = await Http.GetFromJsonAsync<MethodVm>($"api/homemethods");
+            try
+            {
+                _methods = await Http.GetFromJsonAsync<MethodVm>($"api/homemethods");
+            }
+            catch (AccessTokenNotAvailableException exception)
+            {
+                ShowModal = false;
+                exception.Redirect();
+                return;
+            }
+            catch (HttpRequestException)
+            {
+                ShowModal = false;
+            }
         }
         // Render first so the dialog's search input exists when focusOn runs. On close, focus goes
         // back to the New button.
