@@ -155,6 +155,14 @@ public partial class SearchResultsList : ComponentBase
             {
                 exception.Redirect();
             }
+            catch (Exception)
+            {
+                // A failed search counts as done for this page, so the state change below does
+                // not start it again at once.
+                CurrentPage = SearchCriteria.Page;
+                ResetSearchProcess();
+                State.StateChanged();
+            }
         }
     }
 
