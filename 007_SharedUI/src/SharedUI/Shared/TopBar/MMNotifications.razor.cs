@@ -143,11 +143,18 @@ namespace SharedUI.Shared.TopBar
         /// </summary>
         protected override  async void OnInitialized()
         {
-            await EnsureRealTimeFeatureIsOn();
-            if (realTimeFeatureIsOn)
+            try
             {
-                await FetchNotifications();
-                _hubConnection = await HubSubscription(NavigationManager, TokenProvider);
+                await EnsureRealTimeFeatureIsOn();
+                if (realTimeFeatureIsOn)
+                {
+                    await FetchNotifications();
+                    _hubConnection = await HubSubscription(NavigationManager, TokenProvider);
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
             }
         }
 
