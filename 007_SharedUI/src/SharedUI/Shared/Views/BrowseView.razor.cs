@@ -302,7 +302,7 @@ namespace SharedUI.Shared.Views
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is AccessTokenNotAvailableException))
                 {
                     // Other failures are only logged, and the page still renders with no wizard.
                     Console.WriteLine("M_ERROR: " + ex.Message);
