@@ -126,7 +126,7 @@ public class MMViewsContainer : ComponentBase, IDisposable
                 }
                 
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not AccessTokenNotAvailableException)
             {
                 // Failures are only logged, and the method goes on to clear the loader.
                 Console.WriteLine("M_ERROR: " + ex.Message);
