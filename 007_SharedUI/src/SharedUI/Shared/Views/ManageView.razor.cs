@@ -193,7 +193,7 @@ namespace SharedUI.Shared.Views
                     builder.AddAttribute(91, "id", "section-" + id);
                     builder.AddAttribute(92, "class", "mm-accordion__content " + (collapsed ? "" : "mm-expander__content--opened"));
                     builder.AddAttribute(93, "aria-labelledby", id);
-                    builder.AddAttribute(94, "aria-hidden", "true");
+                    builder.AddAttribute(94, "aria-hidden", collapsed ? "true" : "false");
                     builder.AddAttribute(95, "data-toggle", "mm-expander-content");
                     builder.AddAttribute(96, "style", "display:" + (collapsed ? "none;" : "block;"));
                     builder.OpenComponent<ManageSectionsView>(98);
@@ -268,7 +268,7 @@ namespace SharedUI.Shared.Views
                             builder.AddAttribute(141, "id", "section-" + childId);
                             builder.AddAttribute(142, "class", "mm-accordion__content " + (collapsed ? "" : "mm-expander__content--opened"));
                             builder.AddAttribute(143, "aria-labelledby", childId);
-                            builder.AddAttribute(144, "aria-hidden", "true");
+                            builder.AddAttribute(144, "aria-hidden", collapsed ? "true" : "false");
                             builder.AddAttribute(145, "data-toggle", "mm-expander-content");
                             builder.AddAttribute(146, "style", "display:" + (collapsed ? "none;" : "block;"));
                             builder.OpenComponent<ManageSectionsView>(148);
