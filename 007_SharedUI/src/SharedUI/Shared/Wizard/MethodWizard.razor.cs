@@ -190,6 +190,7 @@ namespace SharedUI.Shared.Wizard
                     // wizard loaded from the method XML is kept, and the first visible step opens.
                     if (_currentindex == null)
                     {
+                        currentIndex = 0;
                         currentKey = steps[0].Key;
                     }
                     else
@@ -217,11 +218,13 @@ namespace SharedUI.Shared.Wizard
                 }
                 else
                 {
+                    currentIndex = 0;
                     currentKey = steps[0].Key;
                 }
             }
             catch (Exception ex)
             {
+                currentIndex = 0;
                 currentKey = steps[0].Key;
                 Console.WriteLine(ex.Message);
             }
@@ -369,7 +372,7 @@ namespace SharedUI.Shared.Wizard
             {
                 // Saving forward on the last step finishes the wizard and leaves the page the same
                 // way Cancel does.
-                if (this.IsEndStep)
+                if (index == steps.Count - 1)
                 {
                     OnWizardCancel();
                 }
