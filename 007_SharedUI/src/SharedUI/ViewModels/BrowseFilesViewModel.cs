@@ -429,13 +429,15 @@ namespace SharedUI.ViewModels
             Directory.Delete(oldPath, recursive: true); // oldPath
             Directory.Delete(newFullPath, recursive: true); //newFullPath
             Directory.CreateDirectory(newFullPath); // newFullPath
-            // The row of the old folder is given the new path, and then the first row holding that
+            // The row of the old folder is given the new path, and then the other row holding that
             // path is located.
+            DirectoryItem? renamed = null;
             foreach (var item in FilesInfoList)
             {
                 if (item.FullPath == oldPath)
                 {
                     item.FullPath = newFullPath;
+                    renamed = item;
                     break;
                 }
             }
@@ -443,20 +445,15 @@ namespace SharedUI.ViewModels
             foreach (var item in FilesInfoList)
             {
 
-                if (item.FullPath == newFullPath)
+                if (item.FullPath == newFullPath && item != renamed)
                 {
                     break;
                 }
                 index++;
             }
-            // If the located row is not the last one, it is removed. The last row is then given
-            // newFullPath and selected.
-            if (index != FilesInfoList.Count - 1)
-            {
-                FilesInfoList.RemoveAt(index);
-            }
-            FilesInfoList[FilesInfoList.Count-1].FullPath = newFullPath;
-            LocalDataGridSelectIndex = FilesInfoList.Count - 1;
+            // The located row is removed. The renamed row is then selected.
+            FilesInfoList.RemoveAt(index);
+            LocalDataGridSelectIndex = renamed == null ? -1 : FilesInfoList.IndexOf(renamed);
         }
 
         //local create new folder
