@@ -195,9 +195,8 @@ namespace SharedUI.ViewModels
         {
             SelectedNodes = new ObservableCollection<GroupAccountInfo>();
             Nodes = new ObservableCollection<GroupAccountInfo>();
-            // Nodes is empty here, so this subscribes nothing; root nodes added later by
-            // SetupGroupMembers are not subscribed, and checking them does not update
-            // SelectedNodes.
+            // Nodes is empty here, so this subscribes nothing; root nodes added later are
+            // subscribed by SetupGroupMembers.
             SubscribeToNodePropertyChanged(Nodes);
         }
 
@@ -215,6 +214,7 @@ namespace SharedUI.ViewModels
                     var parent = SearchParentNode(child);
                     if (parent == null)
                     {
+                        child.PropertyChanged += Node_PropertyChanged;
                         Nodes.Add(child);
                     }
                     else
@@ -393,7 +393,7 @@ namespace SharedUI.ViewModels
 
         /// <summary>
         /// Removes only the first node matched by case-insensitive UserName, with its whole
-        /// subtree; removed nodes stay subscribed and stay in SelectedNodes.
+        /// subtree; removed nodes are unsubscribed and dropped from SelectedNodes.
         /// </summary>
         private bool DeleteNodeRecursive(ObservableCollection<GroupAccountInfo> nodes, GroupAccountInfo nodeToDelete)
         {
@@ -403,6 +403,7 @@ namespace SharedUI.ViewModels
                 if (String.Compare(node.UserName, nodeToDelete.UserName, true) == 0)
                 {
                     nodes.RemoveAt(i);
+                    ReleaseRemovedSubtree(node);
                     return true;
                 }
                 else if (node.SubNodes != null)
@@ -414,6 +415,19 @@ namespace SharedUI.ViewModels
                 }
             }
             return false;
+        }
+
+        private void ReleaseRemovedSubtree(GroupAccountInfo node)
+        {
+            node.PropertyChanged -= Node_PropertyChanged;
+            SelectedNodes.Remove(node);
+            if (node.SubNodes != null)
+            {
+                foreach (var subNode in node.SubNodes)
+                {
+                    ReleaseRemovedSubtree(subNode);
+                }
+            }
         }
     }
 }
