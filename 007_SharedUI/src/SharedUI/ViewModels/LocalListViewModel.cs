@@ -136,7 +136,7 @@ namespace SharedUI.ViewModels
             foreach (var item in sclist)
             {
                 if (item.Thumbnail == null)
-                    return;
+                    continue;
                 RemoteItem newItem = new RemoteItem();
                 newItem.Name = item.Name;
                 newItem.ID = item.ID;
