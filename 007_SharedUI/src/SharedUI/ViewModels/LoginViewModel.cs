@@ -155,7 +155,7 @@ public class LoginViewModel : ReactiveObject
                             return AppResource.UsernameInvalid;
                         }
 
-                        regex = new Regex(@"^\w+([\.-]?\w+)*@\w+([\.-]?\w+)*(\.\w{2,3})+$"); //匹配电子邮箱.
+                        regex = new Regex(@"^\w+([\.-]?\w+)*@\w+([\.-]?\w+)*(\.\w{2,})+$"); //匹配电子邮箱.
                         if (!regex.IsMatch(email)) {
                             return AppResource.EmailInvalid;
                         }
