@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Avalonia;
+using Avalonia.Threading;
 using TALRORO.Common.Util;
 using SharedUI.Model;
 using SharedUI.Resource;
@@ -99,7 +100,7 @@ public class ShareViewModel : ReactiveObject
     }
 
     /// <summary>
-    /// Scans on a worker thread, so ViewGroups changes off the UI thread. Screens are added before
+    /// Scans on a worker thread and posts ViewGroups changes to the UI thread. Screens are added before
     /// windows.
     /// </summary>
     public void SetupModel()
@@ -137,7 +138,7 @@ public class ShareViewModel : ReactiveObject
                 ri.ID = temp.ID;
                 ri.Thumbnail = temp.Thumbnail;
                 ri.AppType = "Screen";
-                AddGroupItem(ri);
+                Dispatcher.UIThread.Post(() => AddGroupItem(ri));
                 
             }
         }
@@ -166,7 +167,7 @@ public class ShareViewModel : ReactiveObject
                     ri.ID = temp.ID;
                     ri.Thumbnail = temp.Thumbnail;
                     ri.AppType = "";
-                    AddGroupItem(ri);
+                    Dispatcher.UIThread.Post(() => AddGroupItem(ri));
                 }
             }
         }
