@@ -30,12 +30,12 @@ namespace TALRORO.DriveMapping.Code
         private string ClientType = "WindowsDoNet";
 
         private static string api_Logon = api_host + "/api/secure/" + "apilogon.aspx?username={0}&password={1}";
-        private static string api_CustomerInfo = api_host + "/api/secure/" + "customerinfo.aspx?sesID={0}";
+        private static string api_CustomerInfo => api_host + "/api/secure/" + "customerinfo.aspx?sesID={0}";
         private static string api_WebDAVURL = api_host + "/api/MapDrive/" + "getwebdav.aspx?sesID={0}&action={1}";
-        private static string api_LogOff = api_host + "/api/secure/" + "apilogon.aspx?sesID={0}&logoff=true";
+        private static string api_LogOff => api_host + "/api/secure/" + "apilogon.aspx?sesID={0}&logoff=true";
         private static string api_GetResellerInfo = "https://" + Config.BasicHostSelviria + "/api/getresellerinfo.aspx?sesID={0}";
 
-        private static string api_mobiletfactorauthentication = api_host + "/secure/" + "mobiletfactorauthentication.aspx?sesID={0}&DeviceID={1}&DeviceName={2}&ClientType={3}&UserAgent={4}";
+        private static string api_mobiletfactorauthentication => api_host + "/secure/" + "mobiletfactorauthentication.aspx?sesID={0}&DeviceID={1}&DeviceName={2}&ClientType={3}&UserAgent={4}";
         static string UserAgent = TALRORO.Common.APIUtil.APIConfigBase.UserAgent;
 
         private string _sesID = "";
@@ -207,7 +207,8 @@ namespace TALRORO.DriveMapping.Code
             else
             {
                 result.Result = false;
-                result.StatusCode = int.Parse(status);
+                int statusCode;
+                result.StatusCode = int.TryParse(status, out statusCode) ? statusCode : 400;
                 string statusDescrString = GetAPIValue(content, "STATUSDESCR");
                 if (!string.IsNullOrEmpty(statusDescrString))
                 {
@@ -657,7 +658,7 @@ namespace TALRORO.DriveMapping.Code
 
             api.SendRequestToServer();
             mre.WaitOne(10 * 1000);
-            if (result.status == 1 && times < maxAccessCount)
+            if (result != null && result.status == 1 && times < maxAccessCount)
             {
                 string username = Singleton<WebDAVSystem>.Instance.CurrentCustomer.Username;
                 string pwd = Singleton<WebDAVSystem>.Instance.CurrentCustomer.Password;
@@ -703,7 +704,7 @@ namespace TALRORO.DriveMapping.Code
                 mre.Set();
             };
             api.SendRequestToServer();
-            mre.WaitOne(10 * 1000);
+            mre.WaitOne();
             if (result == null || result.status == 1)
             {
                 //重试判断至此
