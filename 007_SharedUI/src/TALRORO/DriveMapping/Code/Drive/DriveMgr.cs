@@ -98,6 +98,7 @@ namespace TALRORO.DriveMapping.Code.Drive
                                 AsyncResult<bool> rst = this.BasicMethodOfMapFunc(drive);
                                 asyncResult.Description = rst.Description;
                                 asyncResult.Result = rst.Result;
+                                asyncResult.StatusCode = rst.StatusCode;
                                 
                                 // If call API method by token succeed
                                 if (rst.Result)
@@ -243,6 +244,8 @@ namespace TALRORO.DriveMapping.Code.Drive
                 rst.Result = false;
                 rst.Description = ex.Message;
             }
+            if (!rst.Result)
+                return rst;
             //update cloudPath
             Action<DirInfo> action = delegate (DirInfo mappedDrive)
             {
