@@ -626,7 +626,16 @@ namespace TALRORO.DriveMapping.Code.WebDAV
                     }
                 }
                 char[] buffer = new char[contentLength];
-                reader.Read(buffer, 0, contentLength);    // read contextLength-length data
+                int readTotal = 0;
+                while (readTotal < contentLength)    // read contextLength-length data
+                {
+                    int readCount = reader.Read(buffer, readTotal, contentLength - readTotal);
+                    if (readCount <= 0)
+                    {
+                        break;
+                    }
+                    readTotal += readCount;
+                }
                 string contentData = new string(buffer);
 
                 if (!string.IsNullOrEmpty(contentData))
