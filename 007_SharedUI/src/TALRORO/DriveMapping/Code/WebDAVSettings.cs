@@ -261,7 +261,8 @@ namespace TALRORO.DriveMapping.Code {
                             }
                         }
                         else {
-                            driver = dHashset.First();
+                            // The highest letter that no earlier entry holds, so unnamed entries do not share one.
+                            driver = dHashset.FirstOrDefault(l => !AllPathsToMap.Any(p => p.Drive_Letter == l), dHashset.First());
                         }
                     }
                     AllPathsToMap.Add(new WebDAVSettings {
