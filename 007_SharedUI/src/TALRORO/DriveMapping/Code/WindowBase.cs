@@ -54,7 +54,7 @@ namespace TALRORO.DriveMapping.Code
 
         protected override void OnLoaded(RoutedEventArgs e)
         {
-            
+            base.OnLoaded(e);
         }
 
         protected override void OnClosing(WindowClosingEventArgs e)
