@@ -49,7 +49,7 @@ namespace CloudDrive.Tests
         }
 
         [Fact]
-        public void OnlyTheExactTypeWebDAVAndAFalseInAnyCaseAreTaken()
+        public void TheTypeWebDAVAndAFalseInAnyCaseAreTaken()
         {
             string file = Path.Combine(TestApp.ConfigHome, "hand.xml");
             Directory.CreateDirectory(TestApp.ConfigHome);
@@ -58,7 +58,7 @@ namespace CloudDrive.Tests
 
             List<DirInfo> read = XMLHelper.ReadXML(file);
 
-            Assert.Equal((DirType.NET, false), (read[0].driveType, read[0].isEnabled));
+            Assert.Equal((DirType.WEBDAV, false), (read[0].driveType, read[0].isEnabled));
             Assert.Equal((DirType.WEBDAV, true), (read[1].driveType, read[1].isEnabled));
         }
 

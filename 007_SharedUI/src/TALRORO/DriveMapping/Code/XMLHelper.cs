@@ -121,9 +121,9 @@ namespace TALRORO.DriveMapping.Code
                 di.driveName = (null == driveName) ? "" : driveName;
                 di.cloudPath = (null == cloudPath) ? "" : cloudPath;
                 di.driveURL = (null == driveURL) ? "" : driveURL;
-                // Only the exact, case-sensitive text "WebDAV" maps to WEBDAV; anything else,
+                // Only the text "WebDAV", in any letter case, maps to WEBDAV; anything else,
                 // including a missing element, reads as NET.
-                di.driveType = (driveType == "WebDAV") ? DirType.WEBDAV : DirType.NET;
+                di.driveType = String.Equals(driveType, "WebDAV", StringComparison.OrdinalIgnoreCase) ? DirType.WEBDAV : DirType.NET;
                 // The customer ID always comes from the current customer, even when readingPath
                 // names another file.
                 di.customerID = WebDAVSystem.Instance.CurrentCustomer.CustomerID.ToString();
@@ -278,7 +278,7 @@ namespace TALRORO.DriveMapping.Code
                     di.driveName = (null == driveName) ? "" : driveName;
                     di.cloudPath = (null == cloudPath) ? "" : cloudPath;
                     di.driveURL = (null == driveURL) ? "" : driveURL;
-                    di.driveType = (driveType == "WebDAV") ? DirType.WEBDAV : DirType.NET;
+                    di.driveType = String.Equals(driveType, "WebDAV", StringComparison.OrdinalIgnoreCase) ? DirType.WEBDAV : DirType.NET;
                     di.customerID = WebDAVSystem.Instance.CurrentCustomer.CustomerID.ToString();
                     di.isEnabled = isEnabled;
                     driveList.Add(di);
