@@ -15,6 +15,8 @@ public class PasswordBox:TextBox
         TextChanged += (_, _) => PasswordChanged?.Invoke(this, new RoutedEventArgs());
     }
 
+    protected override Type StyleKeyOverride => typeof(TextBox);
+
     // Event to notify the view about password changes
     public event EventHandler<RoutedEventArgs> PasswordChanged;
 
