@@ -590,7 +590,17 @@ namespace TALRORO.DriveMapping.Control
 
             // The email is requested before any file is copied, so it goes out even if the upload
             // is later cancelled.
-            Singleton<APIUtil>.Instance.SendEmailToServer(_supportemail, _subject, _body);
+            AsyncUI.AsyncRun(
+                () =>
+                {
+                    return Singleton<APIUtil>.Instance.SendEmailToServer(_supportemail, _subject, _body);
+                },
+                result =>
+                {
+                    if (!(result.Result && result.ObjValue))
+                        LogUtil.LogError("SendEmailPage, failed to send email. " + result.Description);
+                }
+            );
 
             this.UploadPathTextBlock = this.FindControl<TextBlock>("UploadPathTextBlock");
             this.fileSizeTextBlock = this.FindControl<TextBlock>("fileSizeTextBlock");
