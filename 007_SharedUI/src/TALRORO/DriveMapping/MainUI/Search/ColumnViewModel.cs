@@ -225,14 +225,14 @@ public class ColumnViewModel : INotifyPropertyChanged
     /// </summary>
     public void RestoreOriginalTitles()
     {
-        // These are fixed texts, not read from ResManager. sortedColumn and isAscending are left
+        // These are read from ResManager. sortedColumn and isAscending are left
         // unchanged.
-        NameColumnHeader = "Name";
-        InFolderColumnHeader = "In Folder";
-        SizeColumnHeader = "Size";
-        TypeColumnHeader = "Type";
-        DateModifiedColumnHeader = "Date Modified";
-        DateCreatedColumnHeader = "Date Created";
+        NameColumnHeader = ResManager.GetResString("NameColumnHeader");
+        InFolderColumnHeader = ResManager.GetResString("InFolderColumnHeader");
+        SizeColumnHeader = ResManager.GetResString("SizeColumnHeader");
+        TypeColumnHeader = ResManager.GetResString("TypeColumnHeader");
+        DateModifiedColumnHeader = ResManager.GetResString("DateModifiedColumnHeader");
+        DateCreatedColumnHeader = ResManager.GetResString("DateCreatedColumnHeader");
     }
 
     public event PropertyChangedEventHandler PropertyChanged;
