@@ -447,7 +447,7 @@ namespace TALRORO.DriveMapping.MainUI.Search
             // The location opened is the parent of the stored InFolder path.
             DirectoryInfo dInfo = new DirectoryInfo(selectedItem.InFolder);
             DirectoryInfo? parentInfo = dInfo.Parent;
-            string localDir = parentInfo.FullName;
+            string localDir = parentInfo?.FullName ?? "";
             if (parentInfo != null)
             {
                 try
