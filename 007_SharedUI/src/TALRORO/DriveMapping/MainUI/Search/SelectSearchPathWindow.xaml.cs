@@ -246,7 +246,7 @@ public partial class SelectSearchPathWindow: WindowBase
         bool bFailed = false;
         bool bInValidPath = false;
         bool bFoundDrive = false;
-        foreach (var drive in drives)
+        foreach (var drive in drives ?? new List<DirInfo>())
         {
             // Once a load has failed, no further drive is matched, so bFailed survives to the
             // checks below.
@@ -325,8 +325,8 @@ public partial class SelectSearchPathWindow: WindowBase
         return parentTreeItem;
     }
     /// <summary>
-    /// Loads and selects the target only while it is still unloaded; a target already loaded is
-    /// left unselected. Selecting it raises SelectionChanged, which updates the shown path and
+    /// Loads the target only while it is still unloaded; a target already loaded is selected
+    /// directly. Selecting it raises SelectionChanged, which updates the shown path and
     /// selectPathNode.
     /// </summary>
     private void CreateTreeNodeForLastFolder(TreeViewWithIcons? parentTreeItem, string inputPath)
@@ -349,6 +349,14 @@ public partial class SelectSearchPathWindow: WindowBase
                         ParsePathList(result, inputTreeItem);
                         treeView.SelectedItem = inputTreeItem;
                     }
+                });
+            }
+            else if (inputTreeItem != null)
+            {
+                Dispatcher.UIThread.Invoke(() =>
+                {
+                    treeView.SelectedItem = inputTreeItem;
+                    UpdateTextBoxPath(inputTreeItem.MappedLocalPath, inputTreeItem.ServerPath);
                 });
             }
         }
@@ -555,10 +563,12 @@ public partial class SelectSearchPathWindow: WindowBase
         addedTreeItem.Icon = AvaloniaHelper.LoadBitmap("avares://SharedUI/Assets/Icons/Drive.png");
         addedTreeItem.MappedLocalPath = MapPathConversionHelper.GetDrivePathFromDriveLetter(item.driveLetter);
 
-        if (treeView.ItemsSource is ObservableCollection<TreeViewWithIcons> rootTreeViewList)
+        if (treeView.ItemsSource is not ObservableCollection<TreeViewWithIcons> rootTreeViewList)
         {
-            rootTreeViewList.Add(addedTreeItem);
+            rootTreeViewList = new ObservableCollection<TreeViewWithIcons>();
+            treeView.ItemsSource = rootTreeViewList;
         }
+        rootTreeViewList.Add(addedTreeItem);
         addedTreeItem.PropertyChanged += treeNode_PropertyChanged;
     }
     /// <summary>
