@@ -249,8 +249,9 @@ public partial class PreviewDlg : WindowBase
             {
                 var name = WebDAVProxyCore.Util.Utility.GetThisName(filePath);
                 var localFile = WebDAVProxyCore.Util.Utility.CombinePath(_localParentPath, name);
-                // Only records the target. No Explorer window is opened here.
+                // Records the target and selects it in Explorer after the debounce delay.
                 _navigateLcoalPath = localFile;
+                DebounceNavigate(localFile);
             }
             return;
         }
