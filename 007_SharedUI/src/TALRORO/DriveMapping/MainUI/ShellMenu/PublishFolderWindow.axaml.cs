@@ -120,11 +120,14 @@ public partial class PublishFolderWindow : TALRORO.DriveMapping.Code.WindowBase
             // Runs off the UI thread so the dialog stays responsive while the loading indicator
             // shows.
             await Task.Run(() => RefreshShareList());
-            HideLoading();
         }
         catch(Exception ex)
         {
             LogUtil.LogError(ex);
+        }
+        finally
+        {
+            HideLoading();
         }
     }
 
