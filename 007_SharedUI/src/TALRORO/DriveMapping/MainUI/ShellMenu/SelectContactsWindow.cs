@@ -295,6 +295,12 @@ namespace TALRORO.DriveMapping.MainUI.ShellMenu
                 this.Hide();
             }
         }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            TreeViewContactItem.CheckedStateChanged -= TreeViewContactItem_CheckedStateChanged;
+            base.OnClosed(e);
+        }
         #endregion
     }
 }
