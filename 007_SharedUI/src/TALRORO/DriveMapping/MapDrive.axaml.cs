@@ -81,9 +81,9 @@ namespace TALRORO.DriveMapping
 
         private async void btnSelectPath_Click(object? sender, RoutedEventArgs e)
         {
-            // The dialog needs an owner window, so nothing opens unless the direct visual parent
-            // is a Window.
-            var window = this.GetVisualParent() as Window;
+            // The dialog needs an owner window, so nothing opens unless the control is hosted
+            // in a Window.
+            var window = TopLevel.GetTopLevel(this) as Window;
             if (window is null)
                 return;
             // Show the custom dialog modally and get the selected path.
