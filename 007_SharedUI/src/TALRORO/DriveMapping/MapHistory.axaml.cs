@@ -51,8 +51,8 @@ namespace TALRORO.DriveMapping
         List<DirInfo> delDrives = new List<DirInfo>();
         if (drives != null)
         {
-            // At most one drive is collected: the grid's current item, and only if it is checked.
-            if (drives.SelectedItem is DirInfo obj && obj.isChecked)
+            // Every checked drive is collected.
+            foreach (DirInfo obj in lstDrives.Where(d => d.isChecked))
             {
                 delDrives.Add(obj);
             }
