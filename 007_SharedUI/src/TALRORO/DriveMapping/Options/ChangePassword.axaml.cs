@@ -160,8 +160,18 @@ namespace TALRORO.DriveMapping.Options
 
         private void changeSSOPasswordFun()
         {
-            // This path does not call CheckPasswordState, so only the new-password box is read.
+            // This path does not call CheckPasswordState, so only the new and confirm boxes are read.
             string newPassword = updatePSWTextBox?.Text ?? string.Empty;
+            if (string.IsNullOrEmpty(newPassword))
+            {
+                CustomMsgBox.Show(GetResString("ChangePWDEnterNewPWD"), this._windowBase, "");
+                return;
+            }
+            if (newPassword != (confirmPSWTextBox?.Text ?? string.Empty))
+            {
+                CustomMsgBox.Show(GetResString("ChangePWDNotMatch"), this._windowBase, "");
+                return;
+            }
 
             if (btnSaveChange != null) btnSaveChange.IsEnabled = false;
             ShowLoading(GetResString("btnSaveChange")+"...");
@@ -202,6 +212,8 @@ namespace TALRORO.DriveMapping.Options
                 {
                     CustomMsgBox.Show(GetResString("ChangePWDFailed"), this._windowBase, "");
                 }
+                if (Config.IsResellerVersion)
+                    WellaNoSystem.Instance.Host = Singleton<WebDAVSystem>.Instance.resellerInfo.WebSiteHost;
                 if (btnSaveChange != null) btnSaveChange.IsEnabled = true;
                 
             });
@@ -297,6 +309,8 @@ namespace TALRORO.DriveMapping.Options
                     else
                     {
                         CustomMsgBox.Show(GetResString("ChangePWDCurPWDWrong"), this._windowBase, "");
+                        if (Config.IsResellerVersion)
+                            WellaNoSystem.Instance.Host = Singleton<WebDAVSystem>.Instance.resellerInfo.WebSiteHost;
                     }
                     // This runs as soon as the inner request has been started, not when it
                     // completes.
