@@ -549,7 +549,14 @@ namespace TALRORO.DriveMapping.Options
             // The "runas" verb only works with UseShellExecute set to true, which is why it is set
             // above.
             process.StartInfo.Verb = "runas";//add administrator privilege
-            process.Start();
+            try
+            {
+                process.Start();
+            }
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
             process.WaitForExit();
             int i = process.ExitCode;
             // An empty return means success. Any other text is logged by the caller.
