@@ -165,6 +165,10 @@ namespace TALRORO.DriveMapping.Options
 
             bool reExecuteExplorer = (isShellExtChanged & isOSShellApplied) ||
                                (isShowMoreOptionsChanged & isOSShowMoreOptionsApplied);
+            if (reExecuteExplorer)
+            {
+                RestartExplorerAction?.Invoke();
+            }
             // Labels refresh only when every attempted change succeeded. After a failure the
             // checkboxes keep the user's choice while the labels keep the last shown state.
             bool reDisplayStatus = (!isShellExtChanged | isOSShellApplied) && (!isShowMoreOptionsChanged | isOSShowMoreOptionsApplied);
