@@ -188,7 +188,7 @@ public class VMSettings : VMBase
                     process.Start();
                     process.WaitForExit();
                     int result = process.ExitCode;
-                    WebDAVConfigHelper.Singleleton.SetValue("IsInstallShellExtensionSuccess", true.ToString());
+                    WebDAVConfigHelper.Singleleton.SetValue("IsInstallShellExtensionSuccess", (result == 0).ToString());
                 }
                 else
                 {
