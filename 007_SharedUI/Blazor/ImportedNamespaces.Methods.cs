@@ -1,4 +1,4 @@
-// Namespaces that the method form's files (issue 12) import without using any type of them; declared so the imports resolve.
+// Namespaces that the method form's files import without using any type of them; declared so the imports resolve.
 namespace Metis.Domain.Enums { }
 namespace Metis.Domain.Authorization { }
 namespace Metis.Domain.FormulaEngine { }

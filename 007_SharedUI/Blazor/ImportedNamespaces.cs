@@ -3,7 +3,7 @@ namespace Metis.Domain.DTOs { }
 namespace SharedUI.RazorEntityTableGenerator.ReusableGenericComponents { }
 namespace SharedUI.Toast { }
 namespace SharedUI.Authorization { }
-// Imported by the tasks, items, explorer, search, views and dashboards files (issue 13).
+// Imported by the tasks, items, explorer, search, views and dashboards files.
 namespace Metis.Domain.Administration { }
 namespace Metis.Domain.Base { }
 namespace Metis.Domain.Blazor.Validators { }

@@ -126,7 +126,7 @@ namespace SharedUI.Helpers
         {
             CurrentNode = node;
         }
-        // The method forms (issue 12).
+        // The method forms.
         public string AppName => SystemInfo?.Alias;
         public bool LoadingMethod { get; set; }
         public int CurrentMethodOid { get; private set; }

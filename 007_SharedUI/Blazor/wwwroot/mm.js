@@ -101,7 +101,7 @@ window.downloadFileFromStream = async function (fileName, streamRef) {
     URL.revokeObjectURL(url);
 };
 
-// The method form (issue 12): the registry of its control components by method prefix, its own
+// The method form: the registry of its control components by method prefix, its own
 // scripts, and the helpers its components call.
 (function () {
     const $ = (selector) => selector ? document.querySelector(selector) : null;
