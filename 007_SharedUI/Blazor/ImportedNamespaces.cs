@@ -1,4 +1,4 @@
-// Namespaces that first-commit files import without using any type of them; declared so the imports resolve.
+// Namespaces that the library's files import without using any type of them; declared so the imports resolve.
 namespace Metis.Domain.DTOs { }
 namespace SharedUI.RazorEntityTableGenerator.ReusableGenericComponents { }
 namespace SharedUI.Toast { }
