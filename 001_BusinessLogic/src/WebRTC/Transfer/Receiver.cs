@@ -415,7 +415,7 @@ public class Receiver : PointBase, IAsyncDisposable
                 }
                 catch (Exception ex)
                 {
-                    throw new Exception(ex.ToString());
+                    throw;
                 }
                 finally
                 {
