@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using TALRORO.APILibrary.API;
+using TALRORO.APILibrary.MOD;
 using TALRORO.Common.Util;
 using TALRORO.WindowsPhoneDataEntities.MOD;
 using Xunit;
@@ -101,6 +103,16 @@ namespace ApiLibrary.Tests
             Assert.True(keys.Result);
             Assert.Equal("abc=", keys.ObjValue.PrivateKey);
             Assert.Equal("def", keys.ObjValue.PublicKey);
+        }
+
+        [Fact]
+        public void GroupMembersOfAnExpiredSessionGiveTheServersStatus()
+        {
+            _reply = "<p>RETURN_STATUS=1</p>";
+            FuncResult<List<GroupMemberInfo>> expired = CloudApiFixture.Call(new APIGetGroupMembers("s1"));
+            Assert.False(expired.Result);
+            Assert.Equal(1, expired.status);
+            Assert.Equal(DictUtil.GetResource("API.NotLogOn"), expired.Description);
         }
 
         [Fact]

@@ -120,6 +120,26 @@ namespace Remote.Tests
         }
 
         [Fact]
+        public async Task HttpGetPathSendsAGetSizeSmallerThanOneBlock()
+        {
+            Start();
+            int calls = 0;
+            GET.NotifyGetBlock_eventHandlers["cam-3"] = (sender, e) => Task.FromResult(++calls <= 2 ? new byte[] { (byte)calls, 9 } : null);
+            try
+            {
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, $"http://127.0.0.1:{_server.Port}/http/GET");
+                request.Headers.Add("Remote-CamID", "cam-3");
+                request.Headers.Add("Get-Size", "4");
+                HttpResponseMessage response = await Http.SendAsync(request);
+                Assert.Equal(new byte[] { 1, 9, 2, 9 }, await response.Content.ReadAsByteArrayAsync());
+            }
+            finally
+            {
+                GET.NotifyGetBlock_eventHandlers.Remove("cam-3");
+            }
+        }
+
+        [Fact]
         public async Task TransferServerHandsPostBodiesToTheRegisteredReceiver()
         {
             _server.SetUsePortForTrans();

@@ -51,6 +51,36 @@ namespace Remote.Tests
             }
         }
 
+        [Fact]
+        public void SenderStoppedWhileWaitingForSendCreditSendsNoError()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, new byte[VariableBlockReader._blockSize * 2]);
+            var cmds = new List<string>();
+            var sender = new Sender("a", PointBelongType.CONTROLED, 1);
+            sender.SetSendMsgCallBack((content, cmd, bytes, pointType, belongType) => { lock (cmds) cmds.Add(cmd); });
+            long credit = TransferControl._sendAbleAmount;
+            try
+            {
+                sender.BeginSenderTask(new TransferTask(path, "f", 1, "/tmp/t", "a", "b", "", TransAction.Download, true, "", 0, "a"));
+                TransferControl._sendAbleAmount = 0;
+                sender.MsgArrived("{\"cmd\":\"GET\",\"pos\":0,\"taskID\":1}");
+                for (int i = 0; i < 100 && !cmds.Contains(TransCMD.BUFFEREDCHECK); i++) Thread.Sleep(20);
+                Assert.Contains(TransCMD.BUFFEREDCHECK, cmds);
+
+                // The peer has the whole file: a repeated GET with -1 stops the waiting worker.
+                sender.MsgArrived("{\"cmd\":\"GET\",\"pos\":-1,\"taskID\":1}");
+                for (int i = 0; i < 100 && sender.IsRunning; i++) Thread.Sleep(20);
+                Assert.False(sender.IsRunning);
+                lock (cmds) Assert.DoesNotContain("ERROR", cmds);
+            }
+            finally
+            {
+                TransferControl._sendAbleAmount = credit;
+                File.Delete(path);
+            }
+        }
+
         private static TransferTask NewTask(short id, TransAction action) => new TransferTask("/tmp/f" + id, "f" + id, id, "/tmp/t", "a", "b", "", action, true, "1 B", 1, "a");
 
         [Fact]
