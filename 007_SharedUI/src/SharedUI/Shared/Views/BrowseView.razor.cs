@@ -232,7 +232,7 @@ namespace SharedUI.Shared.Views
             builder.AddAttribute(36, "id", "section-" + id);
             builder.AddAttribute(37, "class", "mm-accordion__content " + (collapse ? "" : "mm-expander__content--opened"));
             builder.AddAttribute(38, "aria-labelledby", id);
-            builder.AddAttribute(39, "aria-hidden", "true");
+            builder.AddAttribute(39, "aria-hidden", collapse ? "true" : "false");
             builder.AddAttribute(40, "data-toggle", "mm-expander-content");
             builder.AddAttribute(41, "style", "display:" + (collapse ? "none;" : "block;"));
             builder.AddAttribute(42, ScopeAttribute);
