@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using SharedUI.Helpers;
 using SharedUI.Repositories;
+using SharedUI.Shared.ExploreDatabase;
 using SharedUI.Shared.Views;
 
 namespace Blazor.Tests
@@ -77,6 +78,33 @@ namespace Blazor.Tests
             view.WaitForAssertion(() => Assert.Contains("Draft", view.Markup));
             Assert.Contains("P-101", view.Find(".mm-node-info").TextContent);
             Assert.Empty(view.FindAll("#titleManageView"));
+        }
+
+        [Fact]
+        public void ALinkAttributeWithAScriptAddressGetsNoHref()
+        {
+            _api.Replies["api/views/views"] = "{\"views\":[]}";
+            _api.Replies["api/nodeattributes"] =
+                "{\"attributes\":[{\"key\":\"SITE\",\"name\":\"Site\",\"dataType\":\"URL\",\"value\":\"https://example.org/dossier\",\"nodeOid\":101}," +
+                "{\"key\":\"LINK\",\"name\":\"Link\",\"dataType\":\"URL\",\"value\":\"javascript:alert(document.cookie)\",\"nodeOid\":101}]}";
+
+            var view = Render<MMViewsContainer>(p => p.Add(c => c.Node, _node));
+
+            view.WaitForAssertion(() => Assert.Contains("alert(document.cookie)", view.Markup));
+            Assert.Equal("https://example.org/dossier", view.FindAll("a").Single(a => a.TextContent == "https://example.org/dossier").GetAttribute("href"));
+            Assert.Null(view.FindAll("a").Single(a => a.TextContent == "javascript:alert(document.cookie)").GetAttribute("href"));
+        }
+
+        [Fact]
+        public void RecordsOfATypeNameWithExtraSpacesAreListedWithItsInitials()
+        {
+            _api.Replies["api/exploredatabase/getnodesbytype"] =
+                "{\"types\":[{\"oid\":5,\"name\":\"WO-5\",\"typeKey\":\"WORK_ORDER\",\"typeName\":\"Work  Order \"}],\"totalItems\":1}";
+
+            var list = Render<NodesByTypeList>(p => p.Add(c => c.TypeKey, "WORK_ORDER").Add(c => c.NodesCriteria, new Metis.WebUI.Shared.Common.NodesCriteriaDto()));
+
+            list.WaitForAssertion(() => Assert.Contains("WO-5", list.Markup));
+            Assert.Equal("WO", list.Find(".d-flex").FirstElementChild!.TextContent);
         }
 
         /// <summary>
