@@ -110,7 +110,7 @@ public class MMDateRangeControl : ComponentBase, IDisposable
         if (Control == null) return;
 
         // The linked field's value, as text, becomes the filter sent to the server.
-        string filter = triggerValue.ToString();
+        string filter = triggerValue?.ToString();
         _isLoading = true;
         await LoadValueAsync(Control.MethodOid, Control.Oid, filter, State?.CurrentContext?.XPath, State?.CurrentContext?.Identity);
         _isLoading = false;
