@@ -1,5 +1,8 @@
+using Bunit;
 using Metis.Domain.Common.Definitions;
 using Metis.Domain.Grid;
+using Microsoft.Extensions.DependencyInjection;
+using SharedUI.Shared.Methods.Controls.Grid;
 
 namespace Blazor.Tests
 {
@@ -59,6 +62,24 @@ namespace Blazor.Tests
             Assert.False(grid.Dirty);
             Assert.Equal("45", hours.Value);
             Assert.Null(grid.GetValidationGridMessage());
+        }
+
+        [Fact]
+        public void AnItemChosenInANumberColumnsListEditsTheCell()
+        {
+            using var context = new BunitContext();
+            context.Services.AddLocalization();
+            var hours = new CeldValue { Key = "Hours", Value = 20 };
+            var list = context.Render<MMGDropDown>(p => p
+                .Add(d => d.ContentType, DataType.Integer)
+                .Add(d => d.Catalogo, new List<CatItem> { new() { Key = "20", Value = "20", Text = "20 h" }, new() { Key = "40", Value = "40", Text = "40 h" } })
+                .Add(d => d.Celda, hours)
+                .Add(d => d.RowColumn, new MetisColumn { KeyAlias = "Hours", Name = "Hours", DataType = DataType.Integer }));
+
+            list.Find("select").Change("40");
+
+            Assert.True(hours.Dirty);
+            Assert.Equal("40", hours.EditedValue);
         }
     }
 }

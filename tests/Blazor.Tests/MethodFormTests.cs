@@ -86,6 +86,18 @@ namespace Blazor.Tests
                 i => i.Identifier == "localStorage.setItem" && ((string)i.Arguments[0]).EndsWith("_501_1")));
         }
 
+        [Fact]
+        public void AStoredFractionShowsAsItsPercentage()
+        {
+            _api.Replies["api/method?methodOid=504&contextXpath=ROOT&contextIdentity=1"] =
+                "{\"oid\":504,\"name\":\"Change\",\"editable\":true,\"saveButtonText\":\"Save\",\"controls\":[" +
+                "{\"oid\":1,\"key\":\"Impact\",\"type\":\"Percentage\",\"displayName\":\"Impact\",\"dataType\":\"PERCENTAGE\",\"controlValue\":{\"item\":{\"value\":\"0.25\"}}}]}";
+
+            var form = Render<MMMethodControlsManager>(p => p.Add(m => m.Oid, 504).Add(m => m.ContextIdentity, "1").Add(m => m.ContextXpath, "ROOT").Add(m => m.AddtoBreadcrum, false));
+
+            form.WaitForAssertion(() => Assert.Equal("25", form.Find("#m504_Impact").GetAttribute("value")));
+        }
+
         private class SingleClientFactory(HttpClient client) : IHttpClientFactory
         {
             public HttpClient CreateClient(string name) => client;
