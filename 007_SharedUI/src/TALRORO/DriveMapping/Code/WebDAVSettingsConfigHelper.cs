@@ -562,8 +562,8 @@ namespace TALRORO.DriveMapping.Code
             if (res != null && !res.Result)
             {
                 var res1 = CreateFolderOnCloud();
-                res.Description = res1.Description;
-                res.Result = res1.Result;
+                res.Description = res1?.Description;
+                res.Result = res1 != null && res1.Result;
             }
 
             return res;
