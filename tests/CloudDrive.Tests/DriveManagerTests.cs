@@ -1,3 +1,4 @@
+using System.Linq;
 using TALRORO.Common.Util;
 using TALRORO.DriveMapping.Code;
 using TALRORO.DriveMapping.Code.Drive;
@@ -78,6 +79,16 @@ namespace CloudDrive.Tests
 
             Assert.Equal("http://127.0.0.5:" + DriveProxyStandIn.Port + "/Docs/a", ProxyServer.GetLocalMappingURL("/webdav/Docs/a", "5"));
             Assert.Equal("http://127.0.1.254:" + DriveProxyStandIn.Port + "/Docs", ProxyServer.GetLocalMappingURL("/Docs", "255"));
+        }
+
+        [Fact]
+        public void DrivesOfTheSettingsWithoutALetterEachGetOneOfTheirOwn()
+        {
+            var settings = new WebDAVSettings();
+
+            Assert.True(settings.Parse("DefaultPathsToMap = \\Docs|\\Pics::Pictures\n"));
+
+            Assert.Equal(new[] { 'Z', 'Y' }, settings.DefaultPathsToMap.Select(d => d.Drive_Letter));
         }
 
         [Fact]
