@@ -126,11 +126,10 @@ public class ShareViewModel : ReactiveObject
         {
             foreach (var temp in screenDevices)
             {
-                // Stops the whole screen scan at the first screen that has no thumbnail, rather
-                // than skipping just that screen.
+                // A screen that has no thumbnail is skipped; the later screens are still listed.
                 if (temp.Thumbnail == null)
                 {
-                    return;
+                    continue;
                 }
 
                 var ri = new RemoteItem();
