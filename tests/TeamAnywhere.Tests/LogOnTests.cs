@@ -88,5 +88,11 @@ namespace TeamAnywhere.Tests
                 WellaNoSystem.Instance.Host = host;
             }
         }
+
+        [AvaloniaFact]
+        public void SignUpTakesAnAddressWithALongTopLevelDomain()
+        {
+            Assert.Equal("", new LoginViewModel().CheckSignUpInfo("bob", "bob@example.info", "secret", "secret"));
+        }
     }
 }
