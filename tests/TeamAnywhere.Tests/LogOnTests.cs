@@ -29,6 +29,8 @@ namespace TeamAnywhere.Tests
         [AvaloniaFact]
         public void TheStartOpensTheMainWindowWithTheLogOnLink()
         {
+            // No account saved by an earlier test signs in again at start.
+            AppDataPath.Instance.Conf.PasswordCameraFTP = "";
             var lifetime = new ClassicDesktopStyleApplicationLifetime();
             new OBTARIO.SharedUI.App { ApplicationLifetime = lifetime }.OnFrameworkInitializationCompleted();
 
