@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace b
+namespace CrtImplementationDetails
 {
     /// <summary>
     /// Serializable; the protected constructor restores state during deserialization.
