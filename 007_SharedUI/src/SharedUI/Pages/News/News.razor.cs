@@ -14,7 +14,7 @@ namespace SharedUI.Pages.News
     {
         [Inject] private MMAppState State { get; set; }
 
-        protected override void OnAfterRender(bool a)
+        protected override void OnAfterRender(bool firstRender)
         {
         }
 

@@ -28,9 +28,9 @@ namespace SharedUI.Shared.SearchGlobal
         /// </summary>
         private string BuildSearchResultsUrl(string searchCategory, string searchPhrase)
         {
-            string searchPhraseEncoded = HttpUtility.UrlEncode(searchCategory);
-            string searchCategoryEncoded = HttpUtility.UrlEncode(searchPhrase);
-            string searchResultsUrl = "searchresults/category/" + searchPhraseEncoded + "/terms/" + searchCategoryEncoded;
+            string searchCategoryEncoded = HttpUtility.UrlEncode(searchCategory);
+            string searchPhraseEncoded = HttpUtility.UrlEncode(searchPhrase);
+            string searchResultsUrl = "searchresults/category/" + searchCategoryEncoded + "/terms/" + searchPhraseEncoded;
             return searchResultsUrl;
         }
     }
