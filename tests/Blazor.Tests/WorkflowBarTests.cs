@@ -10,7 +10,7 @@ using SharedUI.Shared.MyTasks;
 namespace Blazor.Tests
 {
     /// <summary>
-    /// The workflow bar of My Tasks (WorkflowControlBar, MTaskBrowserContext.razor.cs): which actions
+    /// The workflow bar of My Tasks (WorkflowControlBar): which actions
     /// the selected tasks allow, and the route each action asks the server for and posts.
     /// </summary>
     public class WorkflowBarTests : BunitContext
