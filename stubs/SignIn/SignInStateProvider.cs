@@ -12,7 +12,6 @@ namespace SignIn
 {
     public class SignInStateProvider : AuthenticationStateProvider, IAccessTokenProvider
     {
-        public const string RoleClaim = "http://schemas.microsoft.com/ws/2008/06/identity/claims/role";
         private const string StorageKey = "standin.signin";
         private readonly IJSRuntime _js;
         private readonly NavigationManager _navigation;
@@ -34,8 +33,8 @@ namespace SignIn
             {
                 new Claim(ClaimTypes.Name, session.UserName),
                 new Claim("mm_fullname", session.FullName ?? session.UserName),
-                new Claim(RoleClaim, session.Role ?? "")
-            }, "StandIn", ClaimTypes.Name, RoleClaim);
+                new Claim(ClaimTypes.Role, session.Role ?? "")
+            }, "StandIn", ClaimTypes.Name, ClaimTypes.Role);
             return new AuthenticationState(new ClaimsPrincipal(identity));
         }
 

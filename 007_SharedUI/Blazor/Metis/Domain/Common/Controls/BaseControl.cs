@@ -235,8 +235,7 @@ namespace Metis.Domain.Common.Controls
             var kind = type == null ? null : typeof(BaseControl).Assembly.GetType($"{typeof(BaseControl).Namespace}.{type}Control", false, true);
             if (kind == null || !typeof(BaseControl).IsAssignableFrom(kind))
                 kind = typeof(NotImplementedKind);
-            var control = (BaseControl)document.RootElement.Deserialize(kind, options);
-            return control;
+            return (BaseControl)document.RootElement.Deserialize(kind, options);
         }
 
         public override void Write(Utf8JsonWriter writer, BaseControl value, JsonSerializerOptions options)

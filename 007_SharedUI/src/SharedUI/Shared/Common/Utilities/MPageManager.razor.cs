@@ -59,7 +59,7 @@ namespace SharedUI.Shared.Common.Utilities
             var authState = await AuthenticationStateProvider.GetAuthenticationStateAsync();
 
             // Admin means holding the role claim with value GROUP_ADMINISTRATORS.
-            return authState.User.HasClaim(c => c.Type == "http://schemas.microsoft.com/ws/2008/06/identity/claims/role" && c.Value == "GROUP_ADMINISTRATORS");
+            return authState.User.HasClaim(c => c.Type == System.Security.Claims.ClaimTypes.Role && c.Value == "GROUP_ADMINISTRATORS");
         }
         /// <summary>
         /// Breadcrumbs are built only for signed-in users; otherwise nothing changes and state

@@ -55,8 +55,6 @@ public class TreeNodeValueManager
         
         // Example: methodOid 5, filter "a b", the rest empty gives "methodOid=5&filter=a+b";
         // methodOid 0 would be dropped entirely.
-        var s = string.Join("&", _datosQuery.Where(x =>  !_defaults.Contains((x.Value ?? "").ToLower())).Select(x => x.Key + "=" + HttpUtility.UrlEncode(x.Value)).ToArray());
-
-        return s;
+        return string.Join("&", _datosQuery.Where(x =>  !_defaults.Contains((x.Value ?? "").ToLower())).Select(x => x.Key + "=" + HttpUtility.UrlEncode(x.Value)).ToArray());
     }
 }
