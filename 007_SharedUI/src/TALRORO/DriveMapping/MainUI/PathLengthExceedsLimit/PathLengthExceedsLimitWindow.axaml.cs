@@ -157,7 +157,7 @@ namespace TALRORO.DriveMapping.MainUI.PathLengthExceedsLimit
                 string[] pathArray = { };
                 TreeViewWithIcons tvi = new TreeViewWithIcons();
                 bool bIsSharePath = UtilitySQLiteCommands.IsSharePath(_cloudPath);
-                int v = 0;
+                int cloudPathLength = 0;
                 if (bIsSharePath)
                 {
                     if (_cloudPath.CompareTo("\\\\") == 0)
@@ -167,9 +167,9 @@ namespace TALRORO.DriveMapping.MainUI.PathLengthExceedsLimit
                     else
                     {
                         // Share paths start with "\\", so two characters are dropped before
-                        // splitting; v is the length of the path without them.
+                        // splitting; cloudPathLength is the length of the path without them.
                         pathArray = SplitPathToArray(_cloudPath.Substring(2));
-                        v = _cloudPath.Substring(2).Length;
+                        cloudPathLength = _cloudPath.Substring(2).Length;
                     }
                 }
                 else
@@ -181,32 +181,32 @@ namespace TALRORO.DriveMapping.MainUI.PathLengthExceedsLimit
                     else
                     {
                         pathArray = SplitPathToArray(_cloudPath.Substring(1));
-                        v = _cloudPath.Substring(1).Length;
+                        cloudPathLength = _cloudPath.Substring(1).Length;
                     }
                 }
 
                 string path = "c:\\";
-                int vv = path.Length;
-                int t = 0;
+                int driveRootLength = path.Length;
+                int keptLength = 0;
                 int start = 0;
-                int tt = 1;
+                int separatorLength = 1;
                 for (int i = 0; i < pathArray.Count(); i++)
                 {
                     string item = pathArray[i];
-                    int b = item.Length;
-                    t += b;
+                    int segmentLength = item.Length;
+                    keptLength += segmentLength;
                     if (start > 0)
                     {
                         // The separator is counted from the second segment on, because start grows
                         // on every pass that does not break, so start > 0 exactly when i > 0.
-                        t = t + tt;
+                        keptLength = keptLength + separatorLength;
                     }
                     // Stops at the first, shallowest folder whose remaining path, counted as if
                     // mapped to a drive root like "c:\", is under 100 chars and stays under 200
-                    // with the longest listed name added. Example: v = 150 with segments of 40 and
-                    // 50 chars gives 3+150-40 = 113 (too long), then t = 40+1+50 = 91 and 3+150-91
+                    // with the longest listed name added. Example: cloudPathLength = 150 with segments of 40 and
+                    // 50 chars gives 3+150-40 = 113 (too long), then keptLength = 40+1+50 = 91 and 3+150-91
                     // = 62, which passes if the longest name is under 138.
-                    if (vv + v - t < 100 && vv+ v-t + _maxConflictNameLength < 200)
+                    if (driveRootLength + cloudPathLength - keptLength < 100 && driveRootLength+ cloudPathLength-keptLength + _maxConflictNameLength < 200)
                     {
                         
                         break;
@@ -448,24 +448,24 @@ namespace TALRORO.DriveMapping.MainUI.PathLengthExceedsLimit
                 return "";
             try
             {
-                int m = 3; //"..."
+                int ellipsisLength = 3; //"..."
                 string extension = Path.GetExtension(name);
                 // Leaves room for the extension and "...", then splits the rest between head and
                 // tail. Example: _maxNameLength 20 with ".txt" gives 13, so 6 leading chars +
                 // "..." + 7 trailing chars of the base name + ".txt" = 20.
-                int s1 = _maxNameLength - extension.Length - m;
-                int s2 = s1 / 2;
-                int s3 = s1 - s2;
-                int v1 = Math.Min(s2, name.Length);
-                string t1 = name.Substring(0, v1);
+                int room = _maxNameLength - extension.Length - ellipsisLength;
+                int headRoom = room / 2;
+                int tailRoom = room - headRoom;
+                int headLength = Math.Min(headRoom, name.Length);
+                string head = name.Substring(0, headLength);
 
                 string renameString = name.Substring(0, name.Length - extension.Length);
-                int v2 = Math.Min(s3, renameString.Length);
-                int t = renameString.Length - v2;
-                if (t < 0)
-                    t = 0;
-                string t2 = renameString.Substring(t, v2);
-                return $"{t1}...{t2}{extension}";
+                int tailLength = Math.Min(tailRoom, renameString.Length);
+                int tailStart = renameString.Length - tailLength;
+                if (tailStart < 0)
+                    tailStart = 0;
+                string tail = renameString.Substring(tailStart, tailLength);
+                return $"{head}...{tail}{extension}";
             }
             catch (Exception)
             {
