@@ -879,7 +879,7 @@ namespace TALRORO.DriveMapping
             {
                 //we don't unmap all, because maybe this PC isn't mapped default drive, so we can't clear them.
                 Code.WebDAV.ProxyServer.ProxyServerAction("DELETEREG");
-                HostWindow?.ChangeUI(0);
+                HostWindow?.ChangeUI(ConfigSettings.MainUIShowType.MapDrive);
             }
             if (!string.IsNullOrWhiteSpace(msg) && HostWindow != null)
             {
@@ -1172,7 +1172,7 @@ namespace TALRORO.DriveMapping
 
         private void btnDriveNew_Click(object sender, RoutedEventArgs e)
         {
-            HostWindow?.ChangeUI(0);
+            HostWindow?.ChangeUI(ConfigSettings.MainUIShowType.MapDrive);
         }
 
         private void btnDeleteMapping_Click(object sender, RoutedEventArgs e)

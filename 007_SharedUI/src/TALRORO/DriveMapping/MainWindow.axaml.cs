@@ -141,7 +141,7 @@ public partial class MainWindow : TALRORO.DriveMapping.Code.WindowBase
         ExtendClientAreaTitleBarHeightHint = -1;
 
         // Initial UI mode - DriveList
-        ChangeUI(2);
+        ChangeUI(ConfigSettings.MainUIShowType.DriveList);
 
         autoRefreshExplorerMgr = new AutoRefreshExplorerMgr();
     }
@@ -1908,7 +1908,7 @@ public partial class MainWindow : TALRORO.DriveMapping.Code.WindowBase
         // view state survives a switch.
         _container.Children.Clear();
 
-        if (mode == 2)
+        if (mode == ConfigSettings.MainUIShowType.DriveList)
         {
             if (_driveListControl == null)
             {
@@ -2230,7 +2230,7 @@ public partial class MainWindow : TALRORO.DriveMapping.Code.WindowBase
     {
         sysTaskbar_TrayLeftMouseDown(sender, e);
         // Any mode other than 2 shows the MapDrive view.
-        ChangeUI(0);
+        ChangeUI(ConfigSettings.MainUIShowType.MapDrive);
     }
 
     /// <summary>

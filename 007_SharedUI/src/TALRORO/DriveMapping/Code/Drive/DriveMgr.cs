@@ -136,7 +136,7 @@ namespace TALRORO.DriveMapping.Code.Drive
                         mappedTimes++;
                         WebDAVConfigHelper.Singleleton.SetValue("MappedTimes", mappedTimes + "");
 
-                    if (result.StatusCode == 10)
+                    if (result.StatusCode == (int)StatusCodeEnum.WEBDAV_NET_USE_CHECKBOX_MOUNT)
                         {
                             CustomMsgBox.Show(result.Description, HostWindow, "");
                         }
@@ -151,7 +151,7 @@ namespace TALRORO.DriveMapping.Code.Drive
                     {
                         // If the mapped folder does not exist any more, ask user to remap it.
                         CustomMsgBox.Show(result.Description, HostWindow, "");
-                        if (result.StatusCode == 101)
+                        if (result.StatusCode == (int)StatusCodeEnum.OLD_MAPPED_FOLDER_NEED_REMAPPING)
                         {
                             HostWindow.LogOffCommand();
                         }
