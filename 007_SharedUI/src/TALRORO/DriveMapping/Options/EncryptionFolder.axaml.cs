@@ -86,7 +86,7 @@ namespace TALRORO.DriveMapping.Options
             // confirmation.
             if (!string.IsNullOrEmpty(mainKey))
             {
-                var res = CustomMsgBox.ShowYesOrNo(GetResString("EncKeyChangeBefore"), (Window)_windowBase, "Yes, change");//要提示用户，改了会导致什么后果
+                var res = CustomMsgBox.ShowYesOrNo(GetResString("EncKeyChangeBefore"), _windowBase, "Yes, change");//要提示用户，改了会导致什么后果
                 // Declining leaves the stored key and the typed entries unchanged.
                 if (res!.Value)
                 {

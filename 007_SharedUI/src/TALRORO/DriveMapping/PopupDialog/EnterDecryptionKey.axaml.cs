@@ -64,7 +64,7 @@ namespace TALRORO.DriveMapping.PopupDialog
             }, (ret) =>
             {
                 this.HideLoading();
-                var p = (EncryptionKeyMessage?)ret;
+                var p = ret;
                 // A null answer means the request failed; only a Result of exactly "OK" counts as
                 // a correct key.
                 if (p == null)

@@ -90,7 +90,7 @@ namespace TALRORO.DriveMapping.PopupDialog
                 delegate (EncryptionKeyMessage ret)
                 {
                     HideLoading();
-                    EncryptionKeyMessage retObj = ret as EncryptionKeyMessage;
+                    EncryptionKeyMessage retObj = ret;
                     // Null means the send threw or no answer came back.
                     if (retObj == null)
                     {

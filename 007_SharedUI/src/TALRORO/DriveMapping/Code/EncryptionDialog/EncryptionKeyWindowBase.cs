@@ -58,7 +58,7 @@ namespace TALRORO.DriveMapping.Code.EncryptionDialog
             {
                 DataContract.Command.EncryptionKeyMessage msg = new DataContract.Command.EncryptionKeyMessage();
                 msg.Result = "_CANCELLED_";
-                _encKeyMsg.NotifyClient.SendMessageWithSession((DataContract.Command.CommandBase)msg, _encKeyMsg.SesID, 0);
+                _encKeyMsg.NotifyClient.SendMessageWithSession(msg, _encKeyMsg.SesID, 0);
             }
             base.OnClosed(e);
         }

@@ -649,7 +649,7 @@ namespace TALRORO.DriveMapping.MainUI.PathLengthExceedsLimit
             // Backslashes and pipes are stripped from the drive name.
             string drive_name = driveLetterTextBox.Text.Trim().Replace("\\", "").Replace("|", "");           
             // The combo box holds values like "X:", so the letter is the part before the colon.
-            string drive_letter = ((string)driveLetterComBox.SelectedValue).ToString().Split(':')[0] ??
+            string drive_letter = ((string)driveLetterComBox.SelectedValue).Split(':')[0] ??
                                           "";
 
             string RemotePath = selectedServerPath.Trim();

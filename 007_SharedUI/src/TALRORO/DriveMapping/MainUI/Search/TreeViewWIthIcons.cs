@@ -44,7 +44,7 @@ namespace TALRORO.DriveMapping.MainUI.Search
     }
     public Bitmap Icon
     {
-      get { return (Bitmap)iconSource; }
+      get { return iconSource; }
       set
       {
         iconSource = value;
