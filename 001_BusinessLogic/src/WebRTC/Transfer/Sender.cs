@@ -274,9 +274,9 @@ namespace BusinessLogic.WebRTC.Transfer
 
                 // Always sized for a full block, so a short last block leaves zero padding after
                 // BytesGot; the receiver must trust the length prefix, not the array length.
-                byte[] full = new byte[24 + VariableBlockReader._blockSize];
-                Buffer.BlockCopy(header, 0, full, 0, 24);
-                Buffer.BlockCopy(buf, 0, full, 24, buf.Length);
+                byte[] full = new byte[header.Length + VariableBlockReader._blockSize];
+                Buffer.BlockCopy(header, 0, full, 0, header.Length);
+                Buffer.BlockCopy(buf, 0, full, header.Length, buf.Length);
                 TransUtils.LogTest($"[Sender-{SenderID}-{_fileName}]:: block.Pos={block.Pos}, block.BytesGot={block.BytesGot}");
                 return full;
             }
@@ -358,9 +358,9 @@ namespace BusinessLogic.WebRTC.Transfer
                             bw.Write(_runningID);
                         }
 
-                        byte[] full = new byte[20 + buf.Length];
-                        Buffer.BlockCopy(header, 0, full, 0, 20);
-                        Buffer.BlockCopy(buf, 0, full, 20, buf.Length);
+                        byte[] full = new byte[TransCMD.HeaderLength + buf.Length];
+                        Buffer.BlockCopy(header, 0, full, 0, TransCMD.HeaderLength);
+                        Buffer.BlockCopy(buf, 0, full, TransCMD.HeaderLength, buf.Length);
                         TransUtils.LogTest($"[Sender-{SenderID}-{_fileName}-:-{_transTask.TransTaskID}-:-{_runningID}]:: block.Pos={block.Pos}, block.BytesGot={block.BytesGot}");
                         this.SendMsgBack("", TransCMD.POST, full);
                     }

@@ -42,8 +42,7 @@ namespace BusinessLogic.WebRTC.Transfer
         public static readonly string TRANSCHANNEL = "Trans-Channel2";
         public static readonly string Permission = "PERMISSION";
         /// <summary>
-        /// Size of the binary block header: 1 + 4 + 8 + 4 + 2 + 1 bytes; Sender hard-codes 20 and
-        /// 24 from it, so both must change together.
+        /// Size of the binary block header: 1 + 4 + 8 + 4 + 2 + 1 bytes.
         /// </summary>
         public const int HeaderLength = 20; 
 
