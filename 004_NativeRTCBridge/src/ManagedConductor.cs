@@ -130,8 +130,7 @@ namespace NativeRTCBridge
 
     public virtual List<string> GetVideoDevices()
     {
-      List<string> names = new List<string>();
-      return names;
+      return new List<string>();
     }
 
 

@@ -60,7 +60,7 @@ namespace SharedUI.Group
             Closed += (s, e) => Dispose();
             MD_WebView.AdapterCreated += RDP_WebView_WebViewCreated;
             MD_WebView.WebMessageReceived += MD_WebView_WebMessageReceived;
-            CBHiddenWindow.ClipboardDataUpdated += OnClipboardDataUpdatedAsync;
+            CBHiddenWindow.ClipboardDataUpdated += OnClipboardDataUpdated;
             openMD();
         }
         /// <summary>
@@ -69,10 +69,10 @@ namespace SharedUI.Group
         /// </summary>
         public void Dispose()
         {
-            CBHiddenWindow.ClipboardDataUpdated -= OnClipboardDataUpdatedAsync;
+            CBHiddenWindow.ClipboardDataUpdated -= OnClipboardDataUpdated;
         }
 
-        public void OnClipboardDataUpdatedAsync(object sender, ClipboardEventArgs e)
+        public void OnClipboardDataUpdated(object sender, ClipboardEventArgs e)
         {
             string clipboardData = e.ClipboardData;
             // Empty or null clipboard text is not forwarded to the page.

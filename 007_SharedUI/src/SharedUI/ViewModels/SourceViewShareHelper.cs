@@ -579,7 +579,7 @@ public class SourceViewShareHelper : ReactiveObject
         try
         {
             var appWindowMgr = PlatformAbstraction.AppWindowManager.GetInstance();
-            item.Thumbnail = appWindowMgr.GetThumbnail((int)item.sourceViewType, (int)hwnd);
+            item.Thumbnail = appWindowMgr.GetThumbnail((int)item.sourceViewType, hwnd);
         }
         catch (Exception ex)
         {
