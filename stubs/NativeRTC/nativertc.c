@@ -1,12 +1,12 @@
 /*
- * Stand-in for the native WebRTC library "NativeRTC" that 004_NativeRTCBridge/NativeInterop.cs
+ * Stand-in for the native WebRTC library "NativeRTC" that NativeRTCBridge/NativeInterop.cs
  * declares. It is not a media engine. An offer names its process, its conductor and a 127.0.0.1
  * port the offering conductor listens on. The answering conductor joins the offering one directly
  * when both are in one process; else it connects to that port, and the TCP link carries the data
  * channel's text and binary messages and, from the offering side, the frames of its source (a plain
  * generated BGRA picture, as the thumbnails are). Frames pushed in are accepted and dropped; audio is
  * silent. Devices are one screen, one microphone and one speaker, and every device permission is
- * granted. Built with gcc by 004_NativeRTCBridge/NativeRTCBridge.csproj (libNativeRTC.so).
+ * granted. Built with gcc by NativeRTCBridge/NativeRTCBridge.csproj (libNativeRTC.so).
  */
 #include <arpa/inet.h>
 #include <netinet/in.h>
