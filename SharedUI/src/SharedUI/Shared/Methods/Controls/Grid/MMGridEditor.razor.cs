@@ -242,7 +242,7 @@ namespace SharedUI.Shared.Methods.Controls.Grid
             return MetisGrid.Rows[index].EditGridActions;
         }
 
-        private string IsOrder(string columna)
+        private string GetSortClass(string columna)
         {
             string sortClass = "";
             var orderColumn = MetisGrid?.OrderByColumns.Find(o => o.Key == columna);
@@ -1465,7 +1465,7 @@ namespace SharedUI.Shared.Methods.Controls.Grid
                         {
                             builder.OpenElement(73, "th");
                             builder.AddAttribute(74, "style", column.Style);
-                            builder.AddAttribute(75, "class", "sorting " + IsOrder(column.KeyAlias));
+                            builder.AddAttribute(75, "class", "sorting " + GetSortClass(column.KeyAlias));
                             builder.AddAttribute(76, "rowspan", "1");
                             builder.AddAttribute(77, "colspan", "1");
                             builder.AddAttribute(78, "aria-label", column.Name);
@@ -1510,7 +1510,7 @@ namespace SharedUI.Shared.Methods.Controls.Grid
                                 builder.OpenElement(106, "td");
                                 builder.AddAttribute(107, "id", clientId + "-" + rowIndex.ToString() + "-" + colIndex.ToString());
                                 builder.AddAttribute(108, "role", "gridcell");
-                                builder.AddAttribute(109, "class", "dtr-control " + (IsOrder(cell.Key) != "" ? "sorting_1" : ""));
+                                builder.AddAttribute(109, "class", "dtr-control " + (GetSortClass(cell.Key) != "" ? "sorting_1" : ""));
                                 builder.OpenComponent<DynamicComponent>(111);
                                 builder.AddAttribute(112, "Type", GetControlType(cell));
                                 builder.AddAttribute(113, "Parameters", GetParameters(cell, rowIndex, colIndex, clientId));
