@@ -448,6 +448,8 @@ namespace NativeRTCBridge
     }
     protected void connectionChangedCallback(IntPtr context, int type, int newValue)
     {
+      // Type 1 is the data channel: 1 open, 0 closed.
+      if (type == 1) m_connected = newValue == 1;
       OnConnectionChanged(type, newValue);
     }
     protected void videoSourceChangedCallback(IntPtr context, int chgOldType, int chgNewType, int srcType, int srcIndex)

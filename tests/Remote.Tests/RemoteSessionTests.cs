@@ -129,6 +129,7 @@ namespace Remote.Tests
                 string token = Wait(events, e => e.StartsWith("connected:" + ViewerID + ":")).Split(':')[2];
                 Assert.True(model.IsContain(token));
                 Wait(received, m => m.Contains("\"token\"") && m.Contains(token));
+                Assert.True(viewerConductor.IsConnected());
 
                 // A local clipboard change goes to the viewer; text from the viewer is queued so it
                 // is not sent back.

@@ -64,6 +64,13 @@ namespace TeamAnywhere.Tests
                 viewer.VerifyOBTARIOAuthCode(deviceID, password, CheckDeviceIDAction.Connect);
                 Until(() => { lock (answers) return answers.Contains("success"); });
                 Until(() => opened.OfType<SessionPermissionWindow>().Count() == 1);
+
+                // Disconnect before the data channel opened: the window closes and the session is dropped.
+                var session = opened.OfType<SessionPermissionWindow>().Single();
+                string tokenID = session.GetTokenID();
+                Assert.NotNull(TokenManager.Instance.GetTokenID(tokenID));
+                session.FindControl<Button>("disconnectButton").RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+                Until(() => TokenManager.Instance.GetTokenID(tokenID) == null);
             }
             finally
             {

@@ -807,13 +807,15 @@ namespace SharedUI
             {
                 LogUtil.LogInfo("[User action]: user to click close button to close connection. tokenID= " + tokenID);
 
+                // Closing clears OnClose, so the handler is taken first.
+                var onClose = OnClose;
                 //if ios device, the ios webview server will close eyeware session .
                 if (OBTARIO.SharedUI.App.webRTCModel.IsContain(tokenID) == false)
                 {
                     Close();
                 }
 
-                OnClose?.Invoke(tokenID);
+                onClose?.Invoke(tokenID);
             }
         }
 

@@ -316,10 +316,9 @@ public class Receiver : PointBase, IAsyncDisposable
                 _isTimeout = true;
         });
 
-        _writerCts.CancelAfter(TimeSpan.FromSeconds(CancellationTokenSourceTimeoutSecond));
-
         _isReceiving = true;
         _lastWriteTime = DateTime.Now;
+        _writerCts.CancelAfter(TimeSpan.FromSeconds(CancellationTokenSourceTimeoutSecond));
         _writerTask = Task.Run(() => WriterLoopAsyncBin(_writerCts.Token));
     }
 
@@ -398,6 +397,8 @@ public class Receiver : PointBase, IAsyncDisposable
                     int byteGot = (int)binBlock.BytesGot;
                     await fs.WriteAsync(binBlock.bytes, 0, byteGot, ct);
                     _lastWriteTime = DateTime.Now;
+                    // Restarted once the write time is stored, so a timeout finds 30 seconds since it.
+                    _writerCts?.CancelAfter(TimeSpan.FromSeconds(CancellationTokenSourceTimeoutSecond));
                     transferingParams.transferedLength(byteGot);
                     TriggeNotifyProgress();
                     TransUtils.LogTest($"End write {_fileName} Block --- pos ={binBlock.Pos}");
