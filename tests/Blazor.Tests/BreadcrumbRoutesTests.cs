@@ -71,14 +71,27 @@ namespace Blazor.Tests
             Assert.DoesNotContain("notfound", Services.GetRequiredService<NavigationManager>().Uri);
         }
 
-        [Fact]
-        public async Task UnknownNodeDropsTheTrailAndGoesToNotFound()
+        [Theory]
+        [InlineData("myitems/999")]
+        [InlineData("searchresults/category/ALL/terms/Dossier/types/PROJECT/999")]
+        public async Task UnknownNodeDropsTheTrailAndGoesToNotFound(string path)
         {
             _api.Replies["api/node/999"] = "null";
-            var builder = await BuildAt("myitems/999");
+            var builder = await BuildAt(path);
 
             Assert.Null(builder.Breadcrumb);
             Assert.EndsWith("/notfound", Services.GetRequiredService<NavigationManager>().Uri);
+        }
+
+        [Fact]
+        public async Task TheSectionsFetchedOnceServeTheNextTrail()
+        {
+            var builder = await BuildAt("mytasks/10/101");
+
+            await builder.BuildBreadcrum();
+
+            Assert.Equal("My Tasks", builder.CurrentSection.Title);
+            Assert.Equal("MYTASKS", builder.SectionKey);
         }
 
         // A search result and a help page.

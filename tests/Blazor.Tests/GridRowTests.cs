@@ -81,5 +81,24 @@ namespace Blazor.Tests
             Assert.True(hours.Dirty);
             Assert.Equal("40", hours.EditedValue);
         }
+
+        [Fact]
+        public void ClearingTheListOfARequiredNumberColumnEmptiesTheCellAndFailsIt()
+        {
+            using var context = new BunitContext();
+            context.Services.AddLocalization();
+            var hours = new CeldValue { Key = "Hours", Value = 20 };
+            var list = context.Render<MMGDropDown>(p => p
+                .Add(d => d.ContentType, DataType.Integer)
+                .Add(d => d.Catalogo, new List<CatItem> { new() { Key = "20", Value = "20", Text = "20 h" } })
+                .Add(d => d.Celda, hours)
+                .Add(d => d.RowColumn, new MetisColumn { KeyAlias = "Hours", Name = "Hours", DataType = DataType.Integer, Required = true }));
+
+            list.Find("select").Change("");
+
+            Assert.Equal("", hours.EditedValue);
+            Assert.False(hours.Valid);
+            Assert.Equal("e-error", hours.GetValidationStyle());
+        }
     }
 }

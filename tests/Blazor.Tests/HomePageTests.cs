@@ -71,6 +71,37 @@ namespace Blazor.Tests
             Assert.Contains("selected-menu-item", shell.Find(".mm-left-side-menu a[href='/home']").ClassName);
         }
 
+        [Fact]
+        public void EachSearchOfTheNewItemsListSearchesAllOfThem()
+        {
+            var methods = new Metis.WebUI.Shared.Home.MethodVm();
+            methods.HomeMethodsDtos.Add(new() { Oid = 501, Name = "New project", Description = "Start a project", Group = "Projects" });
+            methods.HomeMethodsDtos.Add(new() { Oid = 502, Name = "New invoice", Description = "Bill a client", Group = "Finance" });
+            var items = Render<SharedUI.Shared.LeftSideMenu.NewActionsItems>(p => p.Add(n => n.Methods, methods));
+            var search = items.FindComponent<SharedUI.Shared.Common.MMSearchTexGroup>().Instance;
+
+            items.InvokeAsync(() => search.OnClickFind.InvokeAsync("project"));
+            items.WaitForAssertion(() => Assert.DoesNotContain("New invoice", items.Markup));
+            items.InvokeAsync(() => search.OnClickFind.InvokeAsync("invoice"));
+
+            items.WaitForAssertion(() => Assert.Contains("New invoice", items.Markup));
+            Assert.DoesNotContain("New project", items.Markup);
+        }
+
+        [Fact]
+        public void ADashboardThatIsUnknownOrCannotBeEmbeddedSaysSo()
+        {
+            _api.Replies["api/dashboard/viewbydk?displaykey=SALES"] = "{\"name\":\"Sales\",\"reportId\":\"5f0c2a4e-0000-0000-0000-000000000001\"}";
+
+            var dashboard = Render<SharedUI.Pages.Views.DashboardView>(p => p.Add(d => d.Key, "SALES"));
+
+            dashboard.WaitForAssertion(() => Assert.Contains("The dashboard selected does not exist", dashboard.Markup), TimeSpan.FromSeconds(5));
+
+            var unknown = Render<SharedUI.Pages.Views.DashboardView>(p => p.Add(d => d.Key, "NONE"));
+
+            unknown.WaitForAssertion(() => Assert.Contains("The specified dashboard does not exist", unknown.Markup), TimeSpan.FromSeconds(5));
+        }
+
         private class NoTokenProvider : IAccessTokenProvider
         {
             public ValueTask<AccessTokenResult> RequestAccessToken() => RequestAccessToken(null);

@@ -98,6 +98,51 @@ namespace Blazor.Tests
             form.WaitForAssertion(() => Assert.Equal("25", form.Find("#m504_Impact").GetAttribute("value")));
         }
 
+        [Fact]
+        public void AParentsNewRenderKeepsTheInputOfAMethodOpenedByOid()
+        {
+            _api.Replies["api/method?methodOid=506&contextXpath=ROOT&contextIdentity=1"] =
+                "{\"oid\":506,\"name\":\"Note\",\"displayKey\":\"NOTE\",\"editable\":true,\"saveButtonText\":\"Save\",\"controls\":[" +
+                "{\"oid\":1,\"key\":\"Title\",\"type\":\"Text\",\"displayName\":\"Title\",\"controlValue\":{\"item\":{\"value\":null}}}]}";
+            var form = Render<MMMethodControlsManager>(p => p.Add(m => m.Oid, 506).Add(m => m.ContextIdentity, "1").Add(m => m.ContextXpath, "ROOT").Add(m => m.AddtoBreadcrum, false));
+            form.WaitForAssertion(() => form.Find("#m506_Title"));
+            form.Find("#m506_Title").Change("Kick-off notes");
+
+            form.Render(p => p.Add(m => m.AddtoBreadcrum, false));
+
+            form.WaitForAssertion(() => Assert.Equal("Kick-off notes", form.Find("#m506_Title").GetAttribute("value")));
+            lock (_api.Requests) Assert.Single(_api.Requests, r => r.StartsWith("GET api/method?methodOid=506"));
+        }
+
+        [Fact]
+        public void EachSelectThatTriggersAControlFiresItsChangeAlsoWithTheSameValue()
+        {
+            const string select = "\"type\":\"Select\",\"controlValue\":{\"isCatalog\":true,\"item\":{\"value\":\"CA\"},\"catalog\":{\"values\":[{\"value\":\"CA\",\"text\":\"Canada\",\"selected\":true}]}}";
+            _api.Replies["api/method?methodOid=505&contextXpath=ROOT&contextIdentity=1"] =
+                "{\"oid\":505,\"name\":\"Route\",\"editable\":true,\"saveButtonText\":\"Save\",\"controls\":[" +
+                "{\"oid\":1,\"key\":\"From\",\"displayName\":\"From\"," + select + "}," +
+                "{\"oid\":2,\"key\":\"To\",\"displayName\":\"To\"," + select + "}," +
+                "{\"oid\":3,\"key\":\"Carrier\",\"type\":\"Text\",\"displayName\":\"Carrier\",\"triggers\":[{\"controlKey\":\"From\"},{\"controlKey\":\"To\"}],\"controlValue\":{\"item\":{\"value\":null}}}]}";
+
+            var form = Render<MMMethodControlsManager>(p => p.Add(m => m.Oid, 505).Add(m => m.ContextIdentity, "1").Add(m => m.ContextXpath, "ROOT").Add(m => m.AddtoBreadcrum, false));
+
+            // The change events follow the form's last render, so they are waited for here.
+            string[] Triggered() => form.InvokeAsync(() => JSInterop.Invocations.Where(i => i.Identifier == "mmJs.dotNetHelper.trigger")
+                .Select(i => (string)i.Arguments[0]).Distinct().OrderBy(s => s).ToArray()).Result;
+            for (int i = 0; i < 50 && Triggered().Length < 2; i++) Thread.Sleep(100);
+            Assert.Equal(new[] { "#m505_From", "#m505_To" }, Triggered());
+        }
+
+        [Fact]
+        public void AWizardOfATaskAsksForTheMethodOnItsNode()
+        {
+            foreach (var reply in FakeApi.Repository().Replies) _api.Replies[reply.Key] = reply.Value;
+            Services.GetRequiredService<NavigationManager>().NavigateTo("mytasks/10/101/wizard/501");
+            var wizard = Render<SharedUI.Shared.Wizard.MethodWizard>(p => p.Add(w => w.QueueOid, 10).Add(w => w.NodeOid, 101).Add(w => w.MethodOid, 501));
+
+            wizard.WaitForAssertion(() => { lock (_api.Requests) Assert.Contains(_api.Requests, r => r.StartsWith("GET api/method?methodOid=501&nodeId=101&")); });
+        }
+
         private class SingleClientFactory(HttpClient client) : IHttpClientFactory
         {
             public HttpClient CreateClient(string name) => client;

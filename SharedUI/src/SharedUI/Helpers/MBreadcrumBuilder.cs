@@ -760,12 +760,17 @@ public class MBreadcrumBuilder
         }
     }
     /// <summary>
-    /// GetNodeInfo may return null after redirecting to /notfound, and this method uses the result
-    /// without checking it.
+    /// GetNodeInfo returns null after redirecting to /notfound, and the trail is then dropped, as
+    /// SetNodeId does.
     /// </summary>
     public async Task SetNodeIdWithType(int nodeOid)
     {
         var node = await GetNodeInfo(nodeOid);
+        if (node == null)
+        {
+            await InvalidBreadcrumb();
+            return;
+        }
         var lastUrl = await GetLastUrl();
         _breadcrum.AddItem($"{node.Name}", $"{lastUrl}/types/{node.TypeKey?.ToUpperInvariant()}/{nodeOid}", false);
         _breadcrum.CurrentNode = node;
@@ -869,12 +874,12 @@ public class MBreadcrumBuilder
         try
         {
             // The server is queried only while neither this builder nor the state holds sections.
-            // Otherwise the state's list replaces _sections, even if that list is null.
+            // Otherwise the state's list, when it has one, replaces _sections.
             if (_sections == null && _state.Sections == null)
             {
                 _sections = await _httpClient.GetFromJsonAsync<SectionMenuVM>("api/menu");
             }
-            else
+            else if (_state.Sections != null)
             {
                 _sections = new SectionMenuVM();
                 _sections.SectionMenuDto = _state.Sections;

@@ -50,7 +50,7 @@ namespace SharedUI.Pages.Views
 		/// <summary>
 		/// An empty Key sends no request and marks the report invalid. A null response body gives
 		/// an empty DashboardDto, so ReportId is empty and the report counts as invalid. A failed
-		/// request or an exception leaves DashboardDto as it was.
+		/// request or an exception leaves DashboardDto as it was, or empty when there was none.
 		/// </summary>
 		private async Task GetDashboard()
 		{
@@ -72,13 +72,17 @@ namespace SharedUI.Pages.Views
 						IsValidReport = !string.IsNullOrEmpty(this.DashboardDto.ReportId);
 					}
 					else
+					{
+						this.DashboardDto ??= new DashboardDto();
 						IsValidReport = false;
+					}
 				}
 				else IsValidReport = false;
 			}
 			catch (Exception e)
 			{
 				Console.WriteLine("Exception: " + e.Message);
+				this.DashboardDto ??= new DashboardDto();
 				IsValidReport = false;
 			}
 		}
@@ -117,11 +121,13 @@ namespace SharedUI.Pages.Views
 						if (this._embeddedReportVM == null)
 							this._embeddedReportVM = null;
 					}
+					else
+						this._embeddedReportVM = new EmbeddedReportViewModel { Error = response.ReasonPhrase ?? response.StatusCode.ToString() };
 				}
 			}
 			catch (Exception e)
 			{
-				_embeddedReportVM = null;
+				_embeddedReportVM = new EmbeddedReportViewModel { Error = e.Message };
 				Console.WriteLine("Exception in embedded dashboard: " + e.Message);
 			}
 		}
@@ -130,7 +136,7 @@ namespace SharedUI.Pages.Views
 
 		/// <summary>
 		/// Runs without being awaited by the lifecycle, so no re-render follows it automatically.
-		/// The StateHasChanged at the end replaces the loader after embedding.
+		/// The StateHasChanged at the end replaces the loader after embedding, or with the error.
 		/// </summary>
 		private async void ShowReport()
 		{
@@ -163,9 +169,8 @@ namespace SharedUI.Pages.Views
 					await _jsEmbeddedModule.InvokeVoidAsync("embedReport","embed-container",this._embeddedReportVM?.ReportId.ToString(),
 						this._embeddedReportVM?.EmbedUrl,this._embeddedReportVM?.AccessToken, this.DashboardDto?.FilterPaneEnabled);
 				}
-			
-				this.StateHasChanged();
 			}
+			this.StateHasChanged();
 		}
 
 		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)

@@ -90,10 +90,9 @@ namespace SharedUI.Shared.LeftSideMenu
             else
             {
                 _searched = searched;
-                // A new search narrows the currently shown list, not the full list. For example,
-                // "ab" after "a" filters the "a" results, while "b" after "a" only finds items
-                // that matched both. The full list is used only when the current list is empty.
-                if (Methods.HomeMethodsDtos.Count > 0)
+                // Each search filters the full cached list. The shown list is filtered only
+                // before the first render has cached it.
+                if (allMethods == null)
                 {
                     // Matching is case-insensitive on both Description and Name. A null
                     // Description or Name throws here.

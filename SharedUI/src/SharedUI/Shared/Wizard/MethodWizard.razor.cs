@@ -278,7 +278,7 @@ namespace SharedUI.Shared.Wizard
             // The dictionary is reused across calls; these four keys are overwritten each time.
             if (_datosQuery == null) _datosQuery = new Dictionary<string, string>();
             _datosQuery["methodOid"] = MethodOid.ToString();
-            _datosQuery["nodeId"] = MethodOid.ToString();
+            _datosQuery["nodeId"] = NodeOid.ToString();
             _datosQuery["contextXpath"] = State.CurrentContext.XPath;
             _datosQuery["contextIdentity"] = State.CurrentContext.Identity;
             string urlQuery;

@@ -514,16 +514,16 @@ namespace SharedUI.Shared.Methods.Controls
 
                     if (string.IsNullOrEmpty(StartKind) || StartKind == "method")
                     {
-                        // Switching the oid or display key replaces the whole method. Grid
-                        // references from the previous method are cleared so saves do not reach
-                        // stale grids.
+                        // Switching the oid or display key replaces the whole method; a method
+                        // opened by oid has no Key to compare. Grid references from the previous
+                        // method are cleared so saves do not reach stale grids.
                         if (Model.Oid != Oid && Oid > 0)
                         {
                             Model = null;
                             _razorGridControls.Clear();
                             await GetMethod();
                         }
-                        else if (Model.DisplayKey != Key)
+                        else if (!string.IsNullOrEmpty(Key) && Model.DisplayKey != Key)
                         {
                             Model = null;
                             _razorGridControls.Clear();
@@ -2005,9 +2005,8 @@ namespace SharedUI.Shared.Methods.Controls
                             {
                                 if (triggerControl.ValueString != "-1" && triggerControl.ValueString != "" && triggerControl.ValueString != "0")
                                 {
-                                    // Dictionary.Add throws if two triggers share the same
-                                    // selected value.
-                                    triggerControlList.Add(triggerControl.ValueString, triggerControl.ClientId);
+                                    // Keyed by control, so two triggers may share a selected value.
+                                    triggerControlList[triggerControl.ClientId] = triggerControl.ValueString;
                                 }
                             }
                         }
@@ -2016,9 +2015,9 @@ namespace SharedUI.Shared.Methods.Controls
                         {
                             foreach (var item in triggerControlList)
                             {
-                                if (!string.IsNullOrEmpty(item.Key))
+                                if (!string.IsNullOrEmpty(item.Value))
                                 {
-                                    await JS.InvokeVoidAsync("mmJs.dotNetHelper.trigger", $"#{item.Value}", "change");
+                                    await JS.InvokeVoidAsync("mmJs.dotNetHelper.trigger", $"#{item.Key}", "change");
                                 }
                             }
                         }

@@ -300,7 +300,7 @@ public class MMGDropDown : ComponentBase
     /// <summary>
     /// Handles a selection. The cell is flagged dirty and the grid notified only when the edited
     /// value differs from the stored one. Required columns are validated against the chosen item's
-    /// value.
+    /// value, or as empty when the selection is cleared.
     /// </summary>
     private void OnChange(ChangeEventArgs<string, CatItem> item)
     {
@@ -310,6 +310,14 @@ public class MMGDropDown : ComponentBase
             if (this.RowColumn.Required)
             {
                 ValidaCelda(item.ItemData.Value);
+            }
+        }
+        else
+        {
+            Celda.EditedValue = "";
+            if (this.RowColumn.Required)
+            {
+                ValidaCelda("");
             }
         }
         
@@ -459,7 +467,6 @@ public class MMGDropDown : ComponentBase
                 // A limit is converted only when it is set; an unset limit becomes 0.
                 // Conversion does not decide whether a limit applies; the null/empty tests below
                 // do.
-                var vi = Convert.ToInt32(Celda.EditedValue);
                 var minValuei = RowColumn.MinValue != null && RowColumn.MinValue != "" ? Convert.ToInt32(RowColumn.MinValue) : 0;
                 var maxValuei = RowColumn.MaxValue != null && RowColumn.MaxValue != "" ? Convert.ToInt32(RowColumn.MaxValue) : 0;
 
@@ -469,6 +476,7 @@ public class MMGDropDown : ComponentBase
                 }
                 else
                 {
+                    var vi = Convert.ToInt32(Celda.EditedValue);
                     Celda.Valid = true;
                     // The min message is written even when the value passes. It is cleared at the
                     // end whenever the cell is valid, so it only shows on failure.
@@ -498,7 +506,6 @@ public class MMGDropDown : ComponentBase
             case DataType.NumeroDecimal:
             case DataType.NumeroDoble:
             case DataType.Dinero:
-                var vd = Convert.ToDouble(Celda.EditedValue);
                 var minValued = RowColumn.MinValue != null && RowColumn.MinValue != "" ? Convert.ToDouble(RowColumn.MinValue) : 0;
                 var maxValued = RowColumn.MaxValue != null && RowColumn.MaxValue != "" ? Convert.ToDouble(RowColumn.MaxValue) : 0;
 
@@ -508,6 +515,7 @@ public class MMGDropDown : ComponentBase
                 }
                 else
                 {
+                    var vd = Convert.ToDouble(Celda.EditedValue);
                     Celda.Valid = true;
                     if (RowColumn.MinValue != null && RowColumn.MinValue != "")
                     {
