@@ -1,4 +1,13 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
+using TALRORO.DriveMapping;
+using TALRORO.DriveMapping.Control;
 using TALRORO.Common.Util;
 using TALRORO.DriveMapping.Code;
 using TALRORO.DriveMapping.Code.Drive;
@@ -89,6 +98,54 @@ namespace CloudDrive.Tests
             Assert.True(settings.Parse("DefaultPathsToMap = \\Docs|\\Pics::Pictures\n"));
 
             Assert.Equal(new[] { 'Z', 'Y' }, settings.DefaultPathsToMap.Select(d => d.Drive_Letter));
+        }
+
+        [AvaloniaFact]
+        public void ACheckedDriveThatIsDisconnectedLeavesTheSettings()
+        {
+            DriveProxyStandIn.Use(true);
+            var drives = new List<DirInfo>();
+            foreach (var (letter, folder) in new[] { ("Q", "\\Docs"), ("R", "\\Pics") })
+            {
+                string code = "";
+                Assert.True(ProxyServer.RegistryMappingToken(folder, ref code));
+                var drive = new DirInfo { driveLetter = letter, driveName = folder.Substring(1), cloudPath = folder, driveURL = ProxyServer.GetLocalMappingURL(folder, code) };
+                Assert.True(drive.Map().Result);
+                drives.Add(drive);
+            }
+            XMLHelper.WriteXML(drives);
+            var window = new MainWindow();
+            window.Show();
+            var list = new DriveList { HostWindow = window, MapDriveControl = new MapDrive() };
+            Assert.True(list.InitDriveList());
+            MainWindowViewModel.GetInstance.MappedDriveList.First(d => d.driveLetter == "Q").isChecked = true;
+            var timer = new DispatcherTimer { Interval = System.TimeSpan.FromMilliseconds(50) };
+            timer.Tick += (s, e) =>
+            {
+                foreach (CustomMsgBox box in window.OwnedWindows.OfType<CustomMsgBox>().ToList())
+                    box.GetLogicalDescendants().OfType<Button>().First().RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            };
+            try
+            {
+                timer.Start();
+                list.DeleteSelectedDrives();
+                for (int i = 0; i < 200 && MainWindowViewModel.GetInstance.MappedDriveList.Count != 1; i++)
+                {
+                    Dispatcher.UIThread.RunJobs();
+                    Thread.Sleep(25);
+                }
+
+                Assert.Equal(new[] { "R" }, XMLHelper.ReadXML(string.Empty).Select(d => d.driveLetter));
+                Assert.Equal(new[] { "R" }, MainWindowViewModel.GetInstance.MappedDriveList.Select(d => d.driveLetter));
+            }
+            finally
+            {
+                timer.Stop();
+                drives[1].Unmap();
+                XMLHelper.WriteXML(new List<DirInfo>());
+                MainWindowViewModel.GetInstance.MappedDriveList.Clear();
+                window.Close();
+            }
         }
 
         [Fact]

@@ -64,6 +64,38 @@ namespace CloudDrive.Tests
             Assert.True(folder.Result);
         }
 
+        [AvaloniaFact]
+        public void ANewFolderRenamedAfterAnotherFolderWasOpenedIsTheOneRenamed()
+        {
+            Assert.True(Singleton<APIUtil>.Instance.Logon("demo", "demo123").Result);
+            string id = System.Guid.NewGuid().ToString("N").Substring(0, 6);
+            Assert.True(Singleton<APIUtil>.Instance.APICreateFolder("", "Other " + id).Result);
+            var dialog = new SelectServerPathDialog("\\");
+            dialog.Show();
+            Dispatcher.UIThread.RunJobs();
+            TreeView tree = dialog.FindControl<TreeView>("treeView");
+            TreeViewWithIcons storage = tree.ItemsSource.Cast<TreeViewWithIcons>().First();
+            Pump(() => storage.Items.Any(n => n.HeaderText == "Other " + id));
+            tree.SelectedItem = storage;
+            dialog.FindControl<Button>("tbNewFolder").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            TextBlock path = dialog.FindControl<TextBlock>("textBlockPath");
+            Pump(() => path.Text != "\\");
+            string created = path.Text;
+            TreeViewWithIcons other = storage.Items.First(n => n.HeaderText == "Other " + id);
+
+            other.IsExpanded = true;
+            Pump(() => other.IsInit);
+            TreeViewWithIcons newFolder = storage.Items.Last();
+            newFolder.HeaderText = "Renamed " + id;
+            newFolder.FinishEditing();
+            Pump(() => path.Text.EndsWith("Renamed " + id));
+            dialog.Close();
+
+            Assert.True(Singleton<APIUtil>.Instance.GetFolderDetail("\\Renamed " + id).Result);
+            Assert.False(Singleton<APIUtil>.Instance.GetFolderDetail(created).Result);
+            Assert.True(Singleton<APIUtil>.Instance.GetFolderDetail("\\Other " + id).Result);
+        }
+
         private static void Pump(System.Func<bool> done)
         {
             for (int i = 0; i < 600 && !done(); i++)

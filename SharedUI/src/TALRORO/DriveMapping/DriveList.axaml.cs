@@ -848,7 +848,7 @@ namespace TALRORO.DriveMapping
                                 failures.Add(string.Format(ResManager.GetResString("DriveDisconnectFailedMsg"), mappedOnServer.driveLetter));
                                 continue;
                             }
-                            saveMappedDrivesOnXml.Remove(mappedDrive);
+                            saveMappedDrivesOnXml.Remove(mappedOnServer);
                         }
                         // Written once after the loop. An exception in the loop skips this write
                         // and returns the failures gathered so far.

@@ -568,13 +568,13 @@ namespace TALRORO.DriveMapping.MainUI
 			{
 				return;
 			}
-			// cloudPath is a static field that the background lambda reads when it runs, not when
-			// it is created, so a later assignment before then changes which path is listed.
-			cloudPath = node.ServerPath;
+			// The expanded path is kept apart from cloudPath, which holds the new folder's path
+			// until it is renamed.
+			string expandedPath = node.ServerPath;
 			ShowLoading(WindowBase.GetResString("loopWaitingMsg") + "...");
 			AsyncUI.AsyncRun(() =>
 			{
-				return RefreshPath(cloudPath);
+				return RefreshPath(expandedPath);
 			}, (FuncResult<List<ObjItemBase>> res) =>
 			{
 				ParsePathList(res, node);

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 
 using Avalonia.Controls;
 using Avalonia.Interactivity;
@@ -645,13 +646,13 @@ public partial class SelectSearchPathWindow: WindowBase
             rootTreeViewList.Clear();
         }
     }
-    public static SelectPathNode ShowSelectSearchPathDialog(Window parentWindow, string path)
+    public static async Task<SelectPathNode> ShowSelectSearchPathDialog(Window parentWindow, string path)
     {
         var newWindow = new SelectSearchPathWindow(path);
         // The owner is set before showing so WindowStartupLocation CenterOwner has a window to
         // centre on.
         newWindow.Owner = parentWindow; // 设置 Owner
-        newWindow.ShowDialog(parentWindow);
+        await newWindow.ShowDialog(parentWindow);
 
         return newWindow.selectPathNode;
     }   
