@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
@@ -129,11 +128,7 @@ namespace CloudDrive.Tests
             {
                 timer.Start();
                 list.DeleteSelectedDrives();
-                for (int i = 0; i < 200 && MainWindowViewModel.GetInstance.MappedDriveList.Count != 1; i++)
-                {
-                    Dispatcher.UIThread.RunJobs();
-                    Thread.Sleep(25);
-                }
+                LogonTests.Pump(() => MainWindowViewModel.GetInstance.MappedDriveList.Count == 1);
 
                 Assert.Equal(new[] { "R" }, XMLHelper.ReadXML(string.Empty).Select(d => d.driveLetter));
                 Assert.Equal(new[] { "R" }, MainWindowViewModel.GetInstance.MappedDriveList.Select(d => d.driveLetter));

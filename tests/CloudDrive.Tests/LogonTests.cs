@@ -96,7 +96,7 @@ namespace CloudDrive.Tests
             Assert.True(Singleton<APIUtil>.Instance.GetFolderDetail("\\Other " + id).Result);
         }
 
-        private static void Pump(System.Func<bool> done)
+        internal static void Pump(System.Func<bool> done)
         {
             for (int i = 0; i < 600 && !done(); i++)
             {

@@ -72,19 +72,16 @@ namespace SharedUI.Pages.Views
 						IsValidReport = !string.IsNullOrEmpty(this.DashboardDto.ReportId);
 					}
 					else
-					{
-						this.DashboardDto ??= new DashboardDto();
 						IsValidReport = false;
-					}
 				}
 				else IsValidReport = false;
 			}
 			catch (Exception e)
 			{
 				Console.WriteLine("Exception: " + e.Message);
-				this.DashboardDto ??= new DashboardDto();
 				IsValidReport = false;
 			}
+			this.DashboardDto ??= new DashboardDto();
 		}
 
 		/// <summary>
