@@ -143,7 +143,7 @@ namespace CloudDrive.Tests
             }
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void AMappedLetterIsNotOfferedAgain()
         {
             MainWindowViewModel.GetInstance.MappedDriveList.Add(new DirInfo { driveLetter = "Z", cloudPath = "\\" });
