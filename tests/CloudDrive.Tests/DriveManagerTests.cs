@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
@@ -139,6 +140,8 @@ namespace CloudDrive.Tests
                 drives[1].Unmap();
                 XMLHelper.WriteXML(new List<DirInfo>());
                 MainWindowViewModel.GetInstance.MappedDriveList.Clear();
+                // Close only hides the main window to the tray; at the program's exit its background loops stop on this flag.
+                typeof(MainWindow).GetField("_isShoutingdown", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, true);
                 window.Close();
             }
         }

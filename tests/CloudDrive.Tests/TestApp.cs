@@ -7,6 +7,9 @@ using CloudDrive.Tests;
 [assembly: AvaloniaTestApplication(typeof(TestApp))]
 // The client keeps its session, customer and settings in process-wide singletons: one test at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+// One application for all tests: a fresh one for each test leaves a moment in which a pool thread that a test left
+// running, such as a page's load that posts its result, takes the UI thread from the application being built.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace CloudDrive.Tests
 {
